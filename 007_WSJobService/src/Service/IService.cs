@@ -1,0 +1,8 @@
+namespace WSJobService.Service
+{
+    public interface IService
+    {
+        void Start();
+        void Stop();
+    }
+}

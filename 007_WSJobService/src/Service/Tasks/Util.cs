@@ -1,0 +1,40 @@
+using log4net;
+using System;
+using System.IO;
+using System.Reflection;
+
+namespace WSJobService.Service.Tasks
+{
+    internal static class Util
+    {
+        public static string GetShellPath(string subDirName, string cmdName)
+        {
+            string baseDir = AppDomain.CurrentDomain.BaseDirectory;
+            string PPSaveRun_path = Path.Combine(baseDir, subDirName, cmdName);
+
+            return PPSaveRun_path;
+        }
+
+        public static int ShellExecute(string cmd, string argv)
+        {
+            log.Info("ShellArg: " + argv);
+            using (var pro = new System.Diagnostics.Process())
+            {
+                pro.StartInfo.UseShellExecute = false;
+                pro.StartInfo.FileName = cmd;
+                pro.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
+                pro.StartInfo.CreateNoWindow = true;
+                pro.StartInfo.Arguments = argv;
+
+                pro.Start();
+                pro.WaitForExit();
+
+                int exit_code = pro.ExitCode;
+
+                return exit_code;
+            }
+        }
+
+        private static ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+    }
+}

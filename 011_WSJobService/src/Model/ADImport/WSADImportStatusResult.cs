@@ -1,0 +1,13 @@
+namespace WSJobService.Model.ADImport
+{
+    public class WSADImportStatusResult : WSResult
+    {
+        public string Token { get; set; }
+        public WSADTaskStatus QueueStatus { get; set; }
+        public WSADImportStatus Status { get; set; }
+
+        public WSADImportStatusResult()
+        {
+        }
+    }
+}

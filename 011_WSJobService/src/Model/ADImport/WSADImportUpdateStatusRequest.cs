@@ -1,0 +1,12 @@
+namespace WSJobService.Model.ADImport
+{
+    public class WSADImportUpdateStatusRequest
+    {
+        public string Token { get; set; }
+        public WSADImportStatus Status { get; set; }
+
+        public WSADImportUpdateStatusRequest()
+        {
+        }
+    }
+}

@@ -1,0 +1,43 @@
+namespace WSJobService.Model.ADImport
+{
+   
+    public enum WSADTaskStatus
+    {
+        /// <summary>
+        /// 等待中
+        /// </summary>
+        InQueue = 0,
+
+        /// <summary>
+        /// 處理中
+        /// </summary>
+        Processing = 1,
+
+        /// <summary>
+        /// 完成
+        /// </summary>
+        Completed = 2,
+
+        /// <summary>
+        /// 未知Token
+        /// </summary>
+        NotFound = 3,
+
+        /// <summary>
+        /// 分析中有錯誤產生
+        /// </summary>
+        Error = 4
+    }
+
+    public class WSADImportStatus
+    {
+        public int Current { get; set; }
+        public int Total { get; set; }
+
+        public int StatusCode { get; set; }
+
+        public WSADImportStatus()
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace WSJobService.Model
+{
+    public interface IRequestParameter
+    {
+        bool IsValidParameters();
+    }
+}

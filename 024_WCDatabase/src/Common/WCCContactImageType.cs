@@ -1,0 +1,12 @@
+namespace WCDatabase.Common
+{
+    /// <summary>
+    /// The kind of image a contact holds. WCHasImageType records which of these are present.
+    /// </summary>
+    public enum WCCContactImageType
+    {
+        IDPhoto = 0,
+        FrontCard = 1,
+        RearCard = 2
+    }
+}

@@ -1,0 +1,30 @@
+namespace WCDatabase.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Infrastructure.Annotations;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Builders;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.1.0-30225")]
+    public sealed partial class PushTableFieldadd : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(PushTableFieldadd));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "201908071308236_PushTableFieldadd"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}
