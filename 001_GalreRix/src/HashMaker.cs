@@ -109,6 +109,8 @@ namespace GalreRix
                     return SHA256.Create();
                 case HashMethod.SHA512:
                     return SHA512.Create();
+                case HashMethod.xxHash_64:
+                    return new K4os.Hash.xxHash.XXH64().AsHashAlgorithm();
                 default:
                     throw new ArgumentException("Invalid method. It is out of bound.");
             }
@@ -121,7 +123,8 @@ namespace GalreRix
         {
             MD5,
             SHA256,
-            SHA512
+            SHA512,
+            xxHash_64
         }
     }
 }

@@ -5,6 +5,10 @@ namespace TTTaskStore.ApiModel
     {
         Native = 0,
         GZip,
+        // 027 使用的名称 (names 027 uses)
+        Wcxf = Native,
+        WCC_GZIP = GZip,
+        Vcf,
     }
 
     //任务状态
@@ -15,5 +19,9 @@ namespace TTTaskStore.ApiModel
         Abort,
         //执行
         Commit,
+        // 027 使用的名称 (names 027 uses)
+        Uploading = Prepare,
+        Aborted = Abort,
+        Done = Commit,
     }
 }

@@ -31,6 +31,17 @@ namespace TTTaskStore.Models
         // 4x: 结束状态, 成功或者失败
         Completed = 12,
         Failed,
+
+        // 007 与 027 使用的名称 (names 007 and 027 use for the states above)
+        WaitToJoinQueue = Prepare,
+        Pending = InQueue,
+        WaitToAssignWork = InQueue,
+        Processing = Running,
+        Assigned = Running,
+        Done = Completed,
+        Error = Failed,
+        // 027 显示的另一种结束状态; 007 不设置 (an end state 027 shows; nothing sets it)
+        DoneWithError,
     }
 
     public enum TTTaskRetCode

@@ -8,21 +8,14 @@ using WorldCardCloud.ViewModels;
 using System.Web.Security;
 using WCDatabase.Models;
 using WCDatabase.DataModels;
-using WorldCardCloud.Filters;
-using WorldCardCloud.Models;
-using WCWebServiceV11.Models;
-using WCWebServiceV11.Modules;
 using WorldCardCloud.Helpers;
 using System.Transactions;
 using System.Threading;
 using System.Web.Routing;
 using Newtonsoft.Json;
 using System.Net.Http;
-using WorldCardCloud.Utils;
 using System.Security.Cryptography;
 using System.Web.Helpers;
-using HttpUtilityV11;
-using WCWebServiceV11;
 
 namespace WorldCardCloud.Controllers
 {

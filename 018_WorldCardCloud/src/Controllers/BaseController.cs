@@ -25,7 +25,6 @@ using WCDatabase.DataModels;
 using WCDatabase.Models;
 using WCDatabase.Repository;
 using WCException;
-using WCWebServiceV11.Utility;
 using Newtonsoft.Json;
 
 namespace WorldCardCloud.Controllers
@@ -1594,7 +1593,7 @@ namespace WorldCardCloud.Controllers
 			var img = GetImage(imgGuid);
 
 			if(img != null)
-				img.Resize(128, 128, maintainAspectRatio : true, preventEnlarge : false).Write();
+				img.Resize(128, 128, preserveAspectRatio : true, preventEnlarge : false).Write();
         }
 
         private System.Drawing.Size MakeImgSize(System.Web.Helpers.WebImage myImage, double templateWidth, double templateHeight)

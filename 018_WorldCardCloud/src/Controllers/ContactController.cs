@@ -11,7 +11,6 @@ using Newtonsoft.Json;
 using WCDatabase.DataModels;
 using log4net;
 using System.Transactions;
-using WCWebServiceV11.Models;
 using Contact = WCDatabase.Models.Contact;
 
 namespace WorldCardCloud.Controllers

@@ -18,7 +18,6 @@ using WorldCardCloud.Sessions;
 using WorldCardCloud.Helpers;
 using WorldCardCloud.Custom;
 
-using WorldCardCloud.Resources;
 using WCException;
 using WorldCardCloud.ViewModels;
 using System.IO;
@@ -58,7 +57,7 @@ namespace WorldCardCloud.Controllers
                 accountRepo.GetAccountByGuid(loginAccountGuid);
             }
 
-            List<CategoryNodeViewModel> entireResult = PublicCardController.CATE_DNT_GetTreeUnderSpecifiedPubCate(null);
+            List<CategoryNodeViewModel> entireResult = this.CATE_DNT_GetTreeUnderSpecifiedPubCate(null);
             JsonResult result = Json(entireResult);
             result.RecursionLimit = 2048;
             return result;

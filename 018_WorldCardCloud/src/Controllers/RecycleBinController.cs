@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
-using WorldCardCloud.Models;
 using WorldCardCloud.ViewModels;
 using WCDatabase.DataModels;
 using System.Globalization;
@@ -15,7 +14,6 @@ using System.Data.Entity;
 using WCUtilSDK.Extensions;
 using System.Linq.Expressions;
 using WorldCardCloud.Custom;
-using WCWebServiceV11;
 using System.Transactions;
 using System.Globalization;
 

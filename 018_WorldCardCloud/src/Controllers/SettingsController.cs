@@ -14,7 +14,6 @@ namespace WorldCardCloud.Controllers
     using WCDatabase.DataModels;
     using Newtonsoft.Json;
     using WorldCardCloud.Helpers;
-    using Email_Utilities;
     using WCUtilSDK;
     using WCResources;
     using System.IO;

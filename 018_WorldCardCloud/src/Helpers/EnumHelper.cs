@@ -12,13 +12,10 @@ namespace WorldCardCloud.Helpers
         /// </summary>
         public static string EnumToJson(Type t)
         {
-            var values = Enum.GetValues(t);
-
             var ret = new Dictionary<string, object>();
-            foreach (var v in values)
+            foreach (var strName in Enum.GetNames(t))
             {
-                var strName = Enum.GetName(t, v);
-                ret.Add(strName, v);
+                ret.Add(strName, Enum.Parse(t, strName));
             }
 
             return JsonConvert.SerializeObject(ret);

@@ -9,11 +9,8 @@ using WCAddressUtility.DataModel;
 using WCDatabase.DataModels;
 using WCDatabase.Common;
 using WCDatabase.Models;
-using WCDatabase.VCard;
 using WorldCardCloud.ViewModels;
 using WCUtilSDK.WC;
-using WorldCardCloud.Models;
-using WorldCardCloud.Models.Dao;
 using WCResources;
 
 namespace WorldCardCloud.Helpers

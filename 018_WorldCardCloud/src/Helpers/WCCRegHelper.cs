@@ -3,7 +3,6 @@ using System;
 using System.Web;
 using WCRegModule;
 using WorldCardCloud.Exceptions;
-using WorldCardCloud.Models.Dao;
 using WCDatabase.Models;
 
 namespace WorldCardCloud.Helpers
@@ -71,16 +70,14 @@ namespace WorldCardCloud.Helpers
                 regInfo = this.GetRegInfo();
             }
 
-            // Defers the reload until the current request completes, so the check itself never
-            // blocks on the database. When there is no HttpContext, no reload is queued.
+            // Runs the reload beside the request (Mono's HttpContext has no AddOnRequestCompleted),
+            // so the check itself never blocks on the database. When there is no HttpContext, no
+            // reload is queued.
             Action exposeCallback = () =>
             {
                 if (HttpContext.Current != null)
                 {
-                    HttpContext.Current.AddOnRequestCompleted((context) =>
-                    {
-                        this.Reload();
-                    });
+                    System.Threading.Tasks.Task.Run(() => this.Reload());
                 }
             };
 

@@ -8,8 +8,6 @@ using WorldCardCloud.Helpers;
 using WCUtilSDK.Helpers;
 using WCUtilSDK.Extensions;
 using WCDatabase.Repository;
-using WCWebServiceV11.Models;
-using WCWebServiceV11.Services;
 
 namespace WorldCardCloud.ViewModels
 {

@@ -8,6 +8,7 @@ namespace WorldCardCloud.ViewModels
     public enum IdPhotoSaveState
     {
         NoChange = 0,
+        NoSave = NoChange,
         Add = 1,
         Remove = 2,
         Modify = 3

@@ -8,6 +8,7 @@ namespace WorldCardCloud.ViewModels
     public enum QueryDateRange
     {
         NoLimit = 0,
+        All = NoLimit,
         Today = 1,
         PastWeek = 2,
         PastMonth = 3

@@ -1,5 +1,4 @@
 using System.Web;
-using WCDatabase.Managers;
 using WCDatabase.Common;
 
 //databse model

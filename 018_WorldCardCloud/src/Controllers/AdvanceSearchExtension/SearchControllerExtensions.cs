@@ -8,17 +8,11 @@ using WCDatabase.DataModels;
 using WCDatabase.Models;
 using WCDatabase.Repository;
 using WorldCardCloud.Custom;
-using WorldCardCloud.Models;
 using System.Data.Entity;
 using System.Web.UI;
 using WCUtilSDK.Extensions;
 using WorldCardCloud.ViewModels;
-using ASorting = WorldCardCloud.ViewModels.AttenderSorting;
-using WorldCardCloud.Configuration;
-using WCDatabase.Resources;
-using WCWebServiceV11;
 using WSJobClient;
-using WSJobServiceModels;
 
 namespace WorldCardCloud.Controllers.AdvanceSearchExtension
 {
