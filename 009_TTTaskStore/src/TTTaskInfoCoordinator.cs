@@ -35,12 +35,13 @@ namespace TTTaskStore
 
         private DbConnection GetSqlDbConnection(string connStr)
         {
-            SqlConnectionStringBuilder sqlCsb = new SqlConnectionStringBuilder();
+            DbConnectionStringBuilder sqlCsb = new DbConnectionStringBuilder();
             sqlCsb.ConnectionString = connStr;
-            sqlCsb.ConnectTimeout = 60;
-            sqlCsb.MultipleActiveResultSets = true;
+            sqlCsb["Connect Timeout"] = 60;
+            sqlCsb["MultipleActiveResultSets"] = true;
 
-            return new SqlConnection(sqlCsb.ToString());
+            // The configured connection factory gives the provider (SqlClient unless the config names another).
+            return Database.DefaultConnectionFactory.CreateConnection(sqlCsb.ToString());
         }
 
         public TTTaskDbContext Context

@@ -112,11 +112,13 @@ namespace TTaskADImporter
 
         private System.Data.Common.DbConnection GetDbConnection(string str)
         {
-            SqlConnectionStringBuilder mainBuilder = new SqlConnectionStringBuilder(str);
             // Multiple active result sets let the repository keep a reader open while it issues
             // other queries on the same connection; without it such nested queries fail.
-            mainBuilder.MultipleActiveResultSets = true;
-            SqlConnection conn = new SqlConnection(mainBuilder.ToString());
+            // The configured connection factory gives the provider (SqlClient unless the config names another);
+            // the config's DbConfiguration is loaded first, as the context would load it.
+            DbConfiguration.LoadConfiguration(typeof(WCCDbContext));
+            System.Data.Common.DbConnection conn = Database.DefaultConnectionFactory.CreateConnection(
+                new System.Data.Common.DbConnectionStringBuilder { ConnectionString = str, ["MultipleActiveResultSets"] = true }.ToString());
             return conn;
         }
 

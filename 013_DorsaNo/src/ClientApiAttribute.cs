@@ -54,8 +54,9 @@ namespace DorsaNo
 
                 // The registration data is read from the database only when the cache is empty or
                 // expired, at most about once every 30 minutes per process.
+                // No or unreadable registration data gives null: the client API is then not enabled.
                 RegInfoBase regInfo = RegInfoChooser.ConvertFromDbInfo(dbInfoString);
-                r = regInfo.IsEnableClientAPI();
+                r = regInfo != null && regInfo.IsEnableClientAPI();
                 
                 // An absolute expiry of 30 minutes means a licence change can take up to that long
                 // to take effect. Add does nothing if another request already stored a value.

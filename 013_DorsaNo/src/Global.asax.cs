@@ -1,6 +1,7 @@
-using System;
 using System.Web;
 using System.Web.Http;
+using System.Web.Security;
+using WCDatabase.Models;
 
 namespace DorsaNo
 {
@@ -12,16 +13,23 @@ namespace DorsaNo
         protected void Application_Start()
         {
             log4net.Config.XmlConfigurator.Configure();
+            // Mono reads <forms timeout> (the ApiKeyClient cookie lifetime) only here, where .NET
+            // reads it on first use of FormsAuthentication.Timeout.
+            FormsAuthentication.Initialize();
 
             AttributeRoutingHttpConfig.Start();
             SwaggerConfig.Register();
 
             GlobalConfiguration.Configuration.EnsureInitialized();
+
+            // The database is shared with the web site and the web API: an empty one is created and
+            // seeded by the context's own migration start, as they do.
+            WCCDbContext.SetMigration();
         }
 
-        protected void Application_EndRequest(object sender, EventArgs e)
+        protected void Application_EndRequest()
         {
-            RequestCompleted.Run(Context);
+            Context.RunRequestCompleted();
         }
     }
 }

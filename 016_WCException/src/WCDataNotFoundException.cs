@@ -49,6 +49,11 @@ namespace WCException
             CategoryNotFound                = 0x02,
             FavoriteContactNotFound         = 0x03,
             FavoriteCategoryNotFound        = 0x04,
+
+            // Names the web site (018) uses for the kinds above.
+            Contact                         = ContactNotFound,
+            CARD                            = ContactNotFound,
+            Category                        = CategoryNotFound,
         }
 
         /// <summary>

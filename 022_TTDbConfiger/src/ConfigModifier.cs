@@ -44,8 +44,9 @@ namespace TTDbConfiger
 
             try
             {
-                using (var conn = new SqlConnection(builder.ToString()))
-                using (var dbContext = new DbModel.TestDbContext(conn))
+                // The connection comes from EF's configured connection factory (SQL Server by
+                // default), once the context has loaded its configuration.
+                using (var dbContext = new DbModel.TestDbContext(builder.ToString()))
                 {
                     progress(ProgressCode.CreateTable);
                     dbContext.Database.CreateIfNotExists();

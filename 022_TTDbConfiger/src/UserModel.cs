@@ -36,7 +36,7 @@ namespace TTDbConfiger
         internal static UserModel DecodeFrom(string json)
         {
             var ret = SecretUtil.DecodeFrom<UserModel>(json);
-            if(string.IsNullOrWhiteSpace(ret.WebConfigFilePath))
+            if(ret != null && string.IsNullOrWhiteSpace(ret.WebConfigFilePath))
             {
                 ret.WebConfigFilePath = DefaultWebConfigFilePath;
             }

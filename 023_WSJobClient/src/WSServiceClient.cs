@@ -33,7 +33,7 @@ namespace WSJobClient
         {
             try
             {
-                string result = this.POST<string, string>("api/server/hello", null);
+                string result = this.GET<string>("api/server/hello");
                 return result;
             }
             catch (Exception e)

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
+using System.Data.Common;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
@@ -36,12 +38,14 @@ namespace TTEntityFramework.Extensions
 
         /// <summary>
         /// Creates the indexes the model declares with [Index] on the tables of the context, for
-        /// databases whose tables were made without them. An index that exists already is left
-        /// as it is.
+        /// databases whose tables were made without them. A declared index is left out when the
+        /// table has an index of that name (plain or "&lt;table&gt;_&lt;index&gt;", as databases that
+        /// name indexes per database have it) or on the same columns; a new one gets the second name.
         /// </summary>
         public static void CreateCustomIndexes(this DbContext context)
         {
             var metadata = ((IObjectContextAdapter)context).ObjectContext.MetadataWorkspace;
+            var existing = GetExistingIndexes(context);
             foreach (var table in metadata.GetItems<EntityContainer>(DataSpace.SSpace).SelectMany(c => c.EntitySets))
             {
                 string tableName = (string)table.MetadataProperties["Table"].Value ?? table.Name;
@@ -65,19 +69,59 @@ namespace TTEntityFramework.Extensions
 
                 foreach (var index in indexes)
                 {
-                    var columns = index.Value.OrderBy(c => c.Item1).Select(c => "[" + c.Item2 + "]");
-                    string sql = string.Format("CREATE {0}INDEX [{1}] ON [{2}] ({3})",
-                        index.Value.Any(c => c.Item3) ? "UNIQUE " : "", index.Key, tableName, string.Join(", ", columns));
-                    try
-                    {
-                        context.Database.ExecuteSqlCommand(TransactionalBehavior.DoNotEnsureTransaction, sql);
-                    }
-                    catch (Exception)
-                    {
-                        // The index exists already.
-                    }
+                    var columns = index.Value.OrderBy(c => c.Item1).Select(c => c.Item2).ToList();
+                    string key = tableName + "(" + string.Join(",", columns) + ")";
+                    if (existing.Contains(key.ToLowerInvariant())
+                        || existing.Contains((tableName + ":" + index.Key).ToLowerInvariant())
+                        || existing.Contains((tableName + ":" + tableName + "_" + index.Key).ToLowerInvariant()))
+                        continue;
+
+                    string sql = string.Format("CREATE {0}INDEX [{1}_{2}] ON [{1}] ({3})",
+                        index.Value.Any(c => c.Item3) ? "UNIQUE " : "", tableName, index.Key,
+                        string.Join(", ", columns.Select(c => "[" + c + "]")));
+                    context.Database.ExecuteSqlCommand(TransactionalBehavior.DoNotEnsureTransaction, sql);
+                    existing.Add(key.ToLowerInvariant());
                 }
             }
+        }
+
+        /// <summary>
+        /// "table:name" and "table(col1,col2)" (lower case) of every index in the database, from
+        /// the connection's Indexes and IndexColumns schema collections.
+        /// </summary>
+        private static HashSet<string> GetExistingIndexes(DbContext context)
+        {
+            var result = new HashSet<string>();
+            DbConnection connection = context.Database.Connection;
+            bool opened = false;
+            if (connection.State != ConnectionState.Open)
+            {
+                connection.Open();
+                opened = true;
+            }
+            try
+            {
+                foreach (DataRow row in connection.GetSchema("Indexes").Rows)
+                {
+                    result.Add((Convert.ToString(row["TABLE_NAME"]) + ":" + Convert.ToString(row["INDEX_NAME"])).ToLowerInvariant());
+                }
+
+                DataTable schema = connection.GetSchema("IndexColumns");
+                var rows = schema.Rows.Cast<DataRow>()
+                    .GroupBy(r => Convert.ToString(r["TABLE_NAME"]) + "\0" + Convert.ToString(r["INDEX_NAME"]));
+                foreach (var index in rows)
+                {
+                    var first = index.First();
+                    var columns = index.OrderBy(r => Convert.ToInt32(r["ORDINAL_POSITION"])).Select(r => Convert.ToString(r["COLUMN_NAME"]));
+                    result.Add((Convert.ToString(first["TABLE_NAME"]) + "(" + string.Join(",", columns) + ")").ToLowerInvariant());
+                }
+            }
+            finally
+            {
+                if (opened)
+                    connection.Close();
+            }
+            return result;
         }
     }
 }

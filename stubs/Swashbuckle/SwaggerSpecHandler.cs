@@ -1,8 +1,8 @@
 // Stand-in for Swashbuckle 4's document generator (package not served): answers the Swagger 1.2
 // resource listing and API declarations, made from Web API's own ApiExplorer and the XML comments.
 using System;
-using System.Collections;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -11,7 +11,9 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web.Http;
+using System.Web.Http.Controllers;
 using System.Web.Http.Description;
+using System.Web.Http.Routing;
 using System.Xml.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -22,10 +24,14 @@ namespace Swashbuckle.Application
     {
         private const string SwaggerVersion = "1.2";
 
+        private ApiExplorer _apiExplorer;
+
         protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
         {
             var config = SwaggerSpecConfig.StaticInstance;
-            var apiDescriptions = request.GetConfiguration().Services.GetApiExplorer().ApiDescriptions;
+            if (_apiExplorer == null)
+                _apiExplorer = new MethodsOnceApiExplorer(request.GetConfiguration());
+            var apiDescriptions = _apiExplorer.ApiDescriptions;
             var groups = apiDescriptions
                 .Select(d => new { Group = config.GroupingStrategy(d), Desc = d })
                 .Where(g => !string.IsNullOrEmpty(g.Group))
@@ -61,6 +67,20 @@ namespace Swashbuckle.Application
                 Content = new StringContent(doc.ToString(Formatting.Indented), Encoding.UTF8, "application/json")
             };
             return Task.FromResult(response);
+        }
+    }
+
+    /// <summary>
+    /// Web API's ApiExplorer, counting each HTTP method of an action once: an action marked both
+    /// [HttpPost] and [POST(...)] names POST twice, which ApiExplorer would drop as ambiguous.
+    /// </summary>
+    internal class MethodsOnceApiExplorer : ApiExplorer
+    {
+        public MethodsOnceApiExplorer(HttpConfiguration configuration) : base(configuration) { }
+
+        public override Collection<HttpMethod> GetHttpMethodsSupportedByAction(IHttpRoute route, HttpActionDescriptor actionDescriptor)
+        {
+            return new Collection<HttpMethod>(base.GetHttpMethodsSupportedByAction(route, actionDescriptor).Distinct().ToList());
         }
     }
 
@@ -154,9 +174,7 @@ namespace Swashbuckle.Application
         private JObject Operation(ApiDescription api)
         {
             var action = api.ActionDescriptor;
-            var method = action is System.Web.Http.Controllers.ReflectedHttpActionDescriptor
-                ? ((System.Web.Http.Controllers.ReflectedHttpActionDescriptor)action).MethodInfo
-                : null;
+            var method = action is ReflectedHttpActionDescriptor ? ((ReflectedHttpActionDescriptor)action).MethodInfo : null;
             var member = method == null ? null : _comments.Method(method);
 
             var operation = new JObject(
@@ -178,11 +196,11 @@ namespace Swashbuckle.Application
                         : api.RelativePath.Contains("{" + p.Name + "}") ? "path" : "query"),
                     new JProperty("name", p.Name),
                     new JProperty("required", p.ParameterDescriptor == null || !p.ParameterDescriptor.IsOptional));
-                var doc = member == null ? null : member.Elements("param").FirstOrDefault(e => (string)e.Attribute("name") == p.Name);
-                if (doc != null)
-                    param.Add("description", XmlComments.Clean(doc));
                 if (p.ParameterDescriptor != null)
                     AddType(param, p.ParameterDescriptor.ParameterType);
+                var doc = member == null ? null : member.Elements("param").FirstOrDefault(e => (string)e.Attribute("name") == p.Name);
+                if (doc != null)
+                    param["description"] = XmlComments.Clean(doc);
                 parameters.Add(param);
             }
             operation.Add("parameters", parameters);
@@ -212,8 +230,10 @@ namespace Swashbuckle.Application
             }
             else if (type.IsEnum)
             {
-                target.Add("type", "string");
-                target.Add("enum", new JArray(Enum.GetNames(type)));
+                // Web API's JSON formatter writes enums as their numbers.
+                target.Add("type", "integer");
+                target.Add("format", "int32");
+                target.Add("description", string.Join(", ", Enum.GetValues(type).Cast<object>().Select(v => Convert.ToInt64(v) + " " + v)));
             }
             else if (ItemType(type) != null)
             {
@@ -252,7 +272,7 @@ namespace Swashbuckle.Application
                 }
                 var description = _comments.Property(prop);
                 if (description != null)
-                    schema.Add("description", description);
+                    schema["description"] = schema["description"] == null ? description : description + " (" + schema["description"] + ")";
                 properties.Add(prop.Name, schema);
             }
             return id;

@@ -9,20 +9,20 @@
 
 typedef uint16_t u16;
 
-static size_t u16len(const u16 *s)
+static inline size_t u16len(const u16 *s)
 {
 	size_t n = 0;
 	if (s) while (s[n]) n++;
 	return n;
 }
 
-static u16 u16lower(u16 c)
+static inline u16 u16lower(u16 c)
 {
 	return (c >= 'A' && c <= 'Z') ? (u16)(c + 32) : c;
 }
 
 /* Case-insensitive (ASCII) comparison; a null string equals an empty one. */
-static int u16ieq(const u16 *a, const u16 *b)
+static inline int u16ieq(const u16 *a, const u16 *b)
 {
 	size_t i = 0;
 	if (!a || !b) return u16len(a) == u16len(b);
@@ -31,7 +31,7 @@ static int u16ieq(const u16 *a, const u16 *b)
 	return a[i] == b[i];
 }
 
-static u16 *u16dup(const u16 *s)
+static inline u16 *u16dup(const u16 *s)
 {
 	size_t n = u16len(s);
 	u16 *d = malloc((n + 1) * sizeof(u16));
@@ -41,7 +41,7 @@ static u16 *u16dup(const u16 *s)
 }
 
 /* Copies s into a buffer of size units; returns 1, or 0 when it does not fit (buffer emptied). */
-static int u16copy(u16 *buf, int size, const u16 *s)
+static inline int u16copy(u16 *buf, int size, const u16 *s)
 {
 	size_t n = u16len(s);
 	if (!buf || size <= 0) return 0;
@@ -52,7 +52,7 @@ static int u16copy(u16 *buf, int size, const u16 *s)
 }
 
 /* UTF-8 (n bytes) to a new NUL-terminated UTF-16 string. */
-static u16 *u16from8(const char *s, size_t n)
+static inline u16 *u16from8(const char *s, size_t n)
 {
 	u16 *d = malloc((n + 1) * sizeof(u16));
 	size_t i = 0, o = 0;
@@ -76,7 +76,7 @@ static u16 *u16from8(const char *s, size_t n)
 }
 
 /* UTF-16 to a new NUL-terminated UTF-8 string. */
-static char *u16to8(const u16 *s)
+static inline char *u16to8(const u16 *s)
 {
 	size_t n = u16len(s), i, o = 0;
 	char *d = malloc(n * 3 + 1);

@@ -122,15 +122,21 @@ namespace WCWebService.Models.Base
         CabinetW10Mobile = 2,
     }
 
+    /// <summary>
+    /// Rights on a category; the flags are those of the stored permission.
+    /// </summary>
     [Flags]
-    public enum WSPermissionType
+    public enum WSPermissionType : long
     {
         None = 0,
-        CallHis = 1,
-        Contact = 2,
-        Group = 4,
-        ImageStorage = 8,
-        All = CallHis | Contact | Group | ImageStorage,
+        CardRead = 1 << 8,
+        CardCreate = 1 << 9,
+        CardModify = 1 << 10,
+        CardDelete = 1 << 11,
+        CardMove = 1 << 12,
+        CategoryManage = CardRead | CardCreate | CardModify | CardDelete | CardMove | (1 << 13),
+        PermissionAssigner = 1 << 14,
+        All = 0xFFFFFFFF,
     }
 
     public enum WSImageSubType

@@ -26,21 +26,27 @@ namespace WCWebService.Models.Contact
         FILL_OP_RESULT_DETAIL = 2,
     }
 
+    /// <summary>
+    /// Which name an index letter is taken from.
+    /// </summary>
     public enum WSContactIndexType
     {
-        SortablePhonetic = 0,
-        NamePhonetic = 1,
-        Note = 2,
+        FirstName = 0,
+        LastName = 1,
+        CompanyName = 2,
     }
 
+    /// <summary>
+    /// Which alphabet an index letter belongs to.
+    /// </summary>
     public enum WSContactIndexKeyType
     {
-        SortableNameKeywords = 0,
-        SortableOtherKeywords = 1,
-        SortablePhoneKeywords = 2,
-        SortableAll = 3,
-        NameGuid = 4,
-        Note = 5,
+        English = 0,
+        Japanese = 1,
+        Korea = 2,
+        Zhuyin = 3,
+        Pinyin = 4,
+        Stroke = 5,
     }
 
     public enum WSContactOrderType
@@ -77,17 +83,17 @@ namespace WCWebService.Models.Contact
 
     public enum WSContactQueryFieldType
     {
-        CreatedTimeUTC = 0,
-        Name,
-        Phonetic,
-        Company,
-        Email,
-        Phone,
-        PhoneByContactFilter,
-        Note,
-        CustomField,
-        Birthday,
-        GroupName,
+        AllFields = 0,
+        Name = 1,
+        Company = 2,
+        Phone = 3,
+        Email = 4,
+        Address = 5,
+        Url = 6,
+        IM = 7,
+        CustomField = 8,
+        PublicNote = 9,
+        Event = 10,
     }
 
     public enum WSContactSummaryFieldType
@@ -95,27 +101,32 @@ namespace WCWebService.Models.Contact
         Default = 0,
     }
 
+    [Flags]
     public enum WSHasImageType
     {
-        FromLocalOnly = 0,
-        FromServerOnly = 1,
-        FromLocalAndServer = 2,
-        NoImage = 3,
+        None = 0x00,
+        Front = 0x01,
+        Rear = 0x02,
+        IDPhoto = 0x04,
     }
 
+    /// <summary>
+    /// The country layout an address is written in.
+    /// </summary>
     public enum WSAddressFormatType
     {
-        Undefined = 0,
-        None,
-        Portable,
-        Standard,
-        Partial,
-        NoStreetName,
-        LastLnFirst,
-        LastLnFirst2,
-        CityState,
-        StateCityZip,
-        Korea,
+        None = 0,
+        Undefined = None,
+        ChinaHongKong = 1,
+        English = 2,
+        Europe = 3,
+        Japan = 4,
+        TaiwanKorea = 5,
+        Singapore = 6,
+        India = 7,
+        Canada = 8,
+        Russia = 9,
+        Hungary = 10,
     }
 
     /// <summary>

@@ -10,8 +10,8 @@ namespace WSJobService.Extension
         {
             // Static constructor runs once before first use, so the map is registered before any
             // ToWSTask call.
-            Mapper.CreateMap<TTTask, WSTask>()
-                .ForSourceMember((TTTask x) => x.TaskItemSet, (opt) => opt.Ignore());
+            Mapper.Initialize(cfg => cfg.CreateMap<TTTask, WSTask>()
+                .ForSourceMember((TTTask x) => x.TaskItemSet, (opt) => opt.DoNotValidate()));
         }
 
         /// <summary>

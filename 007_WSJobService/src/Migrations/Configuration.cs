@@ -8,9 +8,11 @@ namespace WSJobService.Migrations
     {
         public Configuration()
         {
-            // Schema changes only take effect through explicit migration classes such as
-            // AddRegisterTime and AddTaskV2.
-            AutomaticMigrationsEnabled = false;
+            // The migration classes beside this one have no model snapshots, so none of them is
+            // applied: MigrationsNamespace names a namespace without migrations, and the schema is
+            // migrated automatically from the entity model.
+            AutomaticMigrationsEnabled = true;
+            MigrationsNamespace = typeof(Configuration).Namespace + ".FromModel";
         }
 
         protected override void Seed(TTTaskDbContext context)

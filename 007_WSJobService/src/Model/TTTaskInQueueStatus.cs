@@ -5,6 +5,10 @@ namespace WSJobService.Model
         InQueue = 0,
         Processing = 1,
         Error = 2,
-        Finished = 3
+        Finished = 3,
+
+        // Names the AD worker uses for the states above.
+        Done = Finished,
+        Failed = Error
     }
 }

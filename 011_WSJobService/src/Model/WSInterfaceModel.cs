@@ -172,7 +172,11 @@ namespace WSJobService.Model
         Success = 0,
         Failed = -1,
         Error_InvalidRequestParameter = -100,
-        Error_RuntimeException = -1000
+        Error_RuntimeException = -1000,
+
+        // Names the job service uses for the codes above.
+        Error = Failed,
+        InvalidRequestParameter = Error_InvalidRequestParameter
     }
 
     #endregion

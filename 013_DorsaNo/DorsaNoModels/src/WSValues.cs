@@ -43,11 +43,11 @@ namespace DorsaNo.Models
         }
 
         /// <summary>
-        /// Throws when Value is no date and time.
+        /// The time as UTC; throws when Value is no date and time.
         /// </summary>
         public DateTime ToDateTime()
         {
-            return DateTime.Parse(Value, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal);
+            return DateTime.Parse(Value, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
         }
     }
 

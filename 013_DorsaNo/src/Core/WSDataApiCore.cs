@@ -7,6 +7,7 @@ using DorsaNo.Helpers;
 using System.Data.SqlTypes;
 using WCDatabase.DataModels;
 using LinqKit;
+using LinqKit.Core;
 
 namespace DorsaNo.Core
 {

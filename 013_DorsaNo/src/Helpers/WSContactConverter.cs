@@ -101,7 +101,7 @@ namespace DorsaNo.Helpers
                 }
 
                 var contactIns = repContact.GetByGuidForContact(src.Guid);
-                var imageSetAvatar = contactIns.ImageSet.SingleOrDefault(img => img.ImageType == WCCContactImageType.AvatarImage);
+                var imageSetAvatar = contactIns.ImageSet.SingleOrDefault(img => img.ImageType == WCCContactImageType.IDPhoto);
                 if (imageSetAvatar != null)
                 {
                    ContactImageRawData imageRawData = imageSetAvatar.ImageRawDataSet.FirstOrDefault();
@@ -480,15 +480,15 @@ namespace DorsaNo.Helpers
 
         private static readonly Dictionary<WCCContactImageType, WSContactImageType> _imageMap = new Dictionary<WCCContactImageType, WSContactImageType>()
         {
-            {WCCContactImageType.AvatarImage, WSContactImageType.AvatarImage}, 
-            {WCCContactImageType.PhotoImage, WSContactImageType.PhotoImage},
-            {WCCContactImageType.LogoImage, WSContactImageType.LogoImage}
+            {WCCContactImageType.IDPhoto, WSContactImageType.AvatarImage}, 
+            {WCCContactImageType.FrontCard, WSContactImageType.PhotoImage},
+            {WCCContactImageType.RearCard, WSContactImageType.LogoImage}
         };
 
         private static readonly Dictionary<WCCContactImageSubType, WSContactImageSizeType> _sizeMap = new Dictionary<WCCContactImageSubType, WSContactImageSizeType>()
         {
-            {WCCContactImageSubType.ThumbnailImage, WSContactImageSizeType.Thumb},
-            {WCCContactImageSubType.HighQualityOriginalImage, WSContactImageSizeType.Origin}
+            {WCCContactImageSubType.Thumbnail, WSContactImageSizeType.Thumb},
+            {WCCContactImageSubType.Original, WSContactImageSizeType.Origin}
         };
 
 
@@ -509,16 +509,16 @@ namespace DorsaNo.Helpers
 
             dest.Size = size;
 
-            if (src.ImageType == WCCContactImageType.AvatarImage)
+            if (src.ImageType == WCCContactImageType.IDPhoto)
                 size = WSContactImageSizeType.Origin;
 
             if (size == WSContactImageSizeType.Thumb)
             {
-                imageraw = src.ImageRawDataSet.FirstOrDefault(obj => obj.SubType == WCCContactImageSubType.ThumbnailImage);
+                imageraw = src.ImageRawDataSet.FirstOrDefault(obj => obj.SubType == WCCContactImageSubType.Thumbnail);
             }
             else
             {
-                imageraw = src.ImageRawDataSet.FirstOrDefault(obj => obj.SubType == WCCContactImageSubType.HighQualityOriginalImage);
+                imageraw = src.ImageRawDataSet.FirstOrDefault(obj => obj.SubType == WCCContactImageSubType.Original);
             }
 
             if (imageraw == null)

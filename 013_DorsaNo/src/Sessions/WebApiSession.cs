@@ -54,7 +54,7 @@ namespace DorsaNo.Sessions
             // caller must call SaveChanges or Dispose.
             if (HttpContext.Current != null)
             {
-                RequestCompleted.Add(HttpContext.Current, context =>
+                HttpContext.Current.OnRequestCompleted(context =>
                                                               {
                                                                   this._sessionStore.SaveChanges(10);
                                                               });
@@ -81,7 +81,7 @@ namespace DorsaNo.Sessions
             
             if(IsFirstTime)
             {
-                RequestCompleted.Add(HttpContext.Current, context =>
+                HttpContext.Current.OnRequestCompleted(context =>
                 {
                     this._sessionStore.SaveChanges(10);
                 });

@@ -330,7 +330,7 @@ namespace TorraRel.Models
             // Columns 1 to 5 get width 20, and column 6 (ForceUpdate) gets width 30.
             sheet.Columns("1:5").Width = 20.0;
             sheet.Column(6).Width = 30.0;         
-            sheet.Column(Col_ForceUpdate).DataType = XLCellValues.Boolean;
+            sheet.Column(Col_ForceUpdate).DataType = XLDataType.Boolean;
             var forceUpdateRule = sheet.Column(Col_ForceUpdate).SetDataValidation();
             // Restricts the ForceUpdate column to the true/false values above, shown as an in-cell
             // dropdown.

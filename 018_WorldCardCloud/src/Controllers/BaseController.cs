@@ -154,7 +154,7 @@ namespace WorldCardCloud.Controllers
             Response.Cookies.Add(cultureInfoCookie);
 
             if (Request.IsAjaxRequest() )
-                return Json( new { action = Url.Action("Index") } );
+                return Json( new { action = Url.Action("Index") }, JsonRequestBehavior.AllowGet );
             else
                 return RedirectToAction( "Index", "Main" );
         }
@@ -274,7 +274,7 @@ namespace WorldCardCloud.Controllers
 				{ "cKeyToc", "__toc" },
 				{ "contactViewUrl", Url.Action( "Index", "ContactView" ) },
 				{ "contactSummaryUrl", Url.Action( "GetContactSummary", "Base" ) },
-				{"cntEditSelFavoCateUrl", Url.Action( "SelectedFavoriteCategories", "ContactEdit" ) },
+				{"cntEditSelFavoCateUrl", Url.Action( "SelectedContactCategory", "ContactEdit" ) },
 				{"cntEditRowVerHandleUrl", Url.Action("HandleContactEditConflict", "ContactEdit") },
 				{"cateRowVerHandleUrl", Url.Action("CategoryOperationConflict", "PublicCard")}
 			} ;
@@ -313,7 +313,7 @@ namespace WorldCardCloud.Controllers
 
 					if ( ! Guid.TryParse( guid, out ctGuid ) )
 					{
-						return Json( nullObj ) ;
+						return Json( nullObj, JsonRequestBehavior.AllowGet ) ;
 					}
 
 					if ( RetCode.ERR_CONTACT_EXIST == repoCt.IsContactDeleted( ctGuid ) )
@@ -326,7 +326,7 @@ namespace WorldCardCloud.Controllers
 					if (imgInfo == null)
 						throw new Exception( "image not found" ) ;
 
-					var img = repoCt.LoadImage( imgInfo.Guid ) ;
+					var img = repoCt.LoadImage( imgInfo.Guid, WCCContactImageSubType.Original ) ;
 
 					return File( img.ToStream( ImageFormat.Jpeg ), "image/jpeg" ) ;
 				}
@@ -675,7 +675,7 @@ namespace WorldCardCloud.Controllers
 		{
 			var gridInfo = new{
 				hasAD = lstRow.Any( r => r.bFromAD.Equals( true ) ),
-				hasNormal = ! lstRow.Any(),
+				hasNormal = lstRow.Any( r => r.bFromAD.Equals( false ) ),
 				records = lstRow.Count(),
 				rows = new List<JQGridRowViewModel>()
 			} ;
@@ -957,11 +957,11 @@ namespace WorldCardCloud.Controllers
 			
 			if ( categoryGuid == null )
 			{
-				retCode = _repoCate.GetCategoryTreeByAccount( accountGuid, ref lstWCCate ) ;				// 取得帳號能看到的所有類別結構 
+				retCode = _repoCate.GetCategoryTreeByAccount( accountGuid, out lstWCCate ) ;				// 取得帳號能看到的所有類別結構 
 			}
 			else
 			{
-				retCode = _repoCate.GetCategoryTreeByAccountAndCategory( accountGuid, categoryGuid.Value, ref lstWCCate ) ;			// 取得指定類別下，以帳號為base的類別結構
+				retCode = _repoCate.GetCategoryTreeByAccountAndCategory( accountGuid, categoryGuid.Value, out lstWCCate ) ;			// 取得指定類別下，以帳號為base的類別結構
 			}
 				
 			if ( retCode != RetCode.SUCCESS )
@@ -1282,11 +1282,11 @@ namespace WorldCardCloud.Controllers
 				{
 					if ( categoryGuid == null )
 					{
-						retCode = favCateRepo.GetAccountFavoriteCategoryTree( accountGuid, ref lstWCCate ) ;
+						retCode = favCateRepo.GetAccountFavoriteCategoryTree( accountGuid, out lstWCCate ) ;
 					}
 					else
 					{
-						retCode = favCateRepo.GetAccountFavoriteCategoryTreeByCategoryGuid( accountGuid, categoryGuid.Value, ref lstWCCate ) ;
+						retCode = favCateRepo.GetAccountFavoriteCategoryTreeByCategoryGuid( accountGuid, categoryGuid.Value, out lstWCCate ) ;
 					}
 				}
 
@@ -1578,7 +1578,7 @@ namespace WorldCardCloud.Controllers
 			{
 				using ( ContactRepository repo = new ContactRepository( db ) )
 				{
-					byte[] imgData = repo.LoadImageData( imgWcgGuid );
+					byte[] imgData = repo.LoadImageData( imgWcgGuid, WCCContactImageSubType.Original );
 
 					if(imgData == null)
 						return null;

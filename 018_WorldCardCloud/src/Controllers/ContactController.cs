@@ -52,7 +52,7 @@ namespace WorldCardCloud.Controllers
                         {
                             // A single missing card aborts the whole request; returning without
                             // Complete rolls back any earlier deletions in this batch.
-                            if (GetContactExistStatus(delCardInfo.Guid.ToString()) != RetCode.SUCCESS)
+                            if (GetContactExistStatus(delCardInfo.Guid.ToString()) != RetCode.False)
                                 return Json(new { result = false, reason = WCResources.Resource.IDS_Error_CardNotFound_Msg });
 
                             Guid contGuid = new Guid(delCardInfo.Guid.ToString());

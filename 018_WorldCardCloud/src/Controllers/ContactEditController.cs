@@ -10,7 +10,6 @@ using WCDatabase.DataModels;
 using WCDatabase.Models;
 using WCException;
 using WorldCardCloud.Custom;
-using Encryption = WCUtilSDK.Encryption;
 using WorldCardCloud.Sessions;
 using Newtonsoft.Json;
 using WorldCardCloud.Helpers;

@@ -27,7 +27,7 @@ namespace WorldCardCloud.Controllers
         {
             // Rejects an unknown or inaccessible contact id before any detail is loaded, so the
             // view never receives a null model for a missing card.
-            if (GetContactExistStatus(cid) != RetCode.OK)
+            if (GetContactExistStatus(cid) != RetCode.False)
             {
                 //Additional Check - Although this is already checked in GC Java and MC .cshtml
                 throw new Exception(WCResources.Resource.IDS_Error_CardNotFound_Msg);
@@ -113,9 +113,9 @@ namespace WorldCardCloud.Controllers
                     // the query string.
                     e1.Url = Url.Action("DownloadEventFile", "Base", new
                     {
-                        cGuid = e1.EventGuid,
-                        eGuid = e1.Guid,
-                        type = "image"
+                        eventGuid = e1.EventGuid,
+                        fileGuid = e1.Guid,
+                        fileType = "image"
                     });
                 });
 
@@ -135,9 +135,9 @@ namespace WorldCardCloud.Controllers
                     e1.FileExt = fileExt;
                     e1.Url = Url.Action("DownloadEventFile", "Base", new
                     {
-                        cGuid = e1.EventGuid,
-                        eGuid = e1.Guid,
-                        type = "attach"
+                        eventGuid = e1.EventGuid,
+                        fileGuid = e1.Guid,
+                        fileType = "attach"
                     });
                 });
             });

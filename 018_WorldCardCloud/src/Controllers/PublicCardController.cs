@@ -204,7 +204,7 @@ namespace WorldCardCloud.Controllers
             using (UsualCategoryRepository usualCateRepo = new UsualCategoryRepository(dbContext))
             {
                 Guid createdGuid = Guid.Empty;
-                var retAdd = usualCateRepo.Add(loginAccountGuid, categoryGuid, ref createdGuid);
+                var retAdd = usualCateRepo.Add(loginAccountGuid, categoryGuid, out createdGuid);
                 if (RetCode.SUC != retAdd)
                 {
                     return Json(new
@@ -339,7 +339,7 @@ namespace WorldCardCloud.Controllers
                 favoriteCateRepo.EventAddSystemLog += new FavoriteCategoryV11Repository.PostActionHandler(HandlePostAction);
                 foreach (Guid categoryGuid in selectedCategories)
                 {
-                    var retAdd = favoriteCateRepo.Create(loginAccountGuid, categoryGuid, ref createdGuid);
+                    var retAdd = favoriteCateRepo.Create(loginAccountGuid, categoryGuid, out createdGuid);
                     if (RetCode.SUC != retAdd)
                     {
                         errorCount.Add(categoryGuid);
@@ -761,7 +761,7 @@ namespace WorldCardCloud.Controllers
                     Guid createdGuid = Guid.Empty;
 
                     // Insert this category to favorite
-                    retCode = favoriteCateRepo.Create(accountGuid, cateData.Guid, ref createdGuid, true);
+                    retCode = favoriteCateRepo.Create(accountGuid, cateData.Guid, out createdGuid, true);
 
                     if (RetCode.SUC != retCode)
                     {
@@ -1051,7 +1051,7 @@ namespace WorldCardCloud.Controllers
                                     continue;
 
                                 Guid newCardGuid = Guid.Empty;
-                                var retAdd = contactRepo.CopyContactToCategory(cardGuid, targetCategoryGuid, loginAccountGuid, ref newCardGuid);
+                                var retAdd = contactRepo.CopyContactToCategory(cardGuid, targetCategoryGuid, loginAccountGuid, out newCardGuid);
                                 if (RetCode.SUC == retAdd)
                                     ResultParser.Add(cardGuid);
                             }

@@ -298,6 +298,7 @@ namespace WorldCardCloud.Controllers
                         ContactProcessRetInfoViewModel contactInfoViewmodel = new ContactProcessRetInfoViewModel();
                         contactInfoViewmodel.guid = reqContactInfoViewmodel.Guid;
                         contactInfoViewmodel.retCode = contactRepo.CompleteDeleteContact(reqContactInfoViewmodel.Guid, reqContactInfoViewmodel.RowVersion);
+                        contactInfoViewModels.Add(contactInfoViewmodel);
                     }
                     contactRepo.SaveChanges();
                     ((Repository<Contact>)contactRepo).Dispose();
@@ -330,6 +331,7 @@ namespace WorldCardCloud.Controllers
                     ContactProcessRetInfoViewModel contactInfoViewmodel = new ContactProcessRetInfoViewModel();
                     contactInfoViewmodel.guid = cont.Guid;
                     contactInfoViewmodel.retCode = contactRepo.CompleteDeleteContact(cont.Guid, cont.RowVersion);
+                    contactInfoViewModels.Add(contactInfoViewmodel);
                 }
                 contactRepo.SaveChanges();
                 ((Repository<Contact>)contactRepo).Dispose();

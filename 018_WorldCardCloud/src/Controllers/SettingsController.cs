@@ -653,11 +653,11 @@ namespace WorldCardCloud.Controllers
 
             if (angNodeType == DynaTreeNodeType.GROUP_NODE)
             {
-                cateSetPerm = _repoPerm.GetGroupPermission(angGuid, cateGuid, ref detailPermInfo);
+                cateSetPerm = _repoPerm.GetGroupPermission(angGuid, cateGuid, out detailPermInfo);
             }
             else if (angNodeType == DynaTreeNodeType.ACCOUNT_NODE)
             {
-                cateSetPerm = _repoPerm.GetAccountPermission(angGuid, cateGuid, ref detailPermInfo);
+                cateSetPerm = _repoPerm.GetAccountPermission(angGuid, cateGuid, out detailPermInfo);
             }
 
             PermissionViewModel viewModel = new PermissionViewModel()
@@ -1951,7 +1951,7 @@ namespace WorldCardCloud.Controllers
                 BaseDN = viewModel.LDAP_BaseDN,
                 IsBuildGroupRelation = viewModel.IsAutoBuildGroup,
                 IsCreateMyRootCategory = viewModel.IsAutoCreateRootCategory,
-                MainDBConnectionString = ConfigurationManager.ConnectionStrings["WCCDbContext"].ConnectionString
+                MainDBConnectionString = ConfigurationManager.ConnectionStrings["WCCDbContext"].ConnectionString.Replace("|DataDirectory|", AppDomain.CurrentDomain.GetData("DataDirectory") + "/")
             };
 
             if (viewModel.IgnoredAccounts != null)
@@ -1987,7 +1987,7 @@ namespace WorldCardCloud.Controllers
                 BaseDN = viewModel.LDAP_BaseDN,
                 IsBuildGroupRelation = viewModel.IsAutoBuildGroup,
                 IsCreateMyRootCategory = viewModel.IsAutoCreateRootCategory,
-                MainDBConnectionString = ConfigurationManager.ConnectionStrings["WCCDbContext"].ConnectionString,
+                MainDBConnectionString = ConfigurationManager.ConnectionStrings["WCCDbContext"].ConnectionString.Replace("|DataDirectory|", AppDomain.CurrentDomain.GetData("DataDirectory") + "/"),
                 sAMAccountNameList = lstImportAcctsStr
             };
 

@@ -44,21 +44,11 @@ namespace WorldCardCloud.Helpers
         }
 
         /// <summary>
-        /// System language code of the address library (sysLang): 0 English, 1 Japanese,
-        /// 2 Chinese.
+        /// System language code of the address library (sysLang), as the shared SDK counts it.
         /// </summary>
         public static int GetSystemLanguageCode()
         {
-            switch (GetCurrentCulture())
-            {
-                case "ja-JP":
-                    return 1;
-                case "zh-TW":
-                case "zh-CN":
-                    return 2;
-                default:
-                    return 0;
-            }
+            return WCUtilSDK.Helpers.CultureHelper.GetSystemLanguageCode();
         }
     }
 }

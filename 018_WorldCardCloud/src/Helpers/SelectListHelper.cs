@@ -10,7 +10,6 @@ using WCDatabase.DataModels;
 using WCDatabase.Common;
 using WCDatabase.Models;
 using WorldCardCloud.ViewModels;
-using WCUtilSDK.WC;
 using WCResources;
 
 namespace WorldCardCloud.Helpers

@@ -379,7 +379,7 @@ namespace WorldCardCloud.ViewModels
         private string MakeDisplayName()
         {
             string culture = Thread.CurrentThread.CurrentCulture.Name;
-            culture = CultureHelper.GetImplementedCulture(culture);
+            culture = WorldCardCloud.Helpers.CultureHelper.GetImplementedCulture(culture);
             string displayName = string.Empty;
             string defaultDisplayName = string.Empty;
             string cjkDisplayName = string.Empty;

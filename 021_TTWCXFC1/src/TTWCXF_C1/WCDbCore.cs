@@ -17,7 +17,6 @@ using System.Threading.Tasks;
 using WCDatabase;
 using WCDatabase.Common;
 using WCDatabase.DataModels;
-using WCDatabase.Extensions;
 using WCDatabase.Models;
 using WCDatabase.Repository;
 using WCUtilSDK.Helpers;
@@ -53,7 +52,12 @@ namespace TTWCXF_C1
             Failed_InvalidConnectionString = -1 * 100 - 1,
             Failed_InvalidWCXFPath = -1 * 100,
             Failed = 0,
-            Success = 1
+            Success = 1,
+
+            // Names PPWcxf2Wcc (015) maps to its exit codes: a failed import, and a summary that
+            // could not be sent to the job service.
+            Error = Failed,
+            UpdateSummary_Fail = Failed_ProcessCancelled
         }
 
         private const string kError_InvalidConnectionString = "Failed to ImportWCXF due to invalid connection string.";
@@ -70,14 +74,14 @@ namespace TTWCXF_C1
                 return false;
             }
 
-            SqlConnection conn = null;
+            DbConnection conn = null;
             try
             {
-                SqlConnectionStringBuilder cntStrBuilder = new SqlConnectionStringBuilder(connStr);
+                DbConnectionStringBuilder cntStrBuilder = new DbConnectionStringBuilder { ConnectionString = connStr };
                 // Set here as well so the string that is tested matches the one actually used for
                 // imports.
-                cntStrBuilder.MultipleActiveResultSets = true;
-                conn = new SqlConnection(cntStrBuilder.ToString());
+                cntStrBuilder["MultipleActiveResultSets"] = true;
+                conn = GetDbConnection(cntStrBuilder.ToString());
                 conn.Open();
                 return true;
             }
@@ -496,30 +500,30 @@ namespace TTWCXF_C1
             Func<Guid, bool> chkFunc = (chkGuid) =>
             {
                 var r = perRepo.CheckIfAccountHasPermission(accountGuid, chkGuid,
-                    WCCPermissionType.ManageFolderContact);
-                return r == WCDatabase.Repository.RetCode.Success;
+                    WCCPermissionType.CategoryManage);
+                return r == WCDatabase.Repository.RetCode.True;
             };
 
             var favRepo = new FavoriteCategoryV11Repository(db);
             // Every category created along the path is also added to the account's favourites.
             Action<ContactCategory> postProcFunc = (curCate) =>
             {
-                favRepo.Create(accountGuid, curCate.Guid, out _, true);
+                favRepo.Create(accountGuid, curCate.Guid, out Guid _, true);
             };
 
             // Create category path as necessary.
             ContactCategory createdCate = null;
             var ret2 = categoryRepository.CreateOrGetCategoryByPath(parent, RelativePath, chkFunc,
-                postProcFunc, true, ref createdCate);
+                postProcFunc, true, out createdCate);
             switch (ret2)
             {
                 // An existing name is reported as false even though createdCate is returned. The
                 // caller then treats this as a failed group and skips the card.
-                case WCDatabase.Repository.RetCode.CategoryNameAlreadyExist:
+                case WCDatabase.Repository.RetCode.ErrorCategoryDuplicateName:
                     ret = false;
                     retCate = createdCate;
                     break;
-                case WCDatabase.Repository.RetCode.Success:
+                case WCDatabase.Repository.RetCode.True:
                     // Saved only on success, so a partial or failed path leaves no pending
                     // category rows in this context.
                     db.SaveChanges();
@@ -544,10 +548,7 @@ namespace TTWCXF_C1
         /// </summary>
         private static WCCDbContext GetDbContext(string connStr)
         {
-            SqlConnectionStringBuilder cntStrBuilder = new SqlConnectionStringBuilder(connStr);
-            cntStrBuilder.MultipleActiveResultSets = true;
-            cntStrBuilder.ConnectTimeout = 60;
-            var conn = new SqlConnection(cntStrBuilder.ToString());
+            var conn = GetDbConnection(connStr);
             var db = new WCCDbContext(conn, true);
 
             return db;
@@ -555,11 +556,14 @@ namespace TTWCXF_C1
 
         private static DbConnection GetDbConnection(string connStr)
         {
-            SqlConnectionStringBuilder cntStrBuilder = new SqlConnectionStringBuilder(connStr);
-            cntStrBuilder.MultipleActiveResultSets = true;
-            cntStrBuilder.ConnectTimeout = 60;
+            DbConnectionStringBuilder cntStrBuilder = new DbConnectionStringBuilder { ConnectionString = connStr };
+            cntStrBuilder["MultipleActiveResultSets"] = true;
+            cntStrBuilder["Connect Timeout"] = 60;
 
-            var conn = new SqlConnection(cntStrBuilder.ToString());
+            // The configured connection factory gives the provider (SqlClient unless the config names another).
+            // EF reads the configured setup when it first meets a context type, so that comes first.
+            System.Data.Entity.DbConfiguration.LoadConfiguration(typeof(WCCDbContext));
+            var conn = System.Data.Entity.Database.DefaultConnectionFactory.CreateConnection(cntStrBuilder.ToString());
 
             return conn;
         }

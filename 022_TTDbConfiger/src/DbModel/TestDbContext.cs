@@ -23,5 +23,9 @@ namespace TTDbConfiger.DbModel
         public TestDbContext(System.Data.Common.DbConnection conn)
             : base(conn, true)
         { }
+
+        public TestDbContext(string nameOrConnectionString)
+            : base(nameOrConnectionString)
+        { }
     }
 }

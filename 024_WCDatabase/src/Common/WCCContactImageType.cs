@@ -7,6 +7,10 @@ namespace WCDatabase.Common
     {
         IDPhoto = 0,
         FrontCard = 1,
-        RearCard = 2
+        RearCard = 2,
+
+        // Names the web site (018) uses for IDPhoto.
+        CardPhoto = IDPhoto,
+        IDPhotoImage = IDPhoto
     }
 }

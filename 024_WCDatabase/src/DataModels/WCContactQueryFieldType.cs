@@ -19,5 +19,9 @@ namespace WCDatabase.DataModels
         CustomField = 8,
         PublicNote = 9,
         Event = 10,
+
+        // Other names of the same fields.
+        FreeText = AllFields,
+        Note = PublicNote,
     }
 }

@@ -56,6 +56,11 @@ namespace WCDatabase.DataModels
         /// </summary>
         PermissionType = 60,
 
-        Creator = 70
+        Creator = 70,
+
+        // Other names of the same fields.
+        CreatedTimeUTC = CreateTimeUTC,
+        InsertTime = CreateTimeUTC,
+        ModifiedTime = ModifiedTimeUTC,
     }
 }

@@ -12,6 +12,8 @@ namespace WCDatabase.DataModels
         None = 0x00,
         Front = 0x01,
         Rear = 0x02,
-        IDPhoto = 0x04
+        IDPhoto = 0x04,
+
+        NoImage = None
     }
 }

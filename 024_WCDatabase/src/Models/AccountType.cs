@@ -12,6 +12,11 @@ namespace WCDatabase.Models
         Normal = 0,
         /// <summary>AD 伺服器，只支援Server to Server的資料推播。
         /// </summary>
-        ADServer = 1
+        ADServer = 1,
+
+        // Names the web site (018) uses for ADServer.
+        AD = ADServer,
+        ActiveDirectory = ADServer,
+        AD_SERVER_ACCOUNT = ADServer
     }
 }

@@ -46,6 +46,7 @@ namespace WCDatabase.Models
         public DbSet<WCCCustomFieldSetting> CustomFieldSet { get; set; }
         public DbSet<UsualCategory> UsualCategorySet { get; set; }
         public DbSet<FavoriteCategoryV11> FavoriteCategoryV11Set { get; set; }
+        public DbSet<EventCategoryContacts> EventCategoryContactsSet { get; set; }
         #endregion
 
         #region AD
@@ -187,6 +188,7 @@ namespace WCDatabase.Models
             ContactEventImageSet.Clear();
             ContactEventAttachmentSet.Clear();
             ContactEventSet.Clear();
+            EventCategoryContactsSet.Clear();
             ContactSet.Clear();
             ContactCategorySet.Clear();
             AccountSet.Clear();

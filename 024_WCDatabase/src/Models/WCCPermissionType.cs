@@ -38,5 +38,21 @@ namespace WCDatabase.Models
         // ALL is equal to C#, long 是8位元，long.Max = 9223372036854775807 = 0x7FFF_FFFF_FFFF_FFFF
         // But 我們用64位，因為要與SQLServer相容，用 32 位(還是要有負號 int = -2147483648 到 2147483647) 
         All = 0xFFFFFFFF,
+
+        // Names the web site (018) uses for the values above.
+        NONE = None,
+        ALL_DENY = None,
+        READ = CardRead,
+        CATE_FAVORITE_CATEGORY = CardRead,
+        Add = CardCreate,
+        EDIT = CardModify,
+        AccessAll = CardModify,
+        DELETE_CARD = CardDelete,
+        CONT_DELETE = CardDelete,
+        Modify = CardMove,
+        CATE_READ_WRITE = CardWrite,
+        CATE_CARD_WRITE_ALL = CardWrite,
+        ADMIN = CategoryManage,
+        CATE_CARD_MNG_ALL = CategoryManage,
     }
 }

@@ -30,6 +30,7 @@ namespace WCDatabase.Models
         DeleteCategory = 201,
         UpdateCategory = 202,
         MoveCategory = 203,
+        AddCategory = 204, // a contact put into a folder
 
         /* Account, start from 300 */
         CreateAccount = 300,

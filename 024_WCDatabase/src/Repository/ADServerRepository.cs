@@ -26,7 +26,13 @@ namespace WCDatabase.Repository
             ExceedAccountLimit = 6,
 
             Completed = 7,
-            Canceled = 8
+            Canceled = 8,
+
+            // Names the web site (018) uses in the import progress it reports.
+            AD_IMPORT_FINISHED = Normal,
+            AD_IMPORT_TASK_COMPLETED = Completed,
+            DB_SAVE_FAILED = UndefinedError,
+            AD_LAST_TASK_FINISHED_WAIT_USER_CHECK = 9 // the task waits for the administrator to pick accounts (WSADTaskStatus.PauseForSelect)
         }
 
         [Flags]
@@ -280,9 +286,9 @@ namespace WCDatabase.Repository
             try
             {
                 entry = new DirectoryEntry(servInfo.GetLDAPUrl(), servInfo.Account, servInfo.Password);
-                // Reading NativeObject forces a real bind, so a wrong host or wrong credentials
-                // throw here.
-                var obj = entry.NativeObject;
+                // Loading the entry's properties forces a real bind (Mono has no NativeObject), so a
+                // wrong host or wrong credentials throw here.
+                entry.RefreshCache();
                 entry.Close();
                 return true;
             }

@@ -1017,7 +1017,7 @@ namespace WCDatabase.Repository {
                 lstdescendant.ForEach(g => chkCateList.Add(g));
 
                 foreach (var cateGuid in chkCateList) {
-                    repoPerm.RemoveAccountPermissionOfCategory(accountGuid, cateGuid, save: false);
+                    repoPerm.RemoveAccountPermissionOfCategory(accountGuid, cateGuid, bSaveChange: false);
                 }
             }
 
@@ -1033,7 +1033,7 @@ namespace WCDatabase.Repository {
                 // Grants are recorded with the admin as the granting account. A missing admin
                 // account throws here, after the old permissions have been queued for removal but
                 // before anything is saved.
-                repoPerm.SetAccountPermission(admin.Guid, accountGuid, cateGuid, WCCPermissionType.CategoryManage, save: false);
+                repoPerm.SetAccountPermission(admin.Guid, accountGuid, cateGuid, WCCPermissionType.CategoryManage, bSaveChange: false);
             }
 
             // Saves the new permissions before any favorites are created or old read rights are
@@ -1042,7 +1042,7 @@ namespace WCDatabase.Repository {
             Context.SaveChanges();
 
             foreach (var cateGuid in lstdescendants) {
-                repoFav.Create(accountGuid, cateGuid, out var _, save: false);
+                repoFav.Create(accountGuid, cateGuid, out Guid _, save: false);
             }
 
             // 移除原本在UsualCategory及Favorite中，但已無讀取權限的分類

@@ -1,5 +1,6 @@
 using log4net;
 using LinqKit;
+using LinqKit.Core;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Data.Entity;
 using System.Data.SqlClient;
-using GalreRixLib;
 using WCDatabase.Models;
 using WCUtilSDK;
 using WCRegModule;

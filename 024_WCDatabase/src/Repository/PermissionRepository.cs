@@ -435,9 +435,9 @@ namespace WCDatabase.Repository
             {
                 // 2017.11.15 修改修復群組號碼簿無限遞迴
                 // 2017-09-08 修改階層式為不顯示群組On_Duty
-                IQueryable<ContactCategory> cates = Context.Set<ContactCategory>().Where(obj => obj.IsDeleted != true && obj.db_tree_left != 1);
+                IQueryable<ContactCategory> allCates = Context.Set<ContactCategory>().Where(obj => obj.IsDeleted != true && obj.db_tree_left != 1);
 
-                return cates.OrderBy(obj => obj.db_tree_left).ToList();
+                return allCates.OrderBy(obj => obj.db_tree_left).ToList();
             }
 
             // 取得User所屬群組

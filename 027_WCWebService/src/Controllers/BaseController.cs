@@ -4,7 +4,6 @@ using System.Web.Http;
 using AttributeRouting;
 using AttributeRouting.Web.Http;
 using WCDatabase.Repository;
-using WCWebService.Models.System;
 using WCWebService.Sessions;
 
 namespace WCWebService.Controllers

@@ -12,7 +12,6 @@ using WCWebService.Core.Category;
 using WCWebService.Models;
 using WCWebService.Custom;
 using WCWebService.Models.Base;
-using WCWebService.Core.Base;
 using System.Collections.Generic;
 
 namespace WCWebService.Controllers

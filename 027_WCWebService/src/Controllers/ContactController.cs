@@ -6,12 +6,9 @@ using System.Web.Http;
 
 using AttributeRouting;
 using AttributeRouting.Web.Http;
-using WCCloudFramework;
-using WCWebService.Database.Entity;
 using WCWebService.Models;
 using WCWebService.Models.Base;
 using WCWebService.Models.Contact;
-using WCWebService.Custom.Object;
 using log4net;
 using WCWebService.Sessions;
 using WCWebService.Core.Contact;

@@ -6,12 +6,11 @@ using System.Web.Http;
 using AttributeRouting;
 using AttributeRouting.Web.Http;
 using log4net;
-using WCCloudFramework;
 using WCWebService.Core.Contact;
 using WCWebService.Custom;
+using WCWebService.Models;
 using WCWebService.Models.Base;
 using WCWebService.Models.Contact;
-using WCWebService.Database.Entity;
 using System.Data.Entity;
 
 namespace WCWebService.Controllers {

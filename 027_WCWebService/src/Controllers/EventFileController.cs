@@ -7,12 +7,10 @@ using AttributeRouting;
 using AttributeRouting.Web.Http;
 using log4net;
 using WCWebService;
-using WCWebService.Custom.Object;
 using WCWebService.Custom;
 using WCWebService.Models.FileUpload;
 using WCWebService.Models.Base;
 using WCWebService.Core.File;
-using WCCloudFramework;
 using WCWebService.Sessions;
 using WCWebService.Models;
 

@@ -5,7 +5,6 @@ using System.Web.Http;
 using AppErrors = WCWebService.Models.WSRetCode;
 using WCWebService.Sessions;
 using WCWebService.Core.File;
-using WCWebService.Core.SpecStatus;
 using WCWebService.Models.Base;
 using WCWebService.Models.FileUpload;
 

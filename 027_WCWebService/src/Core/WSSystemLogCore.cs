@@ -2,12 +2,13 @@ using System;
 using System.Data.Entity;
 
 using WCDbModel = WCDatabase.Models;
-using WCDatabase = WCDatabase.Repository;
 
 using Sessions = WCWebService.Sessions;
 
 namespace WCWebService.Core
 {
+    using WCDatabase = WCDatabase.Repository;
+
     internal static class WSSystemLogCore
     {
         /// <summary>

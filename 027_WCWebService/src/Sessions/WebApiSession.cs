@@ -5,6 +5,7 @@ using System.Web;
 using TTCustomSessionStore;
 using Newtonsoft.Json;
 using TTCustomSessionStore.Models;
+using WCWebService.Extensions;
 
 namespace WCWebService.Sessions
 {
@@ -56,7 +57,7 @@ namespace WCWebService.Sessions
             {
                 // Saves once the request ends so that writes made during the request persist
                 // without an explicit SaveChanges.
-                HttpContext.Current.AddOnRequestCompleted((context) =>
+                HttpContext.Current.OnRequestCompleted((context) =>
                 {
                     _sessionStore.SaveChanges(10);
                 });
@@ -80,7 +81,7 @@ namespace WCWebService.Sessions
 
             if (isContext)
             {
-                HttpContext.Current.AddOnRequestCompleted((context) =>
+                HttpContext.Current.OnRequestCompleted((context) =>
                 {
                     _sessionStore.SaveChanges(10);
                 });

@@ -8,7 +8,6 @@ using System.Data.Common;
 using WSJobService.Model;
 using WCDatabase.Repository;
 using WCDatabase.Models;
-using WCDatabase.UnityOfWork;
 using TTTaskStore;
 using TTCustomSessionStore;
 
@@ -30,9 +29,10 @@ namespace WSJobService.Service.Tasks
 
             // MARS is turned on and the connect timeout set to 120 seconds on top of whatever the
             // given connection string holds.
-            SqlConnection conn = new SqlConnection(
-                new SqlConnectionStringBuilder(connStr)
-                { MultipleActiveResultSets = true, ConnectTimeout = 120 }.ToString()
+            // The configured connection factory gives the provider (SqlClient unless the config names another).
+            DbConnection conn = System.Data.Entity.Database.DefaultConnectionFactory.CreateConnection(
+                new DbConnectionStringBuilder
+                { ConnectionString = connStr, ["MultipleActiveResultSets"] = true, ["Connect Timeout"] = 120 }.ToString()
                 );
             return conn;
         }

@@ -6,8 +6,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Bson;
 using WSJobService.Model;
 using WSJobService.Model.ADImport;
-using WCDatabase.UnityOfWork;
-using TTTaskStore.UnityOfWork;
 using System.Web;
 
 namespace WSJobService.Service.Tasks

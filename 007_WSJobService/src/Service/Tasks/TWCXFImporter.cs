@@ -11,6 +11,7 @@ using TTTaskStore.Models;
 using System.IO;
 using System.Text;
 using WSJobService.Model.Helper;
+using TTTaskDbContext = WSJobService.Model.TTTaskDbContext;
 
 namespace WSJobService.Service.Tasks
 {

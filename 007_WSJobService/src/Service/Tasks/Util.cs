@@ -29,7 +29,8 @@ namespace WSJobService.Service.Tasks
                 pro.Start();
                 pro.WaitForExit();
 
-                int exit_code = pro.ExitCode;
+                // An exit code is one byte on Linux (-7 comes back as 249); the sign makes it -7 again.
+                int exit_code = (sbyte)pro.ExitCode;
 
                 return exit_code;
             }

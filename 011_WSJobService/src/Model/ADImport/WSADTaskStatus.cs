@@ -26,7 +26,17 @@ namespace WSJobService.Model.ADImport
         /// <summary>
         /// 分析中有錯誤產生
         /// </summary>
-        Error = 4
+        Error = 4,
+
+        // Names the job service (Finished) and the web site (Queue, Doing) use for the states above.
+        Finished = Completed,
+        Queue = InQueue,
+        Doing = Processing,
+
+        /// <summary>
+        /// 等待挑選帳號 (the web site checks for it; the job service never sets it)
+        /// </summary>
+        PauseForSelect = 5
     }
 
     public class WSADImportStatus

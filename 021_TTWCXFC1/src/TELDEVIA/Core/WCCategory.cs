@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace TELDEVIA.Core
+namespace TTWCXF_C1.Core
 {
     public class WCCategory
     {

@@ -2,7 +2,7 @@ using System;
 using System.Data.SqlClient;
 
 
-namespace TELDEVIA.Core
+namespace TTWCXF_C1.Core
 {
     /// <summary>
     /// Settings for one import job; plain property bag with no validation, so callers must fill

@@ -374,7 +374,7 @@ namespace TTWCXF_C1.Extensions
 
         private static void ConvertToWCFieldMisc(WCContact dest, TTWCXFRecord_C1 src)
         {
-            dest.Note = new WCLongStringField(WCCContactFieldType.Bonus)
+            dest.Note = new WCLongStringField(WCCContactFieldType.Note)
             {
                 Value = src.Note,
             };

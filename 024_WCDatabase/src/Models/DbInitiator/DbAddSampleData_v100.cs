@@ -84,8 +84,8 @@ namespace WCDatabase.Models.DbInitiator
             {
                 null,
                 new WCCContactImageType[1],
-                new WCCContactImageType[2] { WCCContactImageType.ContactPhoto, WCCContactImageType.FrontCard },
-                new WCCContactImageType[3] { WCCContactImageType.ContactPhoto, WCCContactImageType.FrontCard, WCCContactImageType.RearCard },
+                new WCCContactImageType[2] { WCCContactImageType.IDPhoto, WCCContactImageType.FrontCard },
+                new WCCContactImageType[3] { WCCContactImageType.IDPhoto, WCCContactImageType.FrontCard, WCCContactImageType.RearCard },
                 new WCCContactImageType[1] { WCCContactImageType.FrontCard }
             };
             // Next(0, Count) picks any of the five entries with equal chance.
@@ -96,7 +96,7 @@ namespace WCDatabase.Models.DbInitiator
             ContactRepository cntRepo = new ContactRepository(db);
             foreach (WCCContactImageType it in result)
             {
-                if (it == WCCContactImageType.ContactPhoto)
+                if (it == WCCContactImageType.IDPhoto)
                     cntRepo.CreateImage(cnt, it, PickRandomImage());
                 else if (it == WCCContactImageType.FrontCard || it == WCCContactImageType.RearCard)
                     cntRepo.CreateImage(cnt, it, PickRandomCard());

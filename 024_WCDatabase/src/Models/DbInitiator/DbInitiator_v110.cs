@@ -72,10 +72,10 @@ namespace WCDatabase.Models.DbInitiator
             repo.AddDbInfoIfNotExist<DateTime>("db_public_category_last_modified_time", now, false);
 
             // Client timer interval configure
-            repo.AddDbInfoIfNotExist<DbInfo.GlobalClientConfigure>("db_client_time_interval_configure", new DbInfo.GlobalClientConfigure(), false);
+            repo.AddDbInfoIfNotExist<DataModels.DbInfo.GlobalClientConfigure>("db_client_time_interval_configure", new DataModels.DbInfo.GlobalClientConfigure(), false);
 
             // SMTP configuration for server
-            repo.AddDbInfoIfNotExist<DbInfo.SMTPConfigure>("db_smtp_configuration", new DbInfo.SMTPConfigure(), true);
+            repo.AddDbInfoIfNotExist<DataModels.DbInfo.SMTPConfigure>("db_smtp_configuration", new DataModels.DbInfo.SMTPConfigure(), true);
 
             // Settings are saved before the root folder is added; the root folder call may not
             // share this save.

@@ -142,7 +142,7 @@ namespace WCWebService.Core.ADAccount
                         serverGuid,
                         account,
                         password,
-                        ref accountGuid);
+                        out accountGuid);
 
                     if (ret == RetCode.OK || ret == RetCode.NeedToResetPassword)
                     {

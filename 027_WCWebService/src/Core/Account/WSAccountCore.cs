@@ -109,7 +109,7 @@ namespace WCWebService.Core.Account
                 using (WCCDbContext dbContext = new WCCDbContext())
                 {
                     AccountRepository rep = new AccountRepository(dbContext);
-                    RetCode ret = rep.VerifyAccount(account, password, ref accountGuid);
+                    RetCode ret = rep.VerifyAccount(account, password, out accountGuid);
 
                     bool isAdmin = rep.IsAdmin(accountGuid);
                     if (isAdmin)

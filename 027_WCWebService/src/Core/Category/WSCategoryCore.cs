@@ -29,15 +29,15 @@ namespace WCWebService.Core.Category {
 
                 switch (type) {
                     case WSCategoryTypeEnum.CATE_TYPE_PUBLIC:
-                        code = cateRepo.GetCategoryListByAccount(accountGuid, ref dataList);
+                        code = cateRepo.GetCategoryListByAccount(accountGuid, out dataList);
                         break;
 
                     case WSCategoryTypeEnum.CATE_TYPE_FAVORITE:
-                        code = cateRepo.GetCategoryListFavoriteByAccount(accountGuid, ref dataList);
+                        code = cateRepo.GetCategoryListFavoriteByAccount(accountGuid, out dataList);
                         break;
 
                     case WSCategoryTypeEnum.CATE_TYPE_USUAL:
-                        code = cateRepo.GetCategoryListUsualByAccount(accountGuid, ref dataList);
+                        code = cateRepo.GetCategoryListUsualByAccount(accountGuid, out dataList);
                         break;
 
                     default:
@@ -94,11 +94,11 @@ namespace WCWebService.Core.Category {
                 // the NotSupportedException below.
                 if (type == WSCategoryTypeEnum.CATE_TYPE_PUBLIC) {
                     var cateRepo = new CategoryRepository(db);
-                    code = cateRepo.GetCategoryTreeByAccount(accountGuid, ref dataList);
+                    code = cateRepo.GetCategoryTreeByAccount(accountGuid, out dataList);
                 }
                 else if (type == WSCategoryTypeEnum.CATE_TYPE_FAVORITE) {
                     var favRepo = new FavoriteCategoryV11Repository(db);
-                    code = favRepo.GetAccountFavoriteCategoryTree(accountGuid, ref dataList);
+                    code = favRepo.GetAccountFavoriteCategoryTree(accountGuid, out dataList);
                 }
 
                 // The tree requires exact success; any other code throws, and a lost account gets
@@ -252,12 +252,12 @@ namespace WCWebService.Core.Category {
             Guid fakeGuid = default(Guid);
             if (option.HasFlag(WSCreateCategoryOptionEnum.CREATE_FAVORITE)) {
                 var upRepo = new FavoriteCategoryV11Repository(db);
-                upRepo.Create(accountGuid, categoryGuid, ref fakeGuid, false);
+                upRepo.Create(accountGuid, categoryGuid, out fakeGuid, false);
             }
 
             if (option.HasFlag(WSCreateCategoryOptionEnum.CREATE_USUAL)) {
                 var uuRepo = new UsualCategoryRepository(db);
-                uuRepo.Add(accountGuid, categoryGuid, ref fakeGuid, false);
+                uuRepo.Add(accountGuid, categoryGuid, out fakeGuid, false);
             }
 
             // One save stores both links. With NONE this method returns before saving anything.
@@ -289,10 +289,10 @@ namespace WCWebService.Core.Category {
                 // tmpGuid is shared, so the usual lookup overwrites whatever the favourite lookup
                 // wrote; each value is copied into the result first.
                 Guid tmpGuid = default(Guid);
-                if (favRepo.IsExistByCategoryGuid(accountGuid, categoryGuid, ref tmpGuid)) {
+                if (favRepo.IsExistByCategoryGuid(accountGuid, categoryGuid, out tmpGuid)) {
                     result.FavoriteGuid = new WSGuid(tmpGuid);
                 }
-                if (uuRepo.IsExistByCategoryGuid(accountGuid, categoryGuid, ref tmpGuid)) {
+                if (uuRepo.IsExistByCategoryGuid(accountGuid, categoryGuid, out tmpGuid)) {
                     result.UsualCategoryGuid = new WSGuid(tmpGuid);
                 }
 
@@ -421,7 +421,7 @@ namespace WCWebService.Core.Category {
                     cateObj.CategoryName = info.Name;
                 }
 
-                perRet = cateRepo.Update(cateObj, DateTime.UtcNow, postAction:true);
+                perRet = cateRepo.Update(cateObj, DateTime.UtcNow);
                 if (perRet == RetCode.SUCCESS){
                     this.PostAction_FillResultInfos(db, accountGuid, WSCategoryOperationType.UPDATE, curGuid, result);
                     result.Done("Success");
@@ -544,7 +544,7 @@ namespace WCWebService.Core.Category {
                 WCDatabase.Models.ContactCategory tmpAvailObj = null;
                 // tmpAvailObj receives the last category of the path, whether it was created or
                 // already existed.
-                var retTmp = cateRepo.CreateOrGetCategoryByPath(startGuid, info.RelativePath, hasPermi, perAddCategory, info.AutoAvoidNameConfliction, ref tmpAvailObj);
+                var retTmp = cateRepo.CreateOrGetCategoryByPath(startGuid, info.RelativePath, hasPermi, perAddCategory, info.AutoAvoidNameConfliction, out tmpAvailObj);
                 if (RetCode.NO_PERMISSION == retTmp) {
                     result.Failed(WSRetCode.CATEGORY_CREATE_FAIL_NO_RIGHT, "No permission to create categories.");
                     return;
@@ -744,7 +744,7 @@ namespace WCWebService.Core.Category {
                     if (item.VerifyGuid<WSCategoryInfoResult>(itemResult, out fakeCategoryGuid)) {
 
                         if (type == WSCategoryTypeEnum.CATE_TYPE_USUAL) {
-                            ret = usuRepo.Add(accountGuid, fakeCategoryGuid, ref tmp, false);
+                            ret = usuRepo.Add(accountGuid, fakeCategoryGuid, out tmp, false);
                             switch (ret) {
                                 case RetCode.NO_PERMISSION:
                                     itemResult.Failed(WSRetCode.CATEGORY_CREATE_FAIL_NO_RIGHT, "Permission denied. The account has no READ permission to this category.");
@@ -764,7 +764,7 @@ namespace WCWebService.Core.Category {
                         }
                         else if (type == WSCategoryTypeEnum.CATE_TYPE_FAVORITE) {
 
-                            ret = favRepo.Create(accountGuid, fakeCategoryGuid, ref tmp, false);
+                            ret = favRepo.Create(accountGuid, fakeCategoryGuid, out tmp, false);
                             switch (ret) {
                                 case RetCode.NO_PERMISSION:
                                     itemResult.Failed(WSRetCode.CATEGORY_CREATE_FAIL_NO_RIGHT, "Permission denied. The account has no READ permission to this category.");
@@ -855,7 +855,7 @@ namespace WCWebService.Core.Category {
                     // The repository does its own existence and permission checks for favourite
                     // and usual counts; a code other than the ones handled here leaves the result
                     // without Done or Failed.
-                    var ret = cateRepo.ContactCountByFavoriteCategory(accountGuid, curGuid, ref count);
+                    var ret = cateRepo.ContactCountByFavoriteCategory(accountGuid, curGuid, out count);
                     if (RetCode.SUCCESS == ret) {
                         completeWithSuccessCount(count);
                     }
@@ -867,7 +867,7 @@ namespace WCWebService.Core.Category {
                     }
                 }
                 else if (type == WSCategoryTypeEnum.CATE_TYPE_USUAL) {
-                    var ret = cateRepo.ContactCountByUsualCategory(accountGuid, curGuid, ref count);
+                    var ret = cateRepo.ContactCountByUsualCategory(accountGuid, curGuid, out count);
                     if (RetCode.SUCCESS == ret) {
                         completeWithSuccessCount(count);
                     } else if (RetCode.USUAL_CATEGORY_NOT_EXIST == ret) {

@@ -1004,6 +1004,7 @@ namespace WCWebService.Core.Contact
         public void CleanCachedPageModifiedListInfo(WSPageToken token, WSResult result)
         {
             var session = new PageModifiedListSession();
+            session.RemovePageToken(token.Token);
 
             result.Done();
         }

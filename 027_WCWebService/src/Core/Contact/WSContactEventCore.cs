@@ -23,7 +23,7 @@ namespace WCWebService.Core.Contact {
                 Guid sessionGuid = Guid.Empty;
                 repo.EventAction_CreateSession(
                     contactGuid: contactGuid,
-                    o_SessionGuid: ref sessionGuid);
+                    sessionGuid: out sessionGuid);
                 result.RequestToken = new WSGuid(sessionGuid);
                 result.Done();
             }
@@ -59,7 +59,7 @@ namespace WCWebService.Core.Contact {
                 var repo = new ContactRepository(DB);
                 switch (actionType) {
                     case WSContactEventActionType.Add:
-                        retCode = repo.EventAction_CreateEvent(sessionGuid, eventGuid, ref modifiedGuid);
+                        retCode = repo.EventAction_CreateEvent(sessionGuid, eventGuid, out modifiedGuid);
                         break;
                     case WSContactEventActionType.AddImage:
                         retCode = repo.EventAction_AddImage(
@@ -67,7 +67,7 @@ namespace WCWebService.Core.Contact {
                             eventGuid,
                             imageGuid,
                             request.UploadedEventImageFilename,
-                            ref modifiedGuid);
+                            out modifiedGuid);
                         break;
                     case WSContactEventActionType.AddAttachment:
                         retCode = repo.EventAction_AddAttachment(
@@ -75,7 +75,7 @@ namespace WCWebService.Core.Contact {
                             eventGuid, 
                             attachmentGuid, 
                             request.UploadedEventAttachmentFilename, 
-                            ref modifiedGuid);
+                            out modifiedGuid);
                         break;
                     case WSContactEventActionType.Delete:
                         retCode = repo.EventAction_DeleteEvent(sessionGuid, eventGuid);

@@ -66,7 +66,7 @@ namespace WCWebService.Core.Favorite
 
                 // Step 3: Check if there is any category under this category
                 List<WCContactCategory> catList = null;
-                permRet = catRepo.GetCategoryListByAccountAndCategory(accountGuid, categoryGuid, ref catList);
+                permRet = catRepo.GetCategoryListByAccountAndCategory(accountGuid, categoryGuid, out catList);
                 if(permRet != RetCode.SUCCESS)
                 {
                     result.Failed(WSRetCode.FailedToCallFunction, "Failed to call GetCategoryListByAccountAndCategory().");
@@ -86,7 +86,7 @@ namespace WCWebService.Core.Favorite
                 Guid token = Guid.Empty; // Ignored
                 foreach (WCContactCategory cat in catList)
                 {
-                    favCatRepo.Create(accountGuid, cat.Guid, ref token, false);
+                    favCatRepo.Create(accountGuid, cat.Guid, out token, false);
                 }
 
                 ctx.SaveChanges();

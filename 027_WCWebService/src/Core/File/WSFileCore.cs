@@ -423,7 +423,7 @@ namespace WCWebService.Core.File
                         TTModel.TTTaskSummary sum = null;
                         // The summary and detail are filled only when the store returns data. If
                         // not, the fields stay unset while the result still reports success.
-                        tcor.GetWCXFSummary(strToken, ref sum);
+                        tcor.GetWCXFSummary(strToken, out sum);
                         if (sum != null)
                         {
                             result.Info = WSModel.FileUpload.WSFileReportExt.ToWSFileReportInfo(sum);

@@ -7,12 +7,13 @@ using System.Reflection;
 using WCWebService.Models.Server;
 
 using WCDbModel = WCDatabase.Models;
-using WCDatabase = WCDatabase.Repository;
 
 using WSModel = WCWebService.Models.Server;
 
 namespace WCWebService.Core.Server
 {
+    using WCDatabase = WCDatabase.Repository;
+
     internal sealed class WSServerCore
     {
         private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);

@@ -6,7 +6,7 @@ namespace WCWebService.Models.Base
 {
     static class WSEntryInfoExt
     {
-        public static WSEntryInfo ToWSEntryInfo(this ContactImage src)
+        public static WSEntryInfo ToWSEntryInfo(this WCDatabase.Models.ContactImage src)
         {
             var dest = new WSEntryInfo();
             UpdateToWSBaseEntry(src, dest);
@@ -14,7 +14,7 @@ namespace WCWebService.Models.Base
             return dest;
         }
 
-        public static WSEntryInfoResult ToWSEntryInfoResult(this ContactImage src)
+        public static WSEntryInfoResult ToWSEntryInfoResult(this WCDatabase.Models.ContactImage src)
         {
             var dest = new WSEntryInfoResult();
             UpdateToWSBaseEntry(src, dest);

@@ -13,10 +13,13 @@ namespace WCWebService.Models.Base
         public readonly static Dictionary<WSPermissionType, WCCPermissionType> _PermissionTypeMap = new Dictionary<WSPermissionType, WCCPermissionType>
         {
             { WSPermissionType.All, WCCPermissionType.All },
-            { WSPermissionType.CallHis, WCCPermissionType.CallHis },
-            { WSPermissionType.Contact, WCCPermissionType.Contact },
-            { WSPermissionType.Group, WCCPermissionType.Group },
-            { WSPermissionType.ImageStorage, WCCPermissionType.ImageStorage },
+            { WSPermissionType.CardRead, WCCPermissionType.CardRead },
+            { WSPermissionType.CardCreate, WCCPermissionType.CardCreate },
+            { WSPermissionType.CardModify, WCCPermissionType.CardModify },
+            { WSPermissionType.CardDelete, WCCPermissionType.CardDelete },
+            { WSPermissionType.CardMove, WCCPermissionType.CardMove },
+            { WSPermissionType.CategoryManage, WCCPermissionType.CategoryManage },
+            { WSPermissionType.PermissionAssigner, WCCPermissionType.PermissionAssigner },
             { WSPermissionType.None, WCCPermissionType.None },
         };
 

@@ -23,17 +23,17 @@ namespace WCWebService.Models.Contact
 		/// </summary>
 		public static readonly Dictionary<WSContactQueryFieldType, WCContactQueryFieldType> _ContactQueryFieldTypeMap = new Dictionary<WSContactQueryFieldType, WCContactQueryFieldType>
 		{
-			{ WSContactQueryFieldType.CreatedTimeUTC		, WCContactQueryFieldType.CreatedTimeUTC		},
-			{ WSContactQueryFieldType.Name					, WCContactQueryFieldType.Name					},
-			{ WSContactQueryFieldType.Phonetic				, WCContactQueryFieldType.Phonetic				},
-			{ WSContactQueryFieldType.Company				, WCContactQueryFieldType.Company				},
-			{ WSContactQueryFieldType.Email					, WCContactQueryFieldType.Email					},
-			{ WSContactQueryFieldType.Phone					, WCContactQueryFieldType.Phone					},
-			{ WSContactQueryFieldType.PhoneByContactFilter	, WCContactQueryFieldType.PhoneByContactFilter	},
-			{ WSContactQueryFieldType.Note					, WCContactQueryFieldType.Note					},
-			{ WSContactQueryFieldType.CustomField			, WCContactQueryFieldType.CustomField			},
-			{ WSContactQueryFieldType.Birthday				, WCContactQueryFieldType.Birthday				},
-			{ WSContactQueryFieldType.GroupName				, WCContactQueryFieldType.GroupName				},
+			{ WSContactQueryFieldType.AllFields, WCContactQueryFieldType.AllFields },
+			{ WSContactQueryFieldType.Name, WCContactQueryFieldType.Name },
+			{ WSContactQueryFieldType.Company, WCContactQueryFieldType.Company },
+			{ WSContactQueryFieldType.Phone, WCContactQueryFieldType.Phone },
+			{ WSContactQueryFieldType.Email, WCContactQueryFieldType.Email },
+			{ WSContactQueryFieldType.Address, WCContactQueryFieldType.Address },
+			{ WSContactQueryFieldType.Url, WCContactQueryFieldType.Url },
+			{ WSContactQueryFieldType.IM, WCContactQueryFieldType.IM },
+			{ WSContactQueryFieldType.CustomField, WCContactQueryFieldType.CustomField },
+			{ WSContactQueryFieldType.PublicNote, WCContactQueryFieldType.PublicNote },
+			{ WSContactQueryFieldType.Event, WCContactQueryFieldType.Event },
 		};
 
 		/// <summary>
@@ -43,9 +43,9 @@ namespace WCWebService.Models.Contact
 		public static readonly Dictionary<WSContactIndexType, ContactIndexingType> _contactIndexingTypeMap = new Dictionary<WSContactIndexType, ContactIndexingType>()
 		{
 			#region Native to Server
-			{ WSContactIndexType.SortablePhonetic, ContactIndexingType.SortablePhonetic },
-			{ WSContactIndexType.NamePhonetic, ContactIndexingType.NamePhonetic },
-			{ WSContactIndexType.Note, ContactIndexingType.Note },
+			{ WSContactIndexType.FirstName, ContactIndexingType.FirstName },
+			{ WSContactIndexType.LastName, ContactIndexingType.LastName },
+			{ WSContactIndexType.CompanyName, ContactIndexingType.CompanyName },
 			#endregion
 		};
 
@@ -56,21 +56,21 @@ namespace WCWebService.Models.Contact
 		public static readonly Dictionary<WSContactIndexKeyType, ContactIndexKeyType> _contactIndexingKeyTypeMap = new Dictionary<WSContactIndexKeyType, ContactIndexKeyType>()
 		{
 			#region Native to Server
-			{ WSContactIndexKeyType.SortableNameKeywords ,ContactIndexKeyType.SortableNameKeywords },
-			{ WSContactIndexKeyType.SortableOtherKeywords, ContactIndexKeyType.SortableOtherKeywords },
-			{ WSContactIndexKeyType.SortablePhoneKeywords, ContactIndexKeyType.SortablePhoneKeywords },
-			{ WSContactIndexKeyType.SortableAll, ContactIndexKeyType.SortableAll },
-			{ WSContactIndexKeyType.NameGuid, ContactIndexKeyType.NameGuid },
-			{ WSContactIndexKeyType.Note, ContactIndexKeyType.Note },
+			{ WSContactIndexKeyType.English, ContactIndexKeyType.English },
+			{ WSContactIndexKeyType.Japanese, ContactIndexKeyType.Japanese },
+			{ WSContactIndexKeyType.Korea, ContactIndexKeyType.Korea },
+			{ WSContactIndexKeyType.Zhuyin, ContactIndexKeyType.Zhuyin },
+			{ WSContactIndexKeyType.Pinyin, ContactIndexKeyType.Pinyin },
+			{ WSContactIndexKeyType.Stroke, ContactIndexKeyType.Stroke },
 			#endregion
 		};
 
 		public static readonly Dictionary<WSHasImageType, WCHasImageType> _hasImageTypeMap = new Dictionary<WSHasImageType, WCHasImageType>()
 		{
-			{ WSHasImageType.FromLocalOnly			, WCHasImageType.FromLocalOnly			},
-			{ WSHasImageType.FromServerOnly			, WCHasImageType.FromServerOnly			},
-			{ WSHasImageType.FromLocalAndServer		, WCHasImageType.FromLocalAndServer     },
-			{ WSHasImageType.NoImage				, WCHasImageType.NoImage				},
+			{ WSHasImageType.None, WCHasImageType.None },
+			{ WSHasImageType.Front, WCHasImageType.Front },
+			{ WSHasImageType.Rear, WCHasImageType.Rear },
+			{ WSHasImageType.IDPhoto, WCHasImageType.IDPhoto },
 		};
 
 		/// <summary>
@@ -121,17 +121,17 @@ namespace WCWebService.Models.Contact
 		/// </summary>
 		private static readonly Dictionary<WSAddressFormatType, WCCAddressFormatType> _addrFormatMap = new Dictionary<WSAddressFormatType, WCCAddressFormatType>()
 		{
-			{ WSAddressFormatType.Undefined		, WCCAddressFormatType.Undefined	},
-			{ WSAddressFormatType.None			, WCCAddressFormatType.None			},
-			{ WSAddressFormatType.Portable		, WCCAddressFormatType.Portable		},
-			{ WSAddressFormatType.Standard		, WCCAddressFormatType.Standard		},
-			{ WSAddressFormatType.Partial		, WCCAddressFormatType.Partial		},
-			{ WSAddressFormatType.NoStreetName	, WCCAddressFormatType.NoStreetName	},
-			{ WSAddressFormatType.LastLnFirst	, WCCAddressFormatType.LastLnFirst	},
-			{ WSAddressFormatType.LastLnFirst2	, WCCAddressFormatType.LastLnFirst2	},
-			{ WSAddressFormatType.CityState		, WCCAddressFormatType.CityState	},
-			{ WSAddressFormatType.StateCityZip	, WCCAddressFormatType.StateCityZip	},
-			{ WSAddressFormatType.Korea			, WCCAddressFormatType.Korea			},
+			{ WSAddressFormatType.None, WCCAddressFormatType.None },
+			{ WSAddressFormatType.ChinaHongKong, WCCAddressFormatType.ChinaHongKong },
+			{ WSAddressFormatType.English, WCCAddressFormatType.English },
+			{ WSAddressFormatType.Europe, WCCAddressFormatType.Europe },
+			{ WSAddressFormatType.Japan, WCCAddressFormatType.Japan },
+			{ WSAddressFormatType.TaiwanKorea, WCCAddressFormatType.TaiwanKorea },
+			{ WSAddressFormatType.Singapore, WCCAddressFormatType.Singapore },
+			{ WSAddressFormatType.India, WCCAddressFormatType.India },
+			{ WSAddressFormatType.Canada, WCCAddressFormatType.Canada },
+			{ WSAddressFormatType.Russia, WCCAddressFormatType.Russia },
+			{ WSAddressFormatType.Hungary, WCCAddressFormatType.Hungary },
 		};
 
 		/// <summary>
@@ -537,7 +537,7 @@ namespace WCWebService.Models.Contact
 			to.Country = src.Country;
 			to.City = src.City;
 			to.GPS = src.GPS;
-			to.FormatType = _addrFormatMap.Where(c => c.Key.Equals(src.Format)).Select(c => c.Value).DefaultIfEmpty(WCCAddressFormatType.Undefined).Single();
+			to.FormatType = _addrFormatMap.Where(c => c.Key.Equals(src.Format)).Select(c => c.Value).DefaultIfEmpty(WCCAddressFormatType.None).Single();
 			to.LangCode = ToWCCLanguageCode(src.LangCode);
 		}
 		#endregion

@@ -19,15 +19,15 @@ namespace WCWebService.Models.Contact
         /// </summary>
         private static readonly Dictionary<WSImageType, WCCContactImageType> _imgTypeMap = new Dictionary<WSImageType, WCCContactImageType>
         {
-            {WSImageType.Photo, WCCContactImageType.Photo},
-            {WSImageType.Signature, WCCContactImageType.Signature},
-            {WSImageType.Logo, WCCContactImageType.Logo},
+            {WSImageType.IDPhoto, WCCContactImageType.IDPhoto},
+            {WSImageType.FrontCard, WCCContactImageType.FrontCard},
+            {WSImageType.RearCard, WCCContactImageType.RearCard},
         };
 
         private static readonly Dictionary<WSImageSubType, WCCContactImageSubType> _imgSubTypeMap = new Dictionary<WSImageSubType, WCCContactImageSubType>
         {
-            { WSImageSubType.Thumb, WCCContactImageSubType.Thumb },
-            { WSImageSubType.Full, WCCContactImageSubType.Full },
+            { WSImageSubType.Thumbnail, WCCContactImageSubType.Thumbnail },
+            { WSImageSubType.Large, WCCContactImageSubType.Original },
         };
 
         /// <summary>

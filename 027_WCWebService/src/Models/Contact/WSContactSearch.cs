@@ -11,30 +11,20 @@ namespace WCWebService.Models.Contact
     internal static class WSContactOrderTypeExt
     {
         /// <summary>
-        /// Most names match across both sides, but not all: Filename goes to FileName,
-        /// CreationTimestamp to InsertTime, ModificationTimestamp to ModifiedTime, Prefix and
-        /// Suffix to NamePrefix and NameSuffix, and JobTitle to Job.
+        /// Most names match across both sides, but not all: CreationTimestamp goes to InsertTime,
+        /// ModificationTimestamp to ModifiedTime, and JobTitle to Job. The orders the database has
+        /// no summary field for (flag, title, file name, import label, phonetic names, prefix,
+        /// suffix, nick name) are not listed and fall back to the default order.
         /// </summary>
         private static readonly Dictionary<WSContactOrderType, WCContactSummaryFieldType> _orderMap = new Dictionary<WSContactOrderType, WCContactSummaryFieldType>
         {
             { WSContactOrderType.Default, WCContactSummaryFieldType.Default },
-            { WSContactOrderType.FlagStatus, WCContactSummaryFieldType.FlagStatus },
-            { WSContactOrderType.Title, WCContactSummaryFieldType.Title },
-            { WSContactOrderType.Filename, WCContactSummaryFieldType.FileName },
-            { WSContactOrderType.ImportLabel, WCContactSummaryFieldType.ImportLabel },
             { WSContactOrderType.CreationTimestamp, WCContactSummaryFieldType.InsertTime },
             { WSContactOrderType.ModificationTimestamp, WCContactSummaryFieldType.ModifiedTime },
             { WSContactOrderType.FirstName, WCContactSummaryFieldType.FirstName },
-            { WSContactOrderType.FirstNamePhonetic, WCContactSummaryFieldType.FirstNamePhonetic },
             { WSContactOrderType.LastName, WCContactSummaryFieldType.LastName },
-            { WSContactOrderType.LastNamePhonetic, WCContactSummaryFieldType.LastNamePhonetic },
             { WSContactOrderType.MiddleName, WCContactSummaryFieldType.MiddleName },
-            { WSContactOrderType.MiddleNamePhonetic, WCContactSummaryFieldType.MiddleNamePhonetic },
-            { WSContactOrderType.Prefix, WCContactSummaryFieldType.NamePrefix },
-            { WSContactOrderType.Suffix, WCContactSummaryFieldType.NameSuffix },
-            { WSContactOrderType.NickName, WCContactSummaryFieldType.NickName },
             { WSContactOrderType.Company, WCContactSummaryFieldType.Company },
-            { WSContactOrderType.CompanyPhonetic, WCContactSummaryFieldType.CompanyPhonetic },
             { WSContactOrderType.JobTitle, WCContactSummaryFieldType.Job },
             { WSContactOrderType.Department, WCContactSummaryFieldType.Department },
         };

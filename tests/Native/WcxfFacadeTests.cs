@@ -1,0 +1,105 @@
+using System;
+using System.IO;
+using Sollano.W7S.PPWcxfNetLib;
+using Xunit;
+
+namespace Tests.Native
+{
+    // 012's PPWcxfClass over the native stand-in libPPWcxfRWHelp.so.
+    public class WcxfFacadeTests
+    {
+        /// <summary>
+        /// Writes a WCXF file of two cards through the façade: one with a name, phone, address,
+        /// front image and the category path "Clients\Taipei", one with a name only.
+        /// </summary>
+        public static void WriteSample(string path, byte[] image)
+        {
+            var wcxf = new PPWcxfClass();
+            IntPtr fileH = wcxf.OpenWCXFFile(path, 1);
+            Assert.NotEqual(IntPtr.Zero, fileH);
+            wcxf.m_CardCount = 2;
+            wcxf.m_FormatVersion = 105;
+            wcxf.m_Generator = "Tests";
+            wcxf.m_FileID = "0123456789ABCDEF";
+            wcxf.m_FileCreateTime = new PPWcxf_Field_DateType { m_Year = 2024, m_Month = 5, m_Day = 6, m_Hour = 7, m_Minute = 8, m_Second = 9 };
+            Assert.Equal(1, wcxf.WriteRootInfo(fileH));
+
+            var first = new PPWcxfRecord_V105 { m_UniqueID = "card-1", m_FrontImage = image, m_FrontImageSize = image.Length, m_RecogLang_Front = 2 };
+            first.m_Name.Add(new PPWcxf_Field_Name { m_Name_First = "美玲", m_Name_Last = "王" });
+            first.m_Phone.m_Phone_Mobile.Add("0912-345-678");
+            first.m_Address.m_Work.Add(new PPWcxf_Field_AddressL3 { m_City = "台北市", m_Street = "信義路 1 號", m_CountryCode = "tw", m_Format = 5 });
+            first.m_GroupV2 = new PPWcxf_Field_GroupV2();
+            first.m_GroupV2.m_Default.Add("Clients\\Taipei");
+            first.m_Date.m_Anniversary.Add(new PPWcxf_Field_DateType { m_Year = 2020, m_Month = 1, m_Day = 2 });
+            Assert.Equal(1, wcxf.WriteOneCard(fileH, ref first));
+
+            var second = new PPWcxfRecord_V105 { m_UniqueID = "card-2" };
+            second.m_Name.Add(new PPWcxf_Field_Name { m_Name_Full = "John Smith" });
+            Assert.Equal(1, wcxf.WriteOneCard(fileH, ref second));
+            wcxf.CloseWCXFFile(fileH);
+        }
+
+        [Fact]
+        public void CardsWrittenThroughTheFacadeReadBack()
+        {
+            string path = Path.GetTempFileName();
+            try
+            {
+                WriteSample(path, new byte[] { 0xFF, 0xD8, 0x00, 0x01, 0xFF, 0xD9 });
+
+                var wcxf = new PPWcxfClass();
+                IntPtr fileH = wcxf.OpenWCXFFile(path, 0);
+                Assert.NotEqual(IntPtr.Zero, fileH);
+                Assert.Equal(2, wcxf.m_CardCount);
+                Assert.Equal(105, wcxf.m_FormatVersion);
+                Assert.Equal("0123456789ABCDEF", wcxf.m_FileID);
+                Assert.Equal(9, wcxf.m_FileCreateTime.m_Second);
+
+                var rec = new PPWcxfRecord_V105();
+                Assert.Equal(1, wcxf.GetOneCard(fileH, ref rec));
+                Assert.Equal("card-1", rec.m_UniqueID);
+                Assert.Equal("王", rec.m_Name[0].m_Name_Last);
+                Assert.Null(rec.m_Name[0].m_Name_Full);
+                Assert.Equal("0912-345-678", rec.m_Phone.m_Phone_Mobile[0]);
+                Assert.Equal("信義路 1 號", rec.m_Address.m_Work[0].m_Street);
+                Assert.Equal(5, rec.m_Address.m_Work[0].m_Format);
+                Assert.Equal("Clients\\Taipei", rec.m_GroupV2.m_Default[0]);
+                Assert.Equal(2, rec.m_Date.m_Anniversary[0].m_Day);
+                Assert.Equal(new byte[] { 0xFF, 0xD8, 0x00, 0x01, 0xFF, 0xD9 }, rec.m_FrontImage);
+                Assert.Equal(1, rec.m_ImageFlag);
+                Assert.Equal(2, rec.m_RecogLang_Front);
+                Assert.Null(rec.m_BackImage);
+
+                rec = new PPWcxfRecord_V105();
+                Assert.Equal(1, wcxf.GetOneCard(fileH, ref rec));
+                Assert.Equal("John Smith", rec.m_Name[0].m_Name_Full);
+                Assert.Null(rec.m_GroupV2);
+                Assert.Null(rec.m_FrontImage);
+
+                Assert.NotEqual(1, wcxf.GetOneCard(fileH, ref rec));
+                wcxf.CloseWCXFFile(fileH);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void OpeningAMissingOrForeignFileFails()
+        {
+            string path = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(path, "not a card file");
+                var wcxf = new PPWcxfClass();
+                Assert.Equal(IntPtr.Zero, wcxf.OpenWCXFFile(path, 0));
+                Assert.Equal(IntPtr.Zero, wcxf.OpenWCXFFile(path + ".missing", 0));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+    }
+}

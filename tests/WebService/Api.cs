@@ -1,0 +1,130 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Formatting;
+using System.Threading;
+using System.Web;
+using System.Web.Http;
+using Newtonsoft.Json;
+using TTCustomSessionStore;
+using TTCustomSessionStore.Models;
+using WCDatabase.Models;
+using WCDatabase.Repository;
+using WCRegModule.Model;
+using WCWebService;
+using WCWebService.Extensions;
+using WCWebService.Sessions;
+using Tests.Sqlite;
+
+namespace Tests.WebService
+{
+    /// <summary>
+    /// Sends requests through 027 as its web host joins it: the routes and message handlers of
+    /// AttributeRoutingHttpConfig on one in-memory server, an HttpContext for each request (the
+    /// handlers keep the API key in it), HTTPS (RemoteRequireHttpsHandler refuses remote plain
+    /// HTTP) and the ApiKeyWS cookie the session is keyed on. A signed-in client is made behind
+    /// the licence check: the test writes the account into the session itself, as a login would.
+    /// </summary>
+    class Api
+    {
+        private static readonly HttpServer _server;
+
+        static Api()
+        {
+            // Mono's System.Web takes over ConfigurationManager once an HttpContext is made, so EF
+            // reads the test configuration (connection strings, SQLite) before the first request,
+            // and the requests get an application root to read their (empty) web settings from.
+            using (var db = new WCCDbContext())
+            {
+                db.Database.Connection.ToString();
+            }
+            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            var config = new HttpConfiguration();
+            AttributeRoutingHttpConfig.RegisterRoutes(config.Routes);
+            CustomWebApiConfig.SetupConfig(config);
+            _server = new HttpServer(config);
+        }
+
+        public string ApiKey { get; private set; }
+
+        /// <summary>A new data folder with the databases 027 uses made and seeded as at the host's start
+        /// (Global.asax), its event store folder inside it.</summary>
+        public static DataFolder Database()
+        {
+            WCCDbContext.SetMigration();
+            var folder = new DataFolder().Initialize<WCCDbContext>().Initialize<RegDbContext>().Initialize<TTSessionDbContext>();
+            ContactRepository.CreateEventStoreFolder(Path.Combine(folder.Path, "FileSystem"));
+            return folder;
+        }
+
+        public static Api SignedIn(Guid accountGuid, string accountName)
+        {
+            var api = new Api { ApiKey = TTSessionStore.GenerateApiKey() };
+            var session = new AccountSession(api.ApiKey);
+            session.AccountGuid = accountGuid;
+            session.AccountName = accountName;
+            session.SaveChanges();
+            return api;
+        }
+
+        public static Api Admin()
+        {
+            using (var db = new WCCDbContext())
+            {
+                var admin = new AccountRepository(db).GetAdmin();
+                return SignedIn(admin.Guid, admin.Name);
+            }
+        }
+
+        public static Api WithKey(string apiKey)
+        {
+            return new Api { ApiKey = apiKey };
+        }
+
+        public HttpResponseMessage Send(HttpMethod method, string path, object body = null)
+        {
+            var url = "https://localhost/" + path;
+            var request = new HttpRequestMessage(method, url);
+            if (body != null)
+            {
+                request.Content = new ObjectContent(body.GetType(), body, new JsonMediaTypeFormatter());
+            }
+            if (ApiKey != null)
+            {
+                request.Headers.Add("Cookie", "ApiKeyWS=" + ApiKey);
+            }
+            var context = new HttpContext(new HttpRequest("", url, ""), new HttpResponse(new StringWriter()));
+            HttpContext.Current = context;
+            try
+            {
+                return new HttpMessageInvoker(_server).SendAsync(request, CancellationToken.None).Result;
+            }
+            finally
+            {
+                context.RunRequestCompleted();
+                HttpContext.Current = null;
+            }
+        }
+
+        public T Post<T>(string path, object body)
+        {
+            return Read<T>(Send(HttpMethod.Post, path, body));
+        }
+
+        public T Get<T>(string path)
+        {
+            return Read<T>(Send(HttpMethod.Get, path));
+        }
+
+        private static T Read<T>(HttpResponseMessage response)
+        {
+            if (response.StatusCode != HttpStatusCode.OK)
+            {
+                throw new InvalidOperationException(response.StatusCode + ": " + response.Content.ReadAsStringAsync().Result);
+            }
+            return JsonConvert.DeserializeObject<T>(response.Content.ReadAsStringAsync().Result);
+        }
+    }
+}
