@@ -40,7 +40,9 @@ namespace TTTaskStore
             sqlCsb["Connect Timeout"] = 60;
             sqlCsb["MultipleActiveResultSets"] = true;
 
-            // The configured connection factory gives the provider (SqlClient unless the config names another).
+            // The configured connection factory gives the provider (SqlClient unless the config names another);
+            // the config's DbConfiguration is loaded first, as the context would load it.
+            DbConfiguration.LoadConfiguration(typeof(TTTaskDbContext));
             return Database.DefaultConnectionFactory.CreateConnection(sqlCsb.ToString());
         }
 

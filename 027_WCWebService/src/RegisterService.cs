@@ -32,8 +32,8 @@ namespace WCWebService
                 serverGuid = repoDbInfo.DBServerGuid.ToString("N");
             }
 
-            string mainDbConnection = ConfigurationManager.ConnectionStrings["WCCDbContext"].ConnectionString;
-            string sessionDbConnection = ConfigurationManager.ConnectionStrings["TTSessionDbContext"].ConnectionString;
+            string mainDbConnection = ConfigurationManager.ConnectionStrings["WCCDbContext"].ConnectionString.Replace("|DataDirectory|", AppDomain.CurrentDomain.GetData("DataDirectory") + "/");
+            string sessionDbConnection = ConfigurationManager.ConnectionStrings["TTSessionDbContext"].ConnectionString.Replace("|DataDirectory|", AppDomain.CurrentDomain.GetData("DataDirectory") + "/");
             
             try
             {

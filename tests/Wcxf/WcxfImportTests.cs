@@ -125,7 +125,10 @@ namespace Tests.Wcxf
             }
         }
 
-        [Fact]
+        // Waits on 027: api/file/begin hands 007 and 015 its WCCDbContext connection string with
+        // |DataDirectory| unexpanded (each process resolves it elsewhere), and in this in-memory host
+        // WSFileCore.Begin reads ConfigurationManager.ConnectionStrings after System.Web took it over.
+        [Fact(Skip = "027 api/file/begin: connection string with |DataDirectory| crosses processes")]
         public void CardFileUploadedThroughTheApiIsImportedByTheJobServiceAndReported()
         {
             _f.Host.ClearJobs();

@@ -1,11 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Formatting;
+using System.Reflection;
 using System.Threading;
 using System.Web;
 using System.Web.Http;
+using System.Web.Http.Dispatcher;
 using Newtonsoft.Json;
 using TTCustomSessionStore;
 using TTCustomSessionStore.Models;
@@ -41,8 +44,12 @@ namespace Tests.WebService
             }
             AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
             AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            // The routes as AttributeRoutingHttpConfig.Start maps them on the global configuration,
+            // over 027's controllers only: this process also holds other parts' controllers, which
+            // the web host's bin does not.
             var config = new HttpConfiguration();
-            AttributeRoutingHttpConfig.RegisterRoutes(config.Routes);
+            config.Services.Replace(typeof(IAssembliesResolver), new WebServiceAssemblies());
+            config.MapHttpAttributeRoutes();
             CustomWebApiConfig.SetupConfig(config);
             _server = new HttpServer(config);
         }
@@ -116,6 +123,14 @@ namespace Tests.WebService
         public T Get<T>(string path)
         {
             return Read<T>(Send(HttpMethod.Get, path));
+        }
+
+        private class WebServiceAssemblies : IAssembliesResolver
+        {
+            public ICollection<Assembly> GetAssemblies()
+            {
+                return new[] { typeof(AttributeRoutingHttpConfig).Assembly };
+            }
         }
 
         private static T Read<T>(HttpResponseMessage response)

@@ -36,6 +36,11 @@ namespace WCDatabase.Common
 
         Birthday = 11,
 
-        CustomField = 100
+        CustomField = 100,
+
+        // Names the web API (027) uses for the fields above.
+        Organization = Company,
+        IM = InstantMessage,
+        Custom = CustomField
     }
 }

@@ -7,6 +7,12 @@ namespace WCDatabase.Common
     {
         Undefined = 0,
         PC = 1,
-        Mobile = 2
+        Mobile = 2,
+
+        // Names the web API (027) uses for the types above.
+        Unknown = Undefined,
+        WPF = PC,
+        WebBrowser = PC,
+        CabinetW10Mobile = Mobile
     }
 }

@@ -10,6 +10,11 @@ namespace WCDatabase.Models
     {
         FirstName, 
         LastName,
-        CompanyName  
+        CompanyName  ,
+
+        // Names the web API (027) uses for the types above.
+        FirstNameKey = FirstName,
+        LastNameKey = LastName,
+        CompanyNameKey = CompanyName
     }
 }

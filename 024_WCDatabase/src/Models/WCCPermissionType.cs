@@ -39,6 +39,14 @@ namespace WCDatabase.Models
         // But 我們用64位，因為要與SQLServer相容，用 32 位(還是要有負號 int = -2147483648 到 2147483647) 
         All = 0xFFFFFFFF,
 
+        // Names the web API (027) uses for the flags above.
+        Category_read = CardRead,
+        Contact_create = CardCreate,
+        READ_WRITE = CardWrite,
+        ContactAll = CardWrite,
+        WRITE_READ_CREATE_UPADTE_DELET = CardWrite,
+        CREATE_CHILD = CategoryManage,
+
         // Names the web site (018) uses for the values above.
         NONE = None,
         ALL_DENY = None,

@@ -29,7 +29,9 @@ namespace WSJobService.Service.Tasks
 
             // MARS is turned on and the connect timeout set to 120 seconds on top of whatever the
             // given connection string holds.
-            // The configured connection factory gives the provider (SqlClient unless the config names another).
+            // The configured connection factory gives the provider (SqlClient unless the config names another);
+            // the config's DbConfiguration is loaded first, as the context would load it.
+            System.Data.Entity.DbConfiguration.LoadConfiguration(typeof(WCCDbContext));
             DbConnection conn = System.Data.Entity.Database.DefaultConnectionFactory.CreateConnection(
                 new DbConnectionStringBuilder
                 { ConnectionString = connStr, ["MultipleActiveResultSets"] = true, ["Connect Timeout"] = 120 }.ToString()

@@ -123,7 +123,7 @@ namespace WCWebService.Core.File
             wcxfTask.Token = strToken;
             wcxfTask.FileInfo = WSModel.FileUpload.WSFileInfoExt.ToWcxfFileInfo(fileInfo);
 
-            string strConnectionString = ConfigurationManager.ConnectionStrings["WCCDbContext"].ConnectionString;
+            string strConnectionString = ConfigurationManager.ConnectionStrings["WCCDbContext"].ConnectionString.Replace("|DataDirectory|", AppDomain.CurrentDomain.GetData("DataDirectory") + "/");
             wcxfTask.MainDBConnectionString = strConnectionString;
 
             //Cache the task info in the session.
