@@ -125,10 +125,7 @@ namespace Tests.Wcxf
             }
         }
 
-        // Waits on 027: api/file/begin hands 007 and 015 its WCCDbContext connection string with
-        // |DataDirectory| unexpanded (each process resolves it elsewhere), and in this in-memory host
-        // WSFileCore.Begin reads ConfigurationManager.ConnectionStrings after System.Web took it over.
-        [Fact(Skip = "027 api/file/begin: connection string with |DataDirectory| crosses processes")]
+        [Fact]
         public void CardFileUploadedThroughTheApiIsImportedByTheJobServiceAndReported()
         {
             _f.Host.ClearJobs();

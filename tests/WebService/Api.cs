@@ -35,15 +35,9 @@ namespace Tests.WebService
 
         static Api()
         {
-            // Mono's System.Web takes over ConfigurationManager once an HttpContext is made, so EF
-            // reads the test configuration (connection strings, SQLite) before the first request,
-            // and the requests get an application root to read their (empty) web settings from.
-            using (var db = new WCCDbContext())
-            {
-                db.Database.Connection.ToString();
-            }
-            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
-            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            // System.Web starts outside a host as the site's tests start it (tests/Web/Site.cs), which
+            // keeps the test run's configuration (connection strings, SQLite) for the requests.
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Tests.Web.Browser).TypeHandle);
             // The routes as AttributeRoutingHttpConfig.Start maps them on the global configuration,
             // over 027's controllers only: this process also holds other parts' controllers, which
             // the web host's bin does not.
