@@ -25,6 +25,7 @@ namespace Tests.Sqlite
             using (var db = new WCCDbContext())
             {
                 Assert.NotNull(new AccountRepository(db).GetAdmin());
+                Assert.NotNull(new AccountRepository(db).GetSharedGroup());
                 ContactCategory root = new CategoryRepository(db).GetRoot();
                 Assert.Equal(WCCSystemCategoryVal.RootGuid, root.Guid);
                 Assert.True(db.Set<DbInfo>().Any());

@@ -20,6 +20,9 @@ namespace WCDatabase.Models.DbInitiator
 
             repo.AddAccountIfNotExist("admin", "aaaaaa", "Administrator of WorldCard Enterprise");
 
+            // the system group every new account joins (AccountRepository.AddAccount)
+            repo.AddGroupIfNotExist("Shared", WCCSystemGroupVal.SharedGuid);
+
             // db server guid
             repo.AddDbInfoIfNotExist<Guid>("db_server_guid", Guid.NewGuid(), false);
 
