@@ -4,8 +4,15 @@ using Xunit;
 
 namespace Tests.Jobs
 {
-    public class JobServiceStartTests
+    public class JobServiceStartTests : IClassFixture<JobServiceFixture>
     {
+        private readonly JobServiceFixture _f;
+
+        public JobServiceStartTests(JobServiceFixture fixture)
+        {
+            _f = fixture;
+        }
+
         [Fact]
         public void StartsAsAConsoleProgramAndAnswersItsClients()
         {
@@ -14,6 +21,8 @@ namespace Tests.Jobs
                 UseShellExecute = false,
                 RedirectStandardOutput = true
             };
+            // The tests' own host gives the port up while the program runs.
+            _f.Host.Stop();
             using (var process = Process.Start(psi))
             {
                 try
@@ -28,6 +37,8 @@ namespace Tests.Jobs
                 finally
                 {
                     process.Kill();
+                    process.WaitForExit();
+                    _f.Host.Start();
                 }
             }
         }

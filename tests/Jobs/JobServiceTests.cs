@@ -12,37 +12,42 @@ namespace Tests.Jobs
 {
     /// <summary>
     /// Starts the job service's API (port 38360, where 023's clients call it) in a domain of its own
-    /// with the service's config and a temporary data folder.
+    /// with the service's config and a temporary data folder. The domain is made once per test
+    /// process and never unloaded: Mono can crash on a thread-pool callback after AppDomain.Unload.
     /// </summary>
-    public sealed class JobServiceFixture : IDisposable
+    public sealed class JobServiceFixture
     {
-        private readonly AppDomain _domain;
+        private static readonly Lazy<JobServiceHost> Shared = new Lazy<JobServiceHost>(Start);
+
+        private static readonly string Data = Path.Combine(Path.GetTempPath(), "jobs-" + Guid.NewGuid().ToString("N"));
 
         public static string Here => Path.GetDirectoryName(typeof(JobServiceFixture).Assembly.Location);
 
-        public string DataDir { get; }
+        public string DataDir => Data;
 
-        public JobServiceHost Host { get; }
+        public JobServiceHost Host => Shared.Value;
 
         public JobServiceFixture()
         {
-            DataDir = Path.Combine(Path.GetTempPath(), "jobs-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(DataDir);
+            _ = Shared.Value;
+        }
+
+        private static JobServiceHost Start()
+        {
+            Directory.CreateDirectory(Data);
+            AppDomain.CurrentDomain.ProcessExit += (s, e) =>
+            {
+                try { Directory.Delete(Data, true); } catch (IOException) { }
+            };
             var setup = new AppDomainSetup { ApplicationBase = Here, ConfigurationFile = Path.Combine(Here, "WSJobService.exe.config") };
-            _domain = AppDomain.CreateDomain("WSJobService", null, setup);
-            _domain.SetData("DataDirectory", DataDir);
-            Host = (JobServiceHost)_domain.CreateInstanceAndUnwrap(typeof(JobServiceHost).Assembly.FullName, typeof(JobServiceHost).FullName);
-            Host.Start();
+            var domain = AppDomain.CreateDomain("WSJobService", null, setup);
+            domain.SetData("DataDirectory", Data);
+            var host = (JobServiceHost)domain.CreateInstanceAndUnwrap(typeof(JobServiceHost).Assembly.FullName, typeof(JobServiceHost).FullName);
+            host.Start();
+            return host;
         }
 
         public string Db(string name) => "Data Source=" + Path.Combine(DataDir, name) + ";Foreign Keys=True";
-
-        public void Dispose()
-        {
-            Host.Stop();
-            AppDomain.Unload(_domain);
-            Directory.Delete(DataDir, true);
-        }
     }
 
     public class JobServiceTests : IClassFixture<JobServiceFixture>
