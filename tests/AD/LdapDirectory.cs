@@ -44,7 +44,14 @@ namespace Tests.AD
             string pidFile = Path.Combine(_dataDir, "slapd.pid");
             if (File.Exists(pidFile))
             {
-                Process.Start("kill", File.ReadAllText(pidFile).Trim()).WaitForExit();
+                string pid = File.ReadAllText(pidFile).Trim();
+                Process.Start("kill", pid).WaitForExit();
+                // A stopping slapd still answers for a while: the next fixture's start.sh would take
+                // it for a running directory.
+                for (int i = 0; i < 100 && Directory.Exists("/proc/" + pid); i++)
+                {
+                    System.Threading.Thread.Sleep(100);
+                }
             }
             try { Directory.Delete(_dataDir, true); } catch (IOException) { }
         }
