@@ -44,11 +44,10 @@ namespace Tests.AD
             string pidFile = Path.Combine(_dataDir, "slapd.pid");
             if (File.Exists(pidFile))
             {
-                string pid = File.ReadAllText(pidFile).Trim();
-                Process.Start("kill", pid).WaitForExit();
-                // A stopping slapd still answers for a while: the next fixture's start.sh would take
-                // it for a running directory.
-                for (int i = 0; i < 100 && Directory.Exists("/proc/" + pid); i++)
+                Process.Start("kill", File.ReadAllText(pidFile).Trim()).WaitForExit();
+                // A stopping slapd still answers for a while (the next fixture's start.sh would take
+                // it for a running directory); it removes its pid file once it has closed.
+                for (int i = 0; i < 100 && File.Exists(pidFile); i++)
                 {
                     System.Threading.Thread.Sleep(100);
                 }
