@@ -85,6 +85,8 @@ namespace PPSaveRun
                     if (0 == timeoutfalg)
                     {
                         OutputDebugString("666666");
+                        // The output can end before the program does.
+                        oneprocess.WaitForExit();
                         ret = oneprocess.ExitCode; // 程序正常退出
                     }
                     

@@ -20,9 +20,9 @@ namespace Tests.Libraries
         }
 
         [Fact]
-        public void SaveRunPassesOnTheChildsExitCode()
+        public void SaveRunPassesOnTheChildsExitCodeAfterItsOutputEnds()
         {
-            Assert.Equal(3, RunMono("PPSaveRun.exe", "/bin/sh \"-c 'echo one; echo two; exit 3'\" 5000"));
+            Assert.Equal(3, RunMono("PPSaveRun.exe", "/bin/sh \"-c 'echo one; echo two; exec >&-; sleep 1; exit 3'\" 5000"));
         }
 
         [Fact]
