@@ -1,6 +1,7 @@
 using System.Web;
 using System.Web.Http;
 using System.Web.Security;
+using TTCustomSessionStore;
 using WCDatabase.Models;
 
 namespace DorsaNo

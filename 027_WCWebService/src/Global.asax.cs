@@ -3,8 +3,8 @@ using System.Web.Hosting;
 using System.Web.Http;
 using System.Web.Security;
 using WCDatabase.Models;
+using TTCustomSessionStore;
 using WCDatabase.Repository;
-using WCWebService.Extensions;
 
 namespace WCWebService
 {

@@ -16,7 +16,6 @@ using WCDatabase.Models;
 using WCDatabase.Repository;
 using WCRegModule.Model;
 using WCWebService;
-using WCWebService.Extensions;
 using WCWebService.Sessions;
 using Tests.Sqlite;
 

@@ -5,7 +5,6 @@ using System.Web;
 using TTCustomSessionStore;
 using Newtonsoft.Json;
 using TTCustomSessionStore.Models;
-using WCWebService.Extensions;
 
 namespace WCWebService.Sessions
 {

@@ -2,15 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Web;
 
-namespace WCWebService.Extensions
+namespace TTCustomSessionStore
 {
     /// <summary>
     /// Mono's System.Web has no HttpContext.AddOnRequestCompleted: callbacks are kept with the
-    /// request and run by the application at the end of the request.
+    /// request and run by the application at the end of the request (Global.asax of 013 and 027,
+    /// which save their sessions that way).
     /// </summary>
-    internal static class HttpContextExtension
+    public static class HttpContextExtension
     {
-        private const string CallbacksKey = "WCWebService.OnRequestCompleted";
+        private const string CallbacksKey = "TTCustomSessionStore.OnRequestCompleted";
 
         public static void OnRequestCompleted(this HttpContext context, Action<HttpContextBase> callback)
         {
