@@ -1,13 +1,9 @@
 using System;
 using System.Configuration;
-using System.IO;
 using System.Net;
 using System.Net.Http;
-using System.Net.Http.Formatting;
 using System.Reflection;
 using System.Runtime.Caching;
-using System.Threading;
-using System.Web;
 using System.Web.Http;
 using DorsaNo;
 using DorsaNo.Helpers;
@@ -100,24 +96,7 @@ namespace Tests.ClientApi
 
         public HttpResponseMessage Send(HttpMethod method, string path, object body = null)
         {
-            var url = "http://localhost/" + path;
-            var request = new HttpRequestMessage(method, url);
-            if (body != null)
-            {
-                request.Content = new ObjectContent(body.GetType(), body, new JsonMediaTypeFormatter());
-            }
-            request.Headers.Add("Cookie", "ApiKeyClient=" + Cookie);
-            var context = new HttpContext(new HttpRequest("", url, ""), new HttpResponse(new StringWriter()));
-            HttpContext.Current = context;
-            try
-            {
-                return new HttpMessageInvoker(_server).SendAsync(request, CancellationToken.None).Result;
-            }
-            finally
-            {
-                context.RunRequestCompleted();
-                HttpContext.Current = null;
-            }
+            return Tests.WebService.Api.SendInContext(_server, method, "http://localhost/" + path, body, "ApiKeyClient=" + Cookie);
         }
 
         public T Post<T>(string path, object body)

@@ -85,21 +85,29 @@ namespace Tests.WebService
 
         public HttpResponseMessage Send(HttpMethod method, string path, object body = null)
         {
-            var url = "https://localhost/" + path;
+            return SendInContext(_server, method, "https://localhost/" + path, body, ApiKey == null ? null : "ApiKeyWS=" + ApiKey);
+        }
+
+        /// <summary>
+        /// Sends a request to an API's server within an HttpContext of its own, as the host does,
+        /// and runs the request-end callbacks (the session save) after it.
+        /// </summary>
+        public static HttpResponseMessage SendInContext(HttpServer server, HttpMethod method, string url, object body, string cookie)
+        {
             var request = new HttpRequestMessage(method, url);
             if (body != null)
             {
                 request.Content = new ObjectContent(body.GetType(), body, new JsonMediaTypeFormatter());
             }
-            if (ApiKey != null)
+            if (cookie != null)
             {
-                request.Headers.Add("Cookie", "ApiKeyWS=" + ApiKey);
+                request.Headers.Add("Cookie", cookie);
             }
             var context = new HttpContext(new HttpRequest("", url, ""), new HttpResponse(new StringWriter()));
             HttpContext.Current = context;
             try
             {
-                return new HttpMessageInvoker(_server).SendAsync(request, CancellationToken.None).Result;
+                return new HttpMessageInvoker(server).SendAsync(request, CancellationToken.None).Result;
             }
             finally
             {
