@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Web.Mvc;
 using WCDatabase.Models;
-using WCDatabase.Repository;
 using WorldCardCloud.Controllers;
 using WorldCardCloud.ViewModels;
 using Tests.Web;
@@ -22,20 +21,6 @@ namespace Tests.Views
         {
             var controller = browser.Open<T>(true);
             return SiteViews.Render(controller, action, run(controller));
-        }
-
-        private static Guid Category(Browser admin, string name)
-        {
-            Guid root;
-            using (var db = new WCCDbContext())
-            {
-                root = new CategoryRepository(db).GetRoot().Guid;
-            }
-            var result = admin.Open<PublicCardController>().SubmitCategoryMethod(new CategoryOperationViewModel
-            {
-                ParentGuid = root, Name = name, OpMode = (int)CategoryOperationMode.CREATE
-            });
-            return (Guid)Browser.Json(result, "guid");
         }
 
         [Fact]
@@ -76,7 +61,7 @@ namespace Tests.Views
             using (Browser.Database())
             {
                 var admin = Browser.Admin();
-                Guid category = Category(admin, "Clients");
+                Guid category = CardTests.Category(admin, "Clients");
                 Assert.Contains("name=\"AccountPWCurrent\"", Render<BaseController>(admin, "UpdateAccountInfoDialog", c => c.UpdateAccountInfoDialog()));
                 Assert.Contains("name=\"AccountEMail\"", Render<MainController>(admin, "EditAdminEmailDialog", c => c.EditAdminEmailDialog()));
                 Assert.Contains("/MyCard/GetFavoriteCategories", Render<MyCardController>(admin, "Index", c => c.Index()));
@@ -122,7 +107,7 @@ namespace Tests.Views
             using (Browser.Database())
             {
                 var admin = Browser.Admin();
-                Guid category = Category(admin, "Clients");
+                Guid category = CardTests.Category(admin, "Clients");
                 var added = admin.Open<ContactEditController>(true).AddNew(category, (int)SourcePage.PublicCard);
                 var vm = (ContactViewModel)added.Model;
                 var edit = SiteViews.Render(admin.Open<ContactEditController>(true), "AddNew", added);

@@ -21,7 +21,7 @@ namespace Tests.Web
             return Browser.Json(result, member);
         }
 
-        private static Guid Category(Browser admin, string name)
+        internal static Guid Category(Browser admin, string name)
         {
             Guid root;
             using (var db = new WCCDbContext())
