@@ -81,9 +81,6 @@ namespace Tests.Data
     [Collection("Database")]
     public class RepositoryTests
     {
-        // Every folder made below the root logs InheritPermission, and 006's text for it has
-        // placeholders that PermissionRepository (024) formats without arguments: FormatException.
-
         [Fact]
         public void AdminSignsInWithTheSeededPasswordOnceItHasAnEmail()
         {

@@ -2,7 +2,10 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
+using Tests.Sqlite;
 using TTTaskStore.Models;
+using WCDatabase.Models;
+using WCDatabase.Repository;
 using WSJobClient;
 using WSJobService.Model;
 using WSJobService.Model.ADImport;
@@ -93,6 +96,23 @@ namespace Tests.Jobs
 
             info.SessionDbConnection = null;
             Assert.False(new WSServiceClient().RegisterServer(info));
+        }
+
+        // 027's start (Global.asax) registers its databases at the local job service.
+        [Fact]
+        public void WebServiceRegistersItsDatabasesAtItsStart()
+        {
+            WCCDbContext.SetMigration();
+            using (var folder = new DataFolder().Initialize<WCCDbContext>())
+            {
+                WCWebService.RegisterService.RegisterToLocalService();
+                string guid;
+                using (var db = new WCCDbContext())
+                {
+                    guid = new DbInfoRepository(db).DBServerGuid.ToString("N");
+                }
+                Assert.StartsWith("Data Source=" + folder.Path + "/", _f.Host.RegisteredMainDb(guid));
+            }
         }
 
         [Fact]

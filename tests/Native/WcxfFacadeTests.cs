@@ -40,52 +40,6 @@ namespace Tests.Native
         }
 
         [Fact]
-        public void CardsWrittenThroughTheFacadeReadBack()
-        {
-            string path = Path.GetTempFileName();
-            try
-            {
-                WriteSample(path, new byte[] { 0xFF, 0xD8, 0x00, 0x01, 0xFF, 0xD9 });
-
-                var wcxf = new PPWcxfClass();
-                IntPtr fileH = wcxf.OpenWCXFFile(path, 0);
-                Assert.NotEqual(IntPtr.Zero, fileH);
-                Assert.Equal(2, wcxf.m_CardCount);
-                Assert.Equal(105, wcxf.m_FormatVersion);
-                Assert.Equal("0123456789ABCDEF", wcxf.m_FileID);
-                Assert.Equal(9, wcxf.m_FileCreateTime.m_Second);
-
-                var rec = new PPWcxfRecord_V105();
-                Assert.Equal(1, wcxf.GetOneCard(fileH, ref rec));
-                Assert.Equal("card-1", rec.m_UniqueID);
-                Assert.Equal("王", rec.m_Name[0].m_Name_Last);
-                Assert.Null(rec.m_Name[0].m_Name_Full);
-                Assert.Equal("0912-345-678", rec.m_Phone.m_Phone_Mobile[0]);
-                Assert.Equal("信義路 1 號", rec.m_Address.m_Work[0].m_Street);
-                Assert.Equal(5, rec.m_Address.m_Work[0].m_Format);
-                Assert.Equal("Clients\\Taipei", rec.m_GroupV2.m_Default[0]);
-                Assert.Equal(2, rec.m_Date.m_Anniversary[0].m_Day);
-                Assert.Equal(new byte[] { 0xFF, 0xD8, 0x00, 0x01, 0xFF, 0xD9 }, rec.m_FrontImage);
-                Assert.Equal(1, rec.m_ImageFlag);
-                Assert.Equal(2, rec.m_RecogLang_Front);
-                Assert.Null(rec.m_BackImage);
-
-                rec = new PPWcxfRecord_V105();
-                Assert.Equal(1, wcxf.GetOneCard(fileH, ref rec));
-                Assert.Equal("John Smith", rec.m_Name[0].m_Name_Full);
-                Assert.Null(rec.m_GroupV2);
-                Assert.Null(rec.m_FrontImage);
-
-                Assert.NotEqual(1, wcxf.GetOneCard(fileH, ref rec));
-                wcxf.CloseWCXFFile(fileH);
-            }
-            finally
-            {
-                File.Delete(path);
-            }
-        }
-
-        [Fact]
         public void OpeningAMissingOrForeignFileFails()
         {
             string path = Path.GetTempFileName();

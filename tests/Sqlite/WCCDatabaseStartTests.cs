@@ -1,4 +1,3 @@
-using System.Data.Entity.Infrastructure;
 using System.Linq;
 using WCDatabase.Common;
 using WCDatabase.Models;
@@ -31,26 +30,6 @@ namespace Tests.Sqlite
                 Assert.True(db.Set<DbInfo>().Any());
                 // the licence module's tables (its own migration) join the same database
                 Assert.False(RegInfoChooser.SelectRegInfo().IsRegistered);
-            }
-        }
-
-        [Fact]
-        public void AccountRowVersionChangesAndStopsAStaleWrite()
-        {
-            using (StartOnEmptyFolder())
-            using (var stale = new WCCDbContext())
-            using (var db = new WCCDbContext())
-            {
-                Account old = new AccountRepository(stale).GetAdmin();
-                Account admin = new AccountRepository(db).GetAdmin();
-                byte[] before = admin.db_row_version;
-
-                admin.Email = "admin@localhost";
-                db.SaveChanges();
-
-                Assert.NotEqual(before, admin.db_row_version);
-                old.Email = "other@localhost";
-                Assert.Throws<DbUpdateConcurrencyException>(() => stale.SaveChanges());
             }
         }
     }

@@ -5,6 +5,7 @@ using System.Linq;
 using ClosedXML.Excel;
 using Tests.Sqlite;
 using TorraRel.Models;
+using TorraRel.Utils;
 using WCDatabase.Models;
 using WCDatabase.Repository;
 using WCRegModule.RegInfo;
@@ -62,6 +63,31 @@ namespace Tests.Tools
             WCAppSetting.Current.DBConf_AccountName = "admin";
             WCAppSetting.Current.DBConf_AccountPassword = "aaaaaa";
             return folder;
+        }
+
+        // The configuration screen reads a site's web.config, whose |DataDirectory| is the site's App_Data.
+        [Fact]
+        public void ConfigurationCheckOpensTheDatabaseOfTheSitesWebConfig()
+        {
+            string site = Path.Combine(Path.GetTempPath(), "site_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(site, "App_Data"));
+            File.WriteAllText(Path.Combine(site, "Web.config"), "<configuration><connectionStrings><add name=\"WCCDbContext\" connectionString=\"Data Source=|DataDirectory|WCC.db\" /></connectionStrings></configuration>");
+            string conn = AppUtils.GetConnectionString(Path.Combine(site, "Web.config"), "WCCDbContext");
+            long count;
+            using (var folder = LicensedDatabase(out count))
+            {
+                Assert.Equal(AppUtils.RetCode.Error_InvalidConnectionString, AppUtils.VerifyConnectionString(conn, "admin", "site-pw1"));
+                Assert.False(File.Exists(Path.Combine(site, "App_Data", "WCC.db")));
+
+                using (var db = new WCCDbContext())
+                {
+                    new AccountRepository(db).GetAdmin().SetPassword("site-pw1", true);
+                    db.SaveChanges();
+                }
+                File.Copy(Path.Combine(folder.Path, "wcc.db"), Path.Combine(site, "App_Data", "WCC.db"));
+                Assert.Equal(AppUtils.RetCode.Success, AppUtils.VerifyConnectionString(conn, "admin", "site-pw1"));
+            }
+            Directory.Delete(site, true);
         }
 
         private static string Sheet(params object[][] rows)

@@ -1,9 +1,13 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
 using System.Linq;
 using System.Web.Mvc;
 using Newtonsoft.Json;
+using WCDatabase.Common;
 using WCDatabase.Models;
 using WCDatabase.Repository;
 using WorldCardCloud.Controllers;
@@ -99,6 +103,38 @@ namespace Tests.Web
             }
         }
 
+        // The ID photo is uploaded, cropped to a square, saved with the card and served at 128x128.
+        [Fact]
+        public void IdPhotoIsUploadedCroppedAndServed()
+        {
+            using (Browser.Database())
+            {
+                var admin = Browser.Admin();
+                Guid card = Card(admin, Category(admin, "Photos"), "Ida");
+                var vm = (ContactViewModel)((PartialViewResult)admin.Open<ContactEditController>().Edit(card.ToString(), 1)).Model;
+                using (var bmp = new Bitmap(300, 200))
+                using (var png = new MemoryStream())
+                {
+                    bmp.Save(png, ImageFormat.Png);
+                    Assert.True((bool)Json(admin.Open<ContactEditController>(body: png.ToArray()).UploadFiles(), "result"));
+                }
+                Assert.True((bool)Json(admin.Open<ContactEditController>().CropIdPhoto(50, 0, 250, 200), "result"));
+                vm.IdPhotoStateValue = (int)IdPhotoSaveState.Add;
+                Assert.True((bool)Json(admin.Open<ContactEditController>().SubmitEdit(vm), "implStatus"));
+
+                Guid photo;
+                using (var db = new WCCDbContext())
+                {
+                    photo = new ContactRepository(db).GetContactImageInfos(card).Single(i => i.ImageType == WCCContactImageType.CardPhoto).Guid;
+                }
+                admin.Open<BaseController>().GetIdPhoto(photo.ToString(), "1");
+                using (var served = Image.FromStream(new MemoryStream(admin.Served())))
+                {
+                    Assert.Equal(new Size(128, 128), served.Size);
+                }
+            }
+        }
+
         [Fact]
         public void EventsAreKeptWithTheCard()
         {
@@ -160,7 +196,9 @@ namespace Tests.Web
                 Guid cate = Category(admin, "Favourites");
                 Card(admin, cate, "Fay");
 
-                Assert.NotNull(Json(admin.Open<PublicCardController>().AddFavoriteCategoryMethod(Cards(cate)), "data"));
+                var added = admin.Open<PublicCardController>().AddFavoriteCategoryMethod(Cards(cate));
+                Assert.NotNull(Json(added, "data"));
+                Assert.StartsWith("Add to Favorite Category successfully: 1 successful", (string)Json(added, "message"));
                 var tree = (IEnumerable)((JsonResult)admin.Open<MyCardController>().GetFavoriteCategories()).Data;
                 Assert.Single(tree.Cast<object>());
                 Assert.Equal(1, Json(admin.Open<MyCardController>().GetFavoriteContacts(cate.ToString(), 10, 1, null, "FirstName", "asc"), "total"));
@@ -177,7 +215,9 @@ namespace Tests.Web
                 Guid card = Card(admin, from, "Gus");
 
                 Assert.True((bool)Json(admin.Open<PublicCardController>().CopyContactMethod(to, Cards(card)), "success"));
-                Assert.True((bool)Json(admin.Open<PublicCardController>().ChangeCategoryMethod(to, Cards(card)), "success"));
+                var moved = admin.Open<PublicCardController>().ChangeCategoryMethod(to, Cards(card));
+                Assert.True((bool)Json(moved, "success"));
+                Assert.StartsWith("Move result: [Move success: 1 cards", (string)Json(moved, "message"));
                 Assert.Equal(2, Json(admin.Open<PublicCardController>().GetPublicContacts(to.ToString(), 10, 1, null, "FirstName", "asc"), "total"));
 
                 // A stale RowVersion fails the whole delete.

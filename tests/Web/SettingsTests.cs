@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web.Mvc;
+using Newtonsoft.Json;
 using WCDatabase.Models;
 using WCDatabase.Repository;
 using WCRegModule.RegInfo;
@@ -131,6 +132,8 @@ namespace Tests.Web
                     alice = repo.GetAccountByName("alice").Guid;
                     Assert.Contains(repo.GetAllAccountsByGroup(team), a => a.Guid == alice);
                 }
+                var grid = (JsonResult)admin.Open<BaseController>().ANG_JQG__GetAcctsJSON(team.ToString(), 1, 10, "JQF_AngName", "asc");
+                Assert.Contains("\"alice\"", JsonConvert.SerializeObject(grid.Data));
                 var login = new Browser().Open<AuthorizeController>();
                 Assert.IsType<RedirectToRouteResult>(login.Login(new LoginModel { UserName = "alice", Password = "secret1" }, null));
 

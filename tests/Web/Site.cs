@@ -44,6 +44,8 @@ namespace Tests.Web
 
         public CustomPrincipal User { get; private set; }
 
+        private Request _request;
+
         /// <summary>A new data folder with the site's database made and seeded as at its start
         /// (Global.asax), the event store folder inside it.</summary>
         public static DataFolder Database()
@@ -69,10 +71,12 @@ namespace Tests.Web
             return this;
         }
 
-        /// <summary>A controller for one request of this browser (made by page script when ajax).</summary>
-        public T Open<T>(bool ajax = false) where T : Controller, new()
+        /// <summary>A controller for one request of this browser (made by page script when ajax),
+        /// a POST when it has a body.</summary>
+        public T Open<T>(bool ajax = false, byte[] body = null) where T : Controller, new()
         {
-            var context = new HttpContext(new Request(ajax ? "X-Requested-With=XMLHttpRequest" : ""));
+            _request = new Request(ajax ? "X-Requested-With=XMLHttpRequest" : "", body);
+            var context = new HttpContext(_request);
             SessionStateUtility.AddHttpSessionStateToContext(context, _session);
             context.User = User;
             HttpContext.Current = context;
@@ -87,12 +91,35 @@ namespace Tests.Web
             return controller;
         }
 
+        /// <summary>The bytes the last request wrote to its response.</summary>
+        public byte[] Served()
+        {
+            HttpContext.Current.Response.Flush();
+            return _request.Output.ToArray();
+        }
+
         /// <summary>A request of the site rooted at the test run's folder.</summary>
         class Request : SimpleWorkerRequest
         {
-            public Request(string query)
+            private readonly byte[] _body;
+            public readonly MemoryStream Output = new MemoryStream();
+
+            public Request(string query, byte[] body)
                 : base("/", AppDomain.CurrentDomain.BaseDirectory, "Main/Index", query, new StringWriter())
             {
+                _body = body;
+            }
+
+            public override string GetHttpVerbName() => _body == null ? "GET" : "POST";
+
+            public override byte[] GetPreloadedEntityBody() => _body;
+
+            public override string GetKnownRequestHeader(int index) =>
+                index == HeaderContentLength && _body != null ? _body.Length.ToString() : base.GetKnownRequestHeader(index);
+
+            public override void SendResponseFromMemory(byte[] data, int length)
+            {
+                Output.Write(data, 0, length);
             }
 
             public override string MapPath(string virtualPath)

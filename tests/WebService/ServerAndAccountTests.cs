@@ -1,7 +1,11 @@
 using System;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using GalreRix;
+using WCDatabase.Models;
+using WCDatabase.Repository;
+using WCWebService.Core.Account;
 using WCWebService.Models;
 using WCWebService.Models.Account;
 using WCWebService.Models.Base;
@@ -93,6 +97,34 @@ namespace Tests.WebService
 
                 Assert.True(api.Get<WSResult>("api/account/logout").Success);
                 Assert.Equal(HttpStatusCode.Forbidden, api.Send(HttpMethod.Get, "api/account/info").StatusCode);
+            }
+        }
+
+        // A client record per account and device (WSAccountCore.UpdateClientInfo, which no route calls).
+        [Fact]
+        public void ClientRecordsOfSeveralDevicesAreKept()
+        {
+            using (Api.Database())
+            {
+                Guid admin, other;
+                using (var db = new WCCDbContext())
+                {
+                    admin = new AccountRepository(db).GetAdmin().Guid;
+                    var account = new Account("carol", "secret1");
+                    db.AccountSet.Add(account);
+                    db.SaveChanges();
+                    other = account.Guid;
+                }
+                Guid phone = Guid.NewGuid(), tablet = Guid.NewGuid();
+                var core = new WSAccountCore();
+                foreach (var pair in new[] { Tuple.Create(admin, phone), Tuple.Create(admin, tablet), Tuple.Create(other, phone) })
+                {
+                    Assert.True(core.UpdateClientInfo(pair.Item1, new WSUpdateClientInfoRequest { ClientGuid = new WSGuid(pair.Item2), DeviceName = "device", ApplicationName = "app" }));
+                }
+                using (var db = new WCCDbContext())
+                {
+                    Assert.Equal(new[] { 2, 1 }, new[] { admin, other }.Select(a => db.AccountClientInfoSet.Count(c => c.AccountGuid == a)));
+                }
             }
         }
 

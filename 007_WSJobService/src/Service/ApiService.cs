@@ -1,7 +1,6 @@
 using System.Web.Http;
 using Microsoft.Owin.Hosting;
 using System;
-using System.Configuration;
 
 namespace WSJobService.Service
 {
@@ -13,16 +12,6 @@ namespace WSJobService.Service
         public ApiService()
         {
             this._option = new StartOptions();
-            // The URLs in the "ApiUrls" setting (separated by ';') take the place of the three below.
-            string urls = ConfigurationManager.AppSettings["ApiUrls"];
-            if (!string.IsNullOrEmpty(urls))
-            {
-                foreach (string url in urls.Split(';'))
-                {
-                    this._option.Urls.Add(url.Trim());
-                }
-                return;
-            }
             // The API listens on port 38360 under three host names, so calls by localhost,
             // loopback IP or machine name all reach it.
             this._option.Urls.Add("http://localhost:38360");

@@ -49,6 +49,12 @@ namespace TorraRel.Utils
             {
                 using (var db = new WCCDbContext(conn))
                 {
+                    // A database that isn't there is not reached (nor made here).
+                    if (!db.Database.Exists())
+                    {
+                        log.Info("No database at " + conn);
+                        return RetCode.Error_InvalidConnectionString;
+                    }
                     var repo = new AccountRepository(db);
                     Guid accountGuid;
                     var ret = repo.VerifyAccount(adminAccount, adminPassword, out accountGuid);
@@ -143,7 +149,8 @@ namespace TorraRel.Utils
         }
 
         /// <summary>
-        /// The connection string of that name in a .config file, or null.
+        /// The connection string of that name in a .config file, or null. |DataDirectory| is the
+        /// site's App_Data folder, beside the file.
         /// </summary>
         public static string GetConnectionString(string configFile, string name)
         {
@@ -151,7 +158,8 @@ namespace TorraRel.Utils
             {
                 var add = XDocument.Load(configFile).Descendants("connectionStrings").Elements("add")
                     .FirstOrDefault(e => (string)e.Attribute("name") == name);
-                return add == null ? null : (string)add.Attribute("connectionString");
+                string dataDirectory = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(configFile)), "App_Data");
+                return add == null ? null : ((string)add.Attribute("connectionString")).Replace("|DataDirectory|", dataDirectory + "/");
             }
             catch (Exception ex)
             {

@@ -675,7 +675,7 @@ namespace WorldCardCloud.Controllers
 		{
 			var gridInfo = new{
 				hasAD = lstRow.Any( r => r.bFromAD.Equals( true ) ),
-				hasNormal = lstRow.Any( r => r.bFromAD.Equals( false ) ),
+				hasNormal = ! lstRow.Any(),
 				records = lstRow.Count(),
 				rows = new List<JQGridRowViewModel>()
 			} ;

@@ -4,6 +4,7 @@ using System.Web;
 using WCRegModule;
 using WorldCardCloud.Exceptions;
 using WCDatabase.Models;
+using TTCustomSessionStore;
 
 namespace WorldCardCloud.Helpers
 {
@@ -70,14 +71,16 @@ namespace WorldCardCloud.Helpers
                 regInfo = this.GetRegInfo();
             }
 
-            // Runs the reload beside the request (Mono's HttpContext has no AddOnRequestCompleted),
-            // so the check itself never blocks on the database. When there is no HttpContext, no
-            // reload is queued.
+            // Defers the reload until the current request completes, so the check itself never
+            // blocks on the database. When there is no HttpContext, no reload is queued.
             Action exposeCallback = () =>
             {
                 if (HttpContext.Current != null)
                 {
-                    System.Threading.Tasks.Task.Run(() => this.Reload());
+                    HttpContext.Current.OnRequestCompleted((context) =>
+                    {
+                        this.Reload();
+                    });
                 }
             };
 

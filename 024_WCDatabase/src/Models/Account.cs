@@ -87,9 +87,13 @@ namespace WCDatabase.Models
             SetPassword(password, false);
         }
 
+        /// <summary>
+        /// The name is also the display name (an AD import sets its own display name after).
+        /// </summary>
         public void SetName(string name)
         {
             Name = name;
+            DisplayName = name;
         }
 
         public string GetName()

@@ -136,7 +136,16 @@ namespace WCDatabase.Models
             using (var ms = new MemoryStream())
             {
                 image.Save(ms, ImageFormat.Jpeg);
-                return ms.ToArray();
+                byte[] data = ms.ToArray();
+                // libgdiplus writes the JFIF header without a density, which reads back as 0 dpi
+                // (WebImage's resize then fails): the header is given 96 dpi.
+                if (data.Length > 17 && data[6] == 'J' && data[13] == 0)
+                {
+                    data[13] = 1;
+                    data[15] = 96;
+                    data[17] = 96;
+                }
+                return data;
             }
         }
 

@@ -4,6 +4,7 @@ using System.Transactions;
 using WCDatabase.DataModels;
 using WCDatabase.Models;
 using System.Linq;
+using WCUtilSDK.Helpers;
 
 namespace WCDatabase.Repository
 {
@@ -72,6 +73,7 @@ namespace WCDatabase.Repository
                     {
                         accountClientInfo = new WCCAccountClientInfo()
                         {
+                            Guid = SequentialGuid.NewGuid(),
                             AccountGuid = clientInfo.AccountGuid,
                             DeviceGuid = clientInfo.ClientGuid
                         };
