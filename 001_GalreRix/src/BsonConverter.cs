@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 
 using Newtonsoft.Json.Bson;
+using Newtonsoft.Json.Serialization;
 
 namespace GalreRix
 {
@@ -42,6 +43,7 @@ namespace GalreRix
             using (var reader = new BsonReader(stream))
             {
                 var serializer = new Newtonsoft.Json.JsonSerializer();
+                reader.ReadRootValueAsArray = serializer.ContractResolver.ResolveContract(typeof(T)) is JsonArrayContract;
                 return serializer.Deserialize<T>(reader);
             }
         }
