@@ -70,10 +70,10 @@ namespace WCAddressUtility
 			// Pads the builder with NUL characters up to its capacity, so the call gets a buffer
 			// with its full length already set: up to 128 characters for the name and 3 for the
 			// code.
-			for (int i = 0; i < ctryName.Capacity - ctryName.Length; i++)
+			for (int i = ctryName.Length; i < ctryName.Capacity; i++)
 				ctryName.Append('\0');
 
-			for (int i = 0; i < ctryCode.Capacity - ctryCode.Length; i++)
+			for (int i = ctryCode.Length; i < ctryCode.Capacity; i++)
 				ctryCode.Append('\0');
 
 			// The result is returned as is, with no check, unlike the other methods here, which
