@@ -57,9 +57,9 @@ namespace WCWebService.Models.Contact
 
         public bool IsValidInputParameter()
         {
-            // Index is limited to at most two characters, such as two initials or "*". It must not
-            // be null when this runs.
-            bool bRet = (Index.Length <= 2);
+            // Index is limited to at most two characters, such as two initials or "*". A null
+            // index leaves the list unfiltered, as an empty one does.
+            bool bRet = ((Index == null) || (Index.Length <= 2));
 
             return bRet;
         }
