@@ -5,6 +5,7 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Bson;
+using Newtonsoft.Json.Serialization;
 using GalreRix;
 
 namespace TTTaskStore.Models
@@ -58,6 +59,7 @@ namespace TTTaskStore.Models
 			using (var ms = new MemoryStream(Bytes)) {
 				using (BsonReader br = new BsonReader(ms)) {
 					JsonSerializer ser = new JsonSerializer();
+					br.ReadRootValueAsArray = ser.ContractResolver.ResolveContract(typeof(T)) is JsonArrayContract;
 					T obj = ser.Deserialize<T>(br);
 					return obj;
 				}
