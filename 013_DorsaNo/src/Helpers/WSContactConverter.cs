@@ -155,19 +155,26 @@ namespace DorsaNo.Helpers
             return strTemp;
         }
 
+        private static string EscapeVCardValue(string str)
+        {
+            if (string.IsNullOrEmpty(str))
+                return str;
+            return str.Replace("\\", "\\\\").Replace(";", "\\;").Replace(",", "\\,").Replace("\r\n", "\\n").Replace("\r", "\\n").Replace("\n", "\\n");
+        }
+
         private static WCStringField ToNameString(this WCNameField src, string strEncoding)
         {
             return new WCStringField
             {
-                Value = "N;CHARSET=" + strEncoding + ":" + src.LastName + ";" + src.FirstName + ";" + src.MiddleName + ";" + src.Prefix + ";" + src.Suffix + "\r\n"
+                Value = "N;CHARSET=" + strEncoding + ":" + EscapeVCardValue(src.LastName) + ";" + EscapeVCardValue(src.FirstName) + ";" + EscapeVCardValue(src.MiddleName) + ";" + EscapeVCardValue(src.Prefix) + ";" + EscapeVCardValue(src.Suffix) + "\r\n"
             };
         }
 
         private static WCStringField ToCompanyString(this WCCompanyField src, string strEncoding)
         {
             var str = new WCStringField();
-            str.Value = "ORG;CHARSET=" + strEncoding + ":" + src.Name + ";" + src.Department + "\r\n"
-            + "TITLE;CHARSET=" + strEncoding + ":" + src.JobTitle + "\r\n";
+            str.Value = "ORG;CHARSET=" + strEncoding + ":" + EscapeVCardValue(src.Name) + ";" + EscapeVCardValue(src.Department) + "\r\n"
+            + "TITLE;CHARSET=" + strEncoding + ":" + EscapeVCardValue(src.JobTitle) + "\r\n";
             return str;
         }
 
@@ -192,7 +199,7 @@ namespace DorsaNo.Helpers
                         break;
                 }
             }
-            str.Value = "ADR;TYPE=" + strLabel + ";CHARSET=" + strEncoding + ":;;" + src.Street + ";" + src.City + ";" + src.State + ";" + src.ZIP + ";" + src.Country + "\r\n";
+            str.Value = "ADR;TYPE=" + strLabel + ";CHARSET=" + strEncoding + ":;;" + EscapeVCardValue(src.Street) + ";" + EscapeVCardValue(src.City) + ";" + EscapeVCardValue(src.State) + ";" + EscapeVCardValue(src.ZIP) + ";" + EscapeVCardValue(src.Country) + "\r\n";
             return str;
         }
 
@@ -296,7 +303,7 @@ namespace DorsaNo.Helpers
             {
                 return "";
             }
-            return "NOTE;CHARSET=" + strEncoding + ":" + src.Value + "\r\n";
+            return "NOTE;CHARSET=" + strEncoding + ":" + EscapeVCardValue(src.Value) + "\r\n";
         }
 
         public static string ConvertListToVCardString<T, U>(List<T> srcList, Func<T, string, U> converter, string m_strEncoding)
