@@ -157,7 +157,7 @@ namespace TorraRel.Models
 
             
             accountList = new List<Account>();
-            using (FileStream fs = new FileStream(filePath, FileMode.Open))
+            using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
             using (XLWorkbook workbook = new XLWorkbook(fs))
             {
                 var ws = workbook.Worksheet(1);
