@@ -133,6 +133,11 @@ namespace WorldCardCloud.Controllers
             }
 
             // Reached only on an invalid model state; nothing is logged for this attempt.
+            using (var uow = new WCCDbContext())
+            using (var srvRepo = new ADServerRepository(uow))
+            {
+                TempData["ADSERVER_LIST"] = srvRepo.GetServerList();
+            }
             return View();
         }
 
