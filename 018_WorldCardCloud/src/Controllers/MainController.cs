@@ -143,6 +143,11 @@ namespace WorldCardCloud.Controllers
                 return Json(new { code = false, result = RetCode.D_API_INVALID_REQ });
             }
 
+            if (!User.IsAdmin)
+            {
+                return Json(new { code = false, result = RetCode.OK, GoToUrl = Url.Action("Login", "Authorize") });
+            }
+
             RetCode ret = RetCode.OK;
             using (WCCDbContext dbcontext = new WCCDbContext())
             using (AccountRepository accountRepo = new AccountRepository(dbcontext))
