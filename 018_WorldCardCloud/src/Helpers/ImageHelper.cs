@@ -41,7 +41,8 @@ namespace WorldCardCloud.Helpers
                 // releases the lock. Only FileNotFoundException is caught.
                 Bitmap bm = new Bitmap(path);
 
-                using (MemoryStream ms = new MemoryStream())
+                // The stream stays open for the lifetime of the returned image, as GDI+ requires.
+                MemoryStream ms = new MemoryStream();
                 {
                     bm.Save(ms, bm.RawFormat);
                     bm.Dispose();
