@@ -123,7 +123,7 @@ namespace WorldCardCloud.ViewModels
         [Required(ErrorMessageResourceType = typeof(Resource), ErrorMessageResourceName = "IDS_Error_RequireFillField")]
         // Bug fix #17240: Account特殊字元未管控，Prompt訊息過於詳細
         // 修改規格：不接受帳號登錄任何特殊字元。
-        [RegularExpression(@"^[a-zA-Z0-9_\\-\\.]{0,199}$",
+        [RegularExpression(@"^[a-zA-Z0-9_\-\.]{0,199}$",
                 ErrorMessageResourceType = typeof(Resource),
                 ErrorMessageResourceName = "IDS_Error_ContainInvalidCharacter")]
         public string AccountName { get; set; }
