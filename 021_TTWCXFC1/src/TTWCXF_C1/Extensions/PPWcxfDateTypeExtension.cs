@@ -584,6 +584,9 @@ namespace TTWCXF_C1.Extensions
                 case "_$<jabber>$_":
                     dest.m_Jabber.Add(src.Value);
                     break;
+                case "_$<qq>$_":
+                    dest.m_QQ.Add(src.Value);
+                    break;
                 case "_$<google_talk>$_":
                     dest.m_GoogleTalk.Add(src.Value);
                     break;
