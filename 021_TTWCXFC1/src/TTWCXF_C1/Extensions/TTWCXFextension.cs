@@ -222,7 +222,7 @@ namespace TTWCXF_C1.Extensions
         /// </summary>
         private static string ToWCCIMServiceType(string wcxfIMService)
         {
-            if (_servMap.ContainsKey(wcxfIMService))
+            if (wcxfIMService != null && _servMap.ContainsKey(wcxfIMService))
             {
                 return _servMap[wcxfIMService];
             }
