@@ -415,7 +415,7 @@ namespace TTWCXF_C1
                         mainGroup = oneWcxf.m_GroupV2.m_Defined[0];
                         groupStringsInfo = GetPureWcxfGroupString(mainGroup);
                     }
-                    else if (oneWcxf.m_GroupList.Count > 0)
+                    else if (oneWcxf.m_GroupList != null && oneWcxf.m_GroupList.Count > 0)
                     {
                         mainGroup = oneWcxf.m_GroupList[0];
                         groupStringsInfo = GetPureWcxfGroupString(mainGroup);
@@ -1010,9 +1010,9 @@ namespace TTWCXF_C1
 
                             var record = fileAdp.CreateOrGetRecord(fileLog, uniqueID);
                             fileAdp.StartImportRecord(record);
-                            // A resumed card gets a new sequential guid rather than the guid in
-                            // its record log.
-                            Guid newGuid = SequentialGuid.NewGuid();
+                            // A resumed card reuses the guid in its record log, so a contact saved
+                            // before the interruption is updated rather than created again.
+                            Guid newGuid = record.NewRecordGuid;
 
                             WCContact myNewContact = rcd.ToWCContact(newGuid);
 
@@ -1137,7 +1137,7 @@ namespace TTWCXF_C1
                             string uniqueID = rcd.UniqueID;
                             var record = fileAdp.CreateOrGetRecord(fileLog, uniqueID);
                             fileAdp.StartImportRecord(record);
-                            Guid newGuid = SequentialGuid.NewGuid();
+                            Guid newGuid = record.NewRecordGuid;
 
                             WCContact myNewContact = rcd.ToWCContact(newGuid);
 
