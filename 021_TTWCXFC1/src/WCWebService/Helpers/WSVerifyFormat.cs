@@ -7,7 +7,7 @@ namespace WCWebService.Helpers
         /// spaces allowed. Second branch: 1 to 255 characters with no whitespace at all.
         /// </summary>
         public const string CategoryName =
-               @"(^[^\\\/:：*<>|?？""\s]+[^\\\/:：*<>|?？""]{0,253}[^\\\/:：*<>|?？""\s]+$)|" +
+               @"(^[^\\\/:：*<>|?？""\s][^\\\/:：*<>|?？""]{0,253}[^\\\/:：*<>|?？""\s]$)|" +
                @"(^[^\\\/:：*<>|?？""\s]{1,255}$)";
 
         /// <summary>
