@@ -6,11 +6,11 @@ namespace WCDatabase.Common
         /// These are verbatim strings, so each doubled backslash reaches the regex engine as two
         /// characters. Lengths: 1 to 100 here, 0 to 199 in the NoLength variant.
         /// </summary>
-        public const string ValidAccount = @"^[a-zA-Z0-9_\\-\\.]{1,100}$";
+        public const string ValidAccount = @"^[a-zA-Z0-9_\-\.]{1,100}$";
         /// <summary>
         /// worldcard do not have length limit
         /// </summary>
-        public const string ValidAccountNoLength = @"^[a-zA-Z0-9_\\-\\.]{0,199}$";
+        public const string ValidAccountNoLength = @"^[a-zA-Z0-9_\-\.]{0,199}$";
 
 
         // Chinese, Japanese and any Language should be considered, so don't change this regex anymore please.
