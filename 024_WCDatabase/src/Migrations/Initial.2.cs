@@ -374,7 +374,7 @@ namespace WCDatabase.Migrations
                     {
                         Guid = c.Guid(nullable: false),
                         GroupName = c.String(maxLength: 256),
-                        CreatorGuid = c.String(),
+                        CreatorGuid = c.Guid(),
                         ResourceCount = c.String(),
                         State = c.Int(nullable: false),
                         BlobBinary = c.Binary(nullable: false, fixedLength: true, timestamp: true, storeType: "rowversion"),
