@@ -18,7 +18,7 @@ namespace WCDatabase.Migrations
             // The column comes back empty before its index is rebuilt. Dropped values are not
             // restored.
             AddColumn("dbo.WCCAccount", "EncryptedName", c => c.String(maxLength: 512));
-            CreateIndex("dbo.WCCAccount", "EncryptedName", unique: true);
+            Sql("CREATE UNIQUE NONCLUSTERED INDEX [IX_EncryptedName] ON [dbo].[WCCAccount]([EncryptedName]) WHERE [EncryptedName] IS NOT NULL");
         }
     }
 }
