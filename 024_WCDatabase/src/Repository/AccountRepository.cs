@@ -563,6 +563,11 @@ namespace WCDatabase.Repository {
                 return RetCode.ErrorGroupSystemUsed;
             }
 
+            var existed = GetGroupByName(strGrpName);
+            if (existed != null && !existed.Guid.Equals(grpGuid)) {
+                return RetCode.ErrorGroupExisted;
+            }
+
             grp.GroupName = strGrpName;
             grp.Description = description;
 
