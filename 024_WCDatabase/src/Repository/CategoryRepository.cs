@@ -281,6 +281,10 @@ namespace WCDatabase.Repository
                 return RetCode.True;
             }
             ContactCategory curRoot = this.GetByGuid(rootCategoryGuid);
+            if (curRoot == null)
+            {
+                return RetCode.ErrorCategoryNotFound;
+            }
             if (_list.Any(obj => obj.Guid.Equals(curRoot.Guid)) == false)
             {
                 return RetCode.ErrorCategoryNotFound;
@@ -732,6 +736,7 @@ namespace WCDatabase.Repository
                 foreach (ContactCategory temp in descendants)
                 {
                     temp.IsDeleted = true;
+                    temp.ModifiedTimeUTC = modifiedTimeUTC;
                     var cnts2 = temp.ContactSet
                         .Select(rel => rel.Contact)
                         .ToList();
@@ -1019,7 +1024,11 @@ namespace WCDatabase.Repository
                     if (curCate == null)
                     {
                         curCate = new ContactCategory(cateName);
-                        InsertTo(root, curCate);
+                        RetCode insertRet = InsertTo(root, curCate);
+                        if (insertRet != RetCode.True)
+                        {
+                            return insertRet;
+                        }
                     }
                     else
                     {
