@@ -332,13 +332,22 @@ namespace WCDatabase.Repository
                 bool gotlock = repoLock.TryGetLock("upgrade_runtime_check_version", timeout, out wclock);
                 if (gotlock)
                 {
-                    if (upgrade != null)
+                    DbInfo record = Set.Where(obj => obj.Key.Equals("db_runtime_check_version")).
+                                       SingleOrDefault();
+                    if (record != null)
                     {
-                        upgrade();
+                        Context.Entry(record).Reload();
                     }
-                    // The version is stored only after the upgrade action returns, so an exception
-                    // in it leaves the old version and a later call retries.
-                    RuntimeCheckVersion = newVersion;
+                    if (newVersion > RuntimeCheckVersion)
+                    {
+                        if (upgrade != null)
+                        {
+                            upgrade();
+                        }
+                        // The version is stored only after the upgrade action returns, so an exception
+                        // in it leaves the old version and a later call retries.
+                        RuntimeCheckVersion = newVersion;
+                    }
                     repoLock.ReleaseLock(wclock);
                 }
             }
