@@ -299,7 +299,12 @@ namespace WCDatabase.Repository
                 return RetCode.True;
             }
             CategoryRepository cateRepo = new CategoryRepository(this.Context);
-            // The root is taken without checking that it exists, is a favourite or is readable.
+            // The root must be readable; it is not checked to be a favourite.
+            RetCode rootRet = permRepo.CheckIfAccountHasPermission(accountGuid, categoryGuid, WCCPermissionType.CardRead);
+            if (rootRet != RetCode.True)
+            {
+                return RetCode.ErrorPermissionDeny;
+            }
             ContactCategory cate = cateRepo.GetByGuid(categoryGuid);
             // Descendants are sorted by left tree value so parents come before children, and only
             // readable favourites are kept.
