@@ -79,7 +79,15 @@ namespace WCDatabase.Repository
                             lockQuery.ResetExpireTimeUTC(timeout_minutes);
                         }
                     }
-                    Context.SaveChanges();
+                    try
+                    {
+                        Context.SaveChanges();
+                    }
+                    catch
+                    {
+                        Context.Entry(lockQuery).State = System.Data.Entity.EntityState.Detached;
+                        throw;
+                    }
                     tran.Complete();
                     // Set only after the commit, so a failed save leaves wcLock null.
                     wcLock = lockQuery;
