@@ -261,7 +261,7 @@ namespace WCDatabase.Repository
                     .Where(h => h.a.AccountGuid.Equals(acctGuid) && h.gp.GroupGuid.Equals(h.a.GroupGuid) 
                     && h.gp.CategoryGuid.Equals(cateGuid))
                     .Select(h => h.gp.Permission)
-                    .Any(gpp => gpp >= inPerm);
+                    .Any(gpp => (gpp & inPerm) == inPerm);
 
             if (!agr)
                 return RetCode.False;
