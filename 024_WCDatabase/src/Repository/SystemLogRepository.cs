@@ -109,12 +109,12 @@ namespace WCDatabase.Repository
             DbInfo info = this.Set.SingleOrDefault(obj => obj.Key.Equals(key));
             if (info != null)
             {
-                // Runs updateAction only when the stored value equals the new one, then writes the
+                // Runs updateAction only when the stored value differs from the new one, then writes the
                 // value either way. A new key never triggers updateAction.
                 bool valueEqual = (secure) ?
                     info.IsSecureValueEqual<T>(value) :
                     info.IsValueEqual<T>(value);
-                if (valueEqual)
+                if (!valueEqual)
                 {
                     updateAction();
                 }
@@ -259,10 +259,9 @@ namespace WCDatabase.Repository
         {
             if (!string.IsNullOrEmpty(accountName))
             {
-                // StringComparison.CurrentCultureIgnoreCase inside a LINQ to Entities query may
-                // not be translatable, so the query can fail when it runs.
-                return original.Where(obj => obj.AccountName.Equals(accountName,
-                    StringComparison.CurrentCultureIgnoreCase));
+                // Both sides are lowered so the case-insensitive match translates to SQL.
+                return original.Where(obj => obj.AccountName.ToLower() ==
+                    accountName.ToLower());
             }
             return original;
         }
