@@ -240,7 +240,11 @@ namespace WCDatabase.Repository
             List<WCUsualCategory> list = new List<WCUsualCategory>();
 
             foreach (var obj in UsualCategories)
-                list.Add(UsualCategoryToWCUsualCategory(obj));
+            {
+                var item = UsualCategoryToWCUsualCategory(obj);
+                if (item != null)
+                    list.Add(item);
+            }
 
             return list
                 .OrderBy(obj => obj.Name);
@@ -497,10 +501,11 @@ namespace WCDatabase.Repository
             catch (Exception exception)
             {
                 // Will handle this exception at corresponding thread.
+                log.Error("SaveChanges failed.", exception);
                 throw new System.Web.Http.HttpResponseException(
                     new System.Net.Http.HttpResponseMessage(System.Net.HttpStatusCode.NotImplemented)
                     {
-                        Content = new System.Net.Http.StringContent(exception.ToString())
+                        Content = new System.Net.Http.StringContent("An error occurred while saving changes.")
                     }
                     );
             }
