@@ -419,6 +419,7 @@ namespace WCWebService.Core.Account
                     SystemLogRepository rep = new SystemLogRepository(dbContext);
                     rep.Log_Login(accountGuid, accountName);
                 }
+                transaction.Complete();
             }
         }
 
