@@ -549,8 +549,17 @@ namespace WCWebService.Core.Category {
                     result.Failed(WSRetCode.CATEGORY_CREATE_FAIL_NO_RIGHT, "No permission to create categories.");
                     return;
                 }
-                // Any other failure code returns without calling Done or Failed on the result.
+                // Any other failure code marks the result failed and returns.
+                if (RetCode.DUPLICATE_CATEGORY_UNDER_PARENT == retTmp) {
+                    result.Failed(WSRetCode.CATEGORY_DUPLICATE, "Failed to create. There is one duplicate category with the same name under the parent.");
+                    return;
+                }
+                if (RetCode.DEPTH_LIMIT_EXCEED == retTmp) {
+                    result.Failed(WSRetCode.DEPTH_LIMIT_EXCEED, "Failed to create. Exceed the depth limit.");
+                    return;
+                }
                 if (retTmp != RetCode.SUCCESS) {
+                    result.Failed(WSRetCode.FAIL, "Failed to create categories. " + retTmp.ToString());
                     return;
                 }
 
