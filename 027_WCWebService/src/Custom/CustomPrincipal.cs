@@ -155,6 +155,10 @@ namespace WCWebService.Custom
             // Decrypt fails or returns null if the cookie value was tampered with or isn't a
             // ticket. That case isn't handled here.
             FormsAuthenticationTicket tk = FormsAuthentication.Decrypt(cookie.Value);
+            if (tk.Expired)
+            {
+                return new CustomPrincipalSerializeModel();
+            }
             var obj = JsonConvert.DeserializeObject<CustomPrincipalSerializeModel>(tk.UserData);
             return obj;
         }
