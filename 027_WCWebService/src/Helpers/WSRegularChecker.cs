@@ -9,7 +9,7 @@ namespace WCWebService.Helpers
         /// and do not start or end with whitespace.
         /// </summary>
         private readonly static Regex _regCategory =
-            new Regex(@"(^[^\\\/:：*<>|?？""\s]+[^\\\/:：*<>|?？""]{0,253}[^\\\/:：*<>|?？""\s]+$)|(^[^\\\/:：*<>|?？""\s]{1,255}$)", RegexOptions.Compiled);
+            new Regex(@"(^[^\\\/:：*<>|?？""\s][^\\\/:：*<>|?？""]{0,253}[^\\\/:：*<>|?？""\s]$)|(^[^\\\/:：*<>|?？""\s]{1,255}$)", RegexOptions.Compiled);
 
         /// <summary>
         /// Passwords are 6 to 32 characters of letters, digits, backslash, underscore or hyphen.
