@@ -248,6 +248,7 @@ namespace WCWebService.Models.Contact
 			UpdateToField(srcCnt.Dates		, destCnt.Dates		, (WSDateField src, WCDateField to) => { FillToWCDateField(to, src, WCCContactFieldType.Date); });
 			// allowNull turns a null Note into an empty field, so a missing note blanks the stored
 			// value instead of failing.
+			if (destCnt.Note == null) destCnt.Note = new WCLongStringField();
 			FillToWCLongStringField(destCnt.Note, srcCnt.Note, WCCContactFieldType.Note, allowNull: true);
 			UpdateWCBirthdayField(destCnt, srcCnt.Birthday);
 		}
