@@ -46,7 +46,7 @@ namespace WCWebService.Models.Contact
 
         /// <summary>
         /// Fails when there are no names at all, or when any name has both first and last name
-        /// blank after trimming. Names and both name parts are read without null checks.
+        /// blank after trimming. A null name part counts as blank. Names is read without a null check.
         /// </summary>
         public static bool CheckNameFieldEmpty(this WSContact src)
         {
@@ -63,7 +63,7 @@ namespace WCWebService.Models.Contact
             for (int i = 0; i < nameSet.Count(); i++)
             {
                 var name = nameSet[i];
-                if (name.FirstName.Trim().Length == 0 && name.LastName.Trim().Length == 0)
+                if ((name.FirstName ?? String.Empty).Trim().Length == 0 && (name.LastName ?? String.Empty).Trim().Length == 0)
                 {
                     checkOk = false;
                 }
