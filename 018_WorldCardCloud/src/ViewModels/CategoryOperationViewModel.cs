@@ -19,7 +19,7 @@ namespace WorldCardCloud.ViewModels
         public int OpMode { get; set; }
 
         // special character<“\”, “/”, “:：“, “*”, “<“, “>”, “|”, “?”, “？”, “"”>.
-        [RegularExpression(@"(^[^\\\/:：*<>|?？""\s]+[^\\\/:：*<>|?？""]{0,253}[^\\\/:：*<>|?？""\s]+$)|(^[^\\\/:：*<>|?？""\s]{1,255}$)",
+        [RegularExpression(@"(^[^\\\/:：*<>|?？""\s][^\\\/:：*<>|?？""]{0,253}[^\\\/:：*<>|?？""\s]$)|(^[^\\\/:：*<>|?？""\s]{1,255}$)",
             ErrorMessageResourceType = typeof(Resource),
             ErrorMessageResourceName = "IDS_Error_ContainInvalidCharacter")]
         [Required(ErrorMessageResourceType = typeof(Resource),
