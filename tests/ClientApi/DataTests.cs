@@ -136,7 +136,7 @@ namespace Tests.ClientApi
                     c.Emails.Add(new WCStringField(WCCContactFieldType.Email) { Value = "ann@example.com", Label = "_$<work>$_" });
                     c.Urls.Add(new WCStringField(WCCContactFieldType.Url) { Value = "http://example.com", Label = "_$<home>$_" });
                     c.Addresses.Add(new WCAddressField { Street = "1 Main St", City = "Taipei", ZIP = "100", Country = "Taiwan", Label = "_$<work>$_" });
-                    c.Note.Value = "met at the fair";
+                    c.Note.Value = "met at the fair;\r\nbooth 5";
                 });
                 Image(card, WCCContactImageType.IDPhoto, Jpeg(32, 32));
 
@@ -153,7 +153,7 @@ namespace Tests.ClientApi
                 Assert.Contains("TEL;TYPE=FAX;CHARSET=utf-8:021234567", lines);
                 Assert.Contains("EMAIL;TYPE=WORK;CHARSET=utf-8:ann@example.com", lines);
                 Assert.Contains("URL;TYPE=HOME;CHARSET=utf-8:http://example.com", lines);
-                Assert.Contains("NOTE;CHARSET=utf-8:met at the fair", lines);
+                Assert.Contains("NOTE;CHARSET=utf-8:met at the fair\\;\\nbooth 5", lines);
                 Assert.Contains(lines, l => l.StartsWith("FN;CHARSET=utf-8:") && l.Contains("Ann"));
                 Assert.Contains(lines, l => l.StartsWith("PHOTO;TYPE=JPEG;ENCODING=BASE64:/9j/"));
                 Assert.Contains("CATEGORIES;CHARSET=utf-8:Clients", lines);

@@ -7,6 +7,7 @@ using WCDatabase.Models;
 using WCDatabase.Repository;
 using WCRegModule.RegInfo;
 using WorldCardCloud.Controllers;
+using WorldCardCloud.Custom;
 using WorldCardCloud.Helpers;
 using WorldCardCloud.ViewModels;
 using Xunit;
@@ -136,10 +137,22 @@ namespace Tests.Web
                 Assert.Contains("\"alice\"", JsonConvert.SerializeObject(grid.Data));
                 var login = new Browser().Open<AuthorizeController>();
                 Assert.IsType<RedirectToRouteResult>(login.Login(new LoginModel { UserName = "alice", Password = "secret1" }, null));
+                new Browser().SignIn(alice, "alice", AccountRoles.Normal).Open<MainController>().EditAdminEmailMethod(new EditAccountViewModel { AccountEMail = "alice@example.com" });
+                using (var db = new WCCDbContext())
+                {
+                    Assert.NotEqual("alice@example.com", new AccountRepository(db).GetAdmin().Email);
+                }
 
                 var edit = new EditAccountViewModel { AccountGuid = alice, AccountEMail = "b@example.com", IsResetPassword = true, AccountPW = "secret2", AccountPWConfirm = "secret3" };
                 Assert.Equal(RetCode.PAWD_NOT_CONFIRMED, Code(admin.Open<SettingsController>().EditAccount(edit)));
                 Assert.Equal(RetCode.SUCCESS, Code(admin.Open<SettingsController>().RemoveAccounts(new[] { alice })));
+                admin.Open<SettingsController>().AddGroup(new AddGroupViewModel { GroupName = "Crew" });
+                Guid crew;
+                using (var db = new WCCDbContext())
+                {
+                    crew = db.AccountGroupSet.Single(g => g.GroupName == "Crew").Guid;
+                }
+                Assert.Equal(RetCode.ErrorGroupExisted, Code(admin.Open<SettingsController>().EditGroup(new EditGroupViewModel { GroupGuid = crew, GroupName = "Team" })));
                 Assert.Equal(RetCode.SUCCESS, Code(admin.Open<SettingsController>().RemoveGroups(new[] { team })));
             }
         }
