@@ -121,7 +121,6 @@ namespace WorldCardCloud.ViewModels
         /// </summary>
         [StringLength(100, MinimumLength = 1, ErrorMessageResourceType = typeof(Resource), ErrorMessageResourceName = "IDS_Error_InvalidStringLength_Account")]
         [Required(ErrorMessageResourceType = typeof(Resource), ErrorMessageResourceName = "IDS_Error_RequireFillField")]
-        // Bug fix #17240: Account特殊字元未管控，Prompt訊息過於詳細
         // 修改規格：不接受帳號登錄任何特殊字元。
         [RegularExpression(@"^[a-zA-Z0-9_\-\.]{0,199}$",
                 ErrorMessageResourceType = typeof(Resource),
@@ -138,7 +137,6 @@ namespace WorldCardCloud.ViewModels
         [StringLength(4096, MinimumLength = 0, ErrorMessageResourceType = typeof(Resource), ErrorMessageResourceName = "IDS_Error_InvalidStringLength")]
         public string AccountDescription { get; set; }
         [DataType(DataType.Password)]
-        // Bug fix #17240: Account特殊字元未管控，Prompt訊息過於詳細
         // 修改規格：密碼支援英數字大小寫、AZ萬用鍵、底線及橫線，長度 6~32 字。
         [RegularExpression(@"^[a-zA-Z0-9\\_\\-]{0,100}$",
                 ErrorMessageResourceType = typeof(Resource),
