@@ -3,7 +3,7 @@
 #   bash run/web.sh start [027 018 013]   (default: 027)
 #   bash run/web.sh stop
 # Each app is the folder holding its Global.asax, Web.config and bin/ (build it first, e.g.
-# `dotnet build 027_WCWebService/WCWebService.csproj`). Ports and folders can be changed with
+# `dotnet build WCWebService/WCWebService.csproj`). Ports and folders can be changed with
 # PORT_<app> / ROOT_<app> (e.g. PORT_027=8027, ROOT_027=/path/to/app). App_Data of every app is
 # the shared data folder WC_DATA (default run/data), so the apps share one database; nginx's
 # and the FastCGI servers' files go to WC_RUN (default run/data/web).
@@ -11,7 +11,7 @@ set -euo pipefail
 REPO="$(cd "$(dirname "$0")/.." && pwd)"
 DATA="${WC_DATA:-$REPO/run/data}"
 RUN="${WC_RUN:-$DATA/web}"
-declare -A FOLDER=([027]=027_WCWebService [018]=018_WorldCardCloud [013]=013_DorsaNo)
+declare -A FOLDER=([027]=WCWebService [018]=WorldCardCloud [013]=DorsaNo)
 
 stop() {
   [ -f "$RUN/nginx.pid" ] && kill "$(cat "$RUN/nginx.pid")" 2>/dev/null || true

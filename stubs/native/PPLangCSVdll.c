@@ -1,4 +1,4 @@
-/* Stand-in for the vendor's native PPLangCSVdll.dll (008_PPLangCSVNet), built as libPPLangCSVdll.so:
+/* Stand-in for the vendor's native PPLangCSVdll.dll (PPLangCSVNet), built as libPPLangCSVdll.so:
    loads a UTF-8 CSV table (language.csv: header rows 0-1 hold the language codes, column 0 the
    country codes, data from row 2) and answers its rows and columns. Strings are UTF-16. */
 #include <stdio.h>

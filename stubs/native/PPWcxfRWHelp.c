@@ -1,4 +1,4 @@
-/* Stand-in for the vendor's native PPWcxfRWHelp.dll (012_SollanoW7SPPWcxfNetLib), built as
+/* Stand-in for the vendor's native PPWcxfRWHelp.dll (Sollano.W7S.PPWcxfNetLib), built as
    libPPWcxfRWHelp.so. The real WCXF layout is not known, so this keeps the header and the cards as
    trees of keyed objects (text, six numbers, bytes, children) in its own plain binary layout and
    reads what it writes: a magic line, the header object, then one object per card. Only the entry

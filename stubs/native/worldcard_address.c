@@ -1,4 +1,4 @@
-/* Stand-in for the vendor's native worldcard_address.dll (025_WorldCardAddressNet), built as
+/* Stand-in for the vendor's native worldcard_address.dll (WorldCardAddressNet), built as
    libworldcard_address.so: detects the country and address format (1-10, the order of
    WCCAddressFormatType) of an address from its parts, lays the parts out in that format's order and
    builds a map query. Its country table is its own and small; strings are UTF-16, cdecl. */

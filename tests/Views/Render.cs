@@ -22,7 +22,7 @@ namespace Tests.Views
     /// </summary>
     class SiteViews : RazorViewEngine, IVirtualPathFactory
     {
-        static readonly string Root = Path.GetFullPath(Path.Combine(Here(), "..", "..", "018_WorldCardCloud"));
+        static readonly string Root = Path.GetFullPath(Path.Combine(Here(), "..", "..", "WorldCardCloud"));
         static readonly Lazy<Dictionary<string, Type>> Pages = new Lazy<Dictionary<string, Type>>(Compile);
 
         static readonly bool ClientValidation, Unobtrusive;
