@@ -121,8 +121,7 @@ namespace GalreRix
                     using (var decryptedStream = new MemoryStream())
                     {
                         cstream.CopyTo(decryptedStream);
-                        var decryptedBytes = decryptedStream.ToArray();
-                        return decryptedBytes;
+                        return decryptedStream.ToArray();
                     }
                 }
             }

@@ -29,7 +29,7 @@ namespace WCDatabase.DataModels
         /// </summary>
         public WCEventAttachment(EvActPara_AddAttachment para)
         {
-            Guid = (Guid)para.EventAttachmentGuid;
+            Guid = para.EventAttachmentGuid;
             ModifiedTimeUTC = DateTime.UtcNow;
             AttachedFilePath = para.UploadedFilePath;
             OriginFilename = para.OriginFilename;

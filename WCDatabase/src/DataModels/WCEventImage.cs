@@ -35,7 +35,7 @@ namespace WCDatabase.DataModels
         /// </summary>
         public WCEventImage(EvActPara_AddImage para)
         {
-            Guid = (Guid)para.EventImageGuid;
+            Guid = para.EventImageGuid;
             ModifiedTimeUTC = DateTime.UtcNow;
             ImageFilePath = para.UploadedFilePath;
             OriginFilename = para.OriginFilename;

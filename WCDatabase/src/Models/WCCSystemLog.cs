@@ -27,7 +27,7 @@ namespace WCDatabase.Models
         /// <summary>
         /// 用户名
         /// </summary>
-        [MaxLength(256)]
+        [MaxLength(WCStringLength.Normal)]
         [Index("idx_account_fast_query", IsUnique = false, Order = 1)]
         public string AccountName { get; set; }
 
@@ -56,13 +56,13 @@ namespace WCDatabase.Models
         /// <summary>
         /// 来源目录
         /// </summary>
-        [MaxLength(256)]
+        [MaxLength(WCStringLength.Normal)]
         public string CategorySource { get; set; }
 
         /// <summary>
         /// 目标目录
         /// </summary>
-        [MaxLength(256)]
+        [MaxLength(WCStringLength.Normal)]
         public string CategoryDestination { get; set; }
 
         /// <summary>
@@ -73,7 +73,7 @@ namespace WCDatabase.Models
         /// <summary>
         /// 描述
         /// </summary>
-        [MaxLength(1024)]
+        [MaxLength(WCStringLength.SystemLogDescription)]
         public string Description { get; set; }
         /// <summary>
         /// Strings start empty rather than null and guids start as Guid.Empty, so an unset field is

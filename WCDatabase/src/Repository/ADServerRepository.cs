@@ -249,10 +249,10 @@ namespace WCDatabase.Repository
                 // The property is loaded as "userAccountControl" but read here in lower case;
                 // lookup in the result properties ignores case.
                 String userAccountControlValue = result.Properties["useraccountcontrol"][0].ToString();
-                int accountDisabled = Int32.Parse(userAccountControlValue);
+                int userAccountControl = Int32.Parse(userAccountControlValue);
                 // Bit 0x2 of userAccountControl marks a disabled account. For example, 514 (0x202)
                 // is disabled and 512 (0x200) is not.
-                if ((accountDisabled & ((int)UserAccountControlStatus.AccountDisable)) != 0)
+                if ((userAccountControl & ((int)UserAccountControlStatus.AccountDisable)) != 0)
                 {
                     return RetCode.ErrorAccount_ADAccountDisabled;
                 }
@@ -413,8 +413,8 @@ namespace WCDatabase.Repository
                             // clear are kept. For example, 514 (0x202) is dropped and 512 (0x200)
                             // is kept. An account with no userAccountControl value is dropped as
                             // well.
-                            int accountDisabled = Int32.Parse(account.UserAccountControl);
-                            if ((accountDisabled & ((int)UserAccountControlStatus.AccountDisable)) == 0)
+                            int userAccountControl = Int32.Parse(account.UserAccountControl);
+                            if ((userAccountControl & ((int)UserAccountControlStatus.AccountDisable)) == 0)
                             {
                                 list.Add(account);
                             }
@@ -753,7 +753,7 @@ namespace WCDatabase.Repository
 
         private bool AddOrUpdateServer(ADServerInfo servInfo, out WCADServerInfo wcServ)
         {
-            bool isUpdated = false;
+            bool isAdded = false;
             // Servers are identified by host plus the alias derived from the base DN, so the same
             // host with a different base DN becomes a separate record.
             wcServ = this.GetServer(servInfo.Host, WCADServerInfo.GetAliasName(servInfo.BaseDN));
@@ -763,7 +763,7 @@ namespace WCDatabase.Repository
                 wcServ.BaseDN = WCADServerInfo.GetAliasBaseDN(servInfo.BaseDN, string.Empty);
                 wcServ.Host = servInfo.Host;
                 Context.Set<WCADServerInfo>().Add(wcServ);
-                isUpdated = true;
+                isAdded = true;
             }
             // The stored credentials and alias are overwritten on every import, for both new and
             // existing servers.
@@ -773,7 +773,7 @@ namespace WCDatabase.Repository
 
             Context.SaveChanges();
 
-            return isUpdated;
+            return isAdded;
         }
 
         private WCADServerInfo GetServer(string host, string aliasBaseDN)

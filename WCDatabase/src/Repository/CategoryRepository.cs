@@ -219,8 +219,7 @@ namespace WCDatabase.Repository
             // returned.
             Func<Guid, WCCPermissionType> calcPerm = (Guid cateGuid) =>
             {
-                var p = perRepo.GetAccountPermission(accountGuid, cateGuid);
-                return p;
+                return perRepo.GetAccountPermission(accountGuid, cateGuid);
             };
             ContactCategory curRoot = this.GetByGuid(rootCategoryGuid);
             // Deleted nodes are excluded, and so are nodes that are not in the account's category
@@ -651,14 +650,12 @@ namespace WCDatabase.Repository
 
         public ContactCategory GetRoot()
         {
-            ContactCategory cate = GetAll().Where(obj => obj.db_tree_left == 1).SingleOrDefault();
-            return cate;
+            return GetAll().Where(obj => obj.db_tree_left == 1).SingleOrDefault();
         }
 
         public bool IsRoot(ContactCategory node)
         {
-            bool isRoot = node.db_tree_left == 1;
-            return isRoot;
+            return node.db_tree_left == 1;
         }
 
         public RetCode Delete(Guid categoryGuid)

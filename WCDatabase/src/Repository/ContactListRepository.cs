@@ -79,11 +79,9 @@ namespace WCDatabase.Repository
             // translated to an IN list in SQL.
             var readableCateGuid = GetAllReadableCategories(accountGuid);
 
-            var transaction = original.Join(db.Set<ContactCategoryMap>(), c => c.Guid, map => map.ContactGuid, (c, map) => new { c, map })
+            return original.Join(db.Set<ContactCategoryMap>(), c => c.Guid, map => map.ContactGuid, (c, map) => new { c, map })
                 .Where(pair => readableCateGuid.Contains(pair.map.CategoryGuid))
                 .Select(pair => pair.c);
-
-            return transaction;
         }
 
         [Obsolete("移掉舊的Favorite相關的程式碼")]
@@ -101,11 +99,9 @@ namespace WCDatabase.Repository
             }
 
             DbContext db = Context;
-            var transaction = original.Join(db.Set<ContactCategoryMap>(), c => c.Guid, map => map.ContactGuid, (c, map) => new { c, map })
+            return original.Join(db.Set<ContactCategoryMap>(), c => c.Guid, map => map.ContactGuid, (c, map) => new { c, map })
                 .Where(pair => pair.map.CategoryGuid.Equals(categoryGuid))
                 .Select(pair => pair.c);
-
-            return transaction;
         }
 
         private class ContactAidQueryTemp
@@ -324,12 +320,11 @@ namespace WCDatabase.Repository
             var db = Context;
             // An index row must both match the requested IndexType and hold the key in the column
             // chosen by KeyType.
-            var transaction = queryable.SelectMany(cnt => cnt.ContactIndexingSet, (cnt, idx) => new { cnt, idx })
+            return queryable.SelectMany(cnt => cnt.ContactIndexingSet, (cnt, idx) => new { cnt, idx })
                 .Where(pair => pair.idx.IndexType == index.IndexType)
                 .Select(pair => pair.idx)
                 .Where(predicate)
                 .Select(obj => obj.Contact);
-            return transaction;
         }
 
         private IQueryable<Contact> FilterKeyword(IQueryable<Contact> queryable, string keywords)
@@ -1255,9 +1250,9 @@ namespace WCDatabase.Repository
             {
                 defaultCreator = conTemp.c.Owner.DisplayName;
 
-                var cntAid = conTemp.c;
-                cntAid.ContactMetadata.Creator = defaultCreator;
-                cntAid.ContactQueryAid.Creator = defaultCreator;
+                var contact = conTemp.c;
+                contact.ContactMetadata.Creator = defaultCreator;
+                contact.ContactQueryAid.Creator = defaultCreator;
 
                 // This persists the creator during a read, so later summaries take it from the
                 // stored metadata and skip this branch. It saves every pending change on the

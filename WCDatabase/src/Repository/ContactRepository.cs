@@ -149,8 +149,7 @@ namespace WCDatabase.Repository
 
         public Models.Contact GetByGuidForContact(Guid contactGuid)
         {
-            Models.Contact cnt = Set.Find(contactGuid);
-            return cnt;
+            return Set.Find(contactGuid);
         }
 
         /// <summary>
@@ -276,13 +275,12 @@ namespace WCDatabase.Repository
             var country = new StringBuilder(addrField.Country);
             var countryCode = new StringBuilder(addrField.CountryCode);
 
-            var languageCode = CultureHelper.GetSystemLanguageCode();
-            var langCode = (int)addrField.FormatType;
+            var formatId = (int)addrField.FormatType;
 
             addrField.Country = country.ToString();
             addrField.CountryCode = countryCode.ToString();
 
-            string addressString = addressUtil.FullAddress(addrField.Street, addrField.City, addrField.State, addrField.ZIP, addrField.Country, langCode);
+            string addressString = addressUtil.FullAddress(addrField.Street, addrField.City, addrField.State, addrField.ZIP, addrField.Country, formatId);
 
             return addressString;
         }
@@ -1173,8 +1171,8 @@ namespace WCDatabase.Repository
                 if (imgGrp.imgs.Count() > 1)
                 {
                     // CleanUp: De-duplicate the old records where its ImageType is same with the newest one.
-                    var swaptionImgLs = imgGrp.imgs.Skip(1).ToList();
-                    swaptionImgLs.ForEach(cc => { cc.IsDelete = true; cc.ModifiedTimeUTC = DateTime.UtcNow; });
+                    var olderImgs = imgGrp.imgs.Skip(1).ToList();
+                    olderImgs.ForEach(cc => { cc.IsDelete = true; cc.ModifiedTimeUTC = DateTime.UtcNow; });
                 }
             }
 
@@ -1260,16 +1258,12 @@ namespace WCDatabase.Repository
         //For image & event:
         private Models.Contact __GetContactByGuid(Guid contactGuid)
         {
-            Models.Contact cnt;
-            cnt = Set.Find(contactGuid);
-            return cnt;
+            return Set.Find(contactGuid);
         }
 
         private Models.ContactEvent __GetContactEventByGuid(Guid eventGuid)
         {
-            Models.ContactEvent cntEvent;
-            cntEvent = Context.Set<Models.ContactEvent>().Find(eventGuid);
-            return cntEvent;
+            return Context.Set<Models.ContactEvent>().Find(eventGuid);
         }
 
         public RetCode SaveImage(
@@ -1975,12 +1969,12 @@ namespace WCDatabase.Repository
             sessionGuid, eventGuid, null);
 
             Guid newEventGuid;
-            var bIsGuidConfict = CheckGuidConflict_ContactEvent(entryEvSession.EventGuid, out newEventGuid);
+            var bIsGuidFree = CheckGuidConflict_ContactEvent(entryEvSession.EventGuid, out newEventGuid);
 
             // The helper returns false on a clash. The action is still recorded under the
             // replacement guid, and ErrorGuidConflict tells the caller that the guid it passed in
             // was not used.
-            if (!bIsGuidConfict)
+            if (!bIsGuidFree)
             {
                 retVal = RetCode.ErrorGuidConflict;
                 entryEvSession.EventGuid = newEventGuid;
@@ -2028,8 +2022,8 @@ namespace WCDatabase.Repository
             // check the event guid required here though not used..
             Guid newImgGuid;
             
-            var bIsGuidConfict = CheckGuidConflict_ContactEventImage(addImgPara.EventImageGuid, out newImgGuid);
-            if (!bIsGuidConfict)
+            var bIsGuidFree = CheckGuidConflict_ContactEventImage(addImgPara.EventImageGuid, out newImgGuid);
+            if (!bIsGuidFree)
             {
                 retVal = RetCode.ErrorGuidConflict;
                 addImgPara.EventImageGuid = newImgGuid;
@@ -2069,8 +2063,8 @@ namespace WCDatabase.Repository
             // check the event guid required here though not used..
             Guid newEventAttachmentGuid;
 
-            var bIsGuidConfict = CheckGuidConflict_ContactEventAttachment(addAttachmentPara.EventAttachmentGuid, out newEventAttachmentGuid);
-            if (!bIsGuidConfict)
+            var bIsGuidFree = CheckGuidConflict_ContactEventAttachment(addAttachmentPara.EventAttachmentGuid, out newEventAttachmentGuid);
+            if (!bIsGuidFree)
             {
                 retVal = RetCode.ErrorGuidConflict;
                 addAttachmentPara.EventAttachmentGuid = newEventAttachmentGuid;
@@ -2605,8 +2599,8 @@ namespace WCDatabase.Repository
         /// </summary>
         private void TryDeleteFile(string path, bool bCheckAndDeleteFolder = false)
         {
-            bool bFolderExist = File.Exists(path);
-            if (!bFolderExist)
+            bool bFileExists = File.Exists(path);
+            if (!bFileExists)
             {
                 return;
             }

@@ -357,8 +357,7 @@ namespace WCDatabase.Repository
         {
             get
             {
-                var ret= GetValue("db_client_time_interval_configure", new DataModels.DbInfo.GlobalClientConfigure());
-                return ret;
+                return GetValue("db_client_time_interval_configure", new DataModels.DbInfo.GlobalClientConfigure());
             }
 
             set
@@ -371,8 +370,7 @@ namespace WCDatabase.Repository
         {
             get
             {
-                var ret = GetSecureValue<DataModels.DbInfo.SMTPConfigure>("db_smtp_configuration");
-                return ret;
+                return GetSecureValue<DataModels.DbInfo.SMTPConfigure>("db_smtp_configuration");
             }
 
             set

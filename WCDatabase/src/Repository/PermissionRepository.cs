@@ -239,15 +239,15 @@ namespace WCDatabase.Repository
             // 修正取得人員具有檢視或編輯此群組權限的檢查
             if (repoAcct.IsAdmin(acctGuid)) return RetCode.True;
 
-            Models.WCCAccountPermission ahu = Context.Set<Models.WCCAccountPermission>()
+            Models.WCCAccountPermission acctPerm = Context.Set<Models.WCCAccountPermission>()
                .SingleOrDefault(obj => obj.AccountGuid.Equals(acctGuid) && obj.CategoryGuid.Equals(cateGuid));
 
             // A direct account row takes precedence over every group: an account row with fewer
             // flags denies access even when a group grants more, and group rows are then not read
             // at all.
-            if (ahu != null)
+            if (acctPerm != null)
             {
-                if ((ahu.Permission & inPerm) == inPerm)
+                if ((acctPerm.Permission & inPerm) == inPerm)
                 {
                     return RetCode.True;
                 }
@@ -274,14 +274,14 @@ namespace WCDatabase.Repository
             // restrict an admin.
             if (repoAcct.IsAdmin(acctGuid)) return WCCPermissionType.All;
 
-            Models.WCCAccountPermission ahu = Context.Set<Models.WCCAccountPermission>()
+            Models.WCCAccountPermission acctPerm = Context.Set<Models.WCCAccountPermission>()
                .SingleOrDefault(obj => obj.AccountGuid.Equals(acctGuid) && obj.CategoryGuid.Equals(cateGuid));
 
-            if (ahu != null)
+            if (acctPerm != null)
             {
                 // An account row returns its stored value as is, even None, and group grants are
                 // then ignored.
-                return ahu.Permission;
+                return acctPerm.Permission;
             }
             else
             {
@@ -313,12 +313,12 @@ namespace WCDatabase.Repository
             // only the group path sets bOnlyFromGroup or bNoValue.
             if (repoAcct.IsAdmin(acctGuid)) return WCCPermissionType.All;
 
-            Models.WCCAccountPermission ahu = Context.Set<Models.WCCAccountPermission>()
+            Models.WCCAccountPermission acctPerm = Context.Set<Models.WCCAccountPermission>()
                .SingleOrDefault(obj => obj.AccountGuid.Equals(acctGuid) && obj.CategoryGuid.Equals(cateGuid));
 
-            if (ahu != null)
+            if (acctPerm != null)
             {
-                return ahu.Permission;
+                return acctPerm.Permission;
             }
             else
             {

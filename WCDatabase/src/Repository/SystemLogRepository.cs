@@ -343,22 +343,22 @@ namespace WCDatabase.Repository
             DbInfoRepository dbInfoRepo = new DbInfoRepository(this.Context);
 
             DateTime latestClean = dbInfoRepo.SystemLogLatestCleanTime.Date;
-            int keepDuration = dbInfoRepo.SystemLogCleanCheckDuration;
+            int cleanCheckDays = dbInfoRepo.SystemLogCleanCheckDuration;
 
-            // Skips the purge unless the last clean is more than keepDuration days old, or a
-            // 1-in-1000 draw (Next(0,1000) returns 0) forces it anyway. Example: keepDuration 7,
+            // Skips the purge unless the last clean is more than cleanCheckDays days old, or a
+            // 1-in-1000 draw (Next(0,1000) returns 0) forces it anyway. Example: cleanCheckDays 7,
             // last clean 3 days ago, purge runs only on a draw of 0.
-            if (((DateTime.UtcNow.Date - latestClean).TotalDays <= keepDuration) &&
+            if (((DateTime.UtcNow.Date - latestClean).TotalDays <= cleanCheckDays) &&
                 (_random.Next(0, 1000) >= 1))
             {
                 return;
             }
 
             // Just go ahead, this is no critical!
-            int cleanValue = dbInfoRepo.SystemLogKeepDuration;
+            int keepDays = dbInfoRepo.SystemLogKeepDuration;
             // Entries older than SystemLogKeepDuration days before now are deleted; with 30 that
             // is everything stamped before UtcNow minus 30 days.
-            DateTime cleanTime = DateTime.UtcNow.AddDays(-1 * cleanValue);
+            DateTime cleanTime = DateTime.UtcNow.AddDays(-1 * keepDays);
 
             try
             { 

@@ -20,7 +20,7 @@ namespace WCUtilSDK.Helpers
             }
 
             // Ticks / 10000 counts milliseconds; its six low bytes go big-endian into bytes 10..15.
-            long time = DateTime.UtcNow.Ticks / 10000L;
+            long time = DateTime.UtcNow.Ticks / TimeSpan.TicksPerMillisecond;
             byte[] timeBytes = BitConverter.GetBytes(time);
             if (BitConverter.IsLittleEndian)
             {

@@ -118,9 +118,9 @@ namespace WCDatabase.Models.DbInitiator
                 "user48", "user49", "user54", "user37",
                 "user46", "user47", "user21", "user53",
             };
-            // Keys are folder names, not GUIDs; each is resolved by name below, so the names must
+            // Keys are folder names; each is resolved by name below, so the names must
             // match those created in AddSampleCategoryAndContacts.
-            Dictionary<string, WCCPermissionType> categoryGuidAndPermission = new Dictionary<string, WCCPermissionType>{
+            Dictionary<string, WCCPermissionType> categoryNameAndPermission = new Dictionary<string, WCCPermissionType>{
                 { "測試Sub_Root", WCCPermissionType.CategoryManage },
                 { "子目錄_01", WCCPermissionType.CategoryManage },
                 { "子目錄_02", WCCPermissionType.CategoryManage },
@@ -138,7 +138,7 @@ namespace WCDatabase.Models.DbInitiator
                 var account = actRepo.GetAccountByName(act);
                 account.AccountPermission = AccountPermissionEnum.FavoriteEnabled;
                 Guid accountGuid = account.Guid;
-                foreach (var pair in categoryGuidAndPermission)
+                foreach (var pair in categoryNameAndPermission)
                 {
                     var cat = context.ContactCategorySet.FirstOrDefault(c => c.CategoryName.Equals(pair.Key));
                     // Each account gets CategoryManage on all three folders, granted in the
@@ -163,9 +163,9 @@ namespace WCDatabase.Models.DbInitiator
             // Group GUIDs are read right after Add, before SaveChanges, so the entity must set its
             // own Guid when it is constructed.
             var grpIndexToGuid = new Dictionary<int, Guid>();
-            // Despite its name, this maps an account GUID to a group index; since it is a
+            // This maps an account GUID to a group index; since it is a
             // dictionary, the relation loop below visits accounts in no guaranteed order.
-            var accountIndexToGrpIndex = new Dictionary<Guid, int>();
+            var accountGuidToGrpIndex = new Dictionary<Guid, int>();
 
             var groups = new[]
             {
@@ -280,13 +280,13 @@ namespace WCDatabase.Models.DbInitiator
                     // Only this first batch gets an email; the extra accounts below get none.
                     accEntity.Email = act.account + "@example.com";
                     context.AccountSet.Add(accEntity);
-                    accountIndexToGrpIndex[accEntity.Guid] = act.grpIndex;
+                    accountGuidToGrpIndex[accEntity.Guid] = act.grpIndex;
                 }
                 context.SaveChanges();
 
-                foreach (var actGuid in accountIndexToGrpIndex.Keys)
+                foreach (var actGuid in accountGuidToGrpIndex.Keys)
                 {
-                    int grpIndex = accountIndexToGrpIndex[actGuid];
+                    int grpIndex = accountGuidToGrpIndex[actGuid];
                     Guid grpGuid = grpIndexToGuid[grpIndex];
 
                     var rel = new AccountGroupRelation();
