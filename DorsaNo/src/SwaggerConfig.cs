@@ -30,9 +30,7 @@ namespace DorsaNo
                         return "";
                     }
 
-                    var r = apiDesc.ActionDescriptor.ControllerDescriptor.ControllerName;
-                    
-                    return r;
+                    return apiDesc.ActionDescriptor.ControllerDescriptor.ControllerName;
                 });
 
                 var xmlCommentsPathArray = GetXmlCommentsPath();

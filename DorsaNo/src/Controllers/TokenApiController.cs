@@ -29,8 +29,7 @@ namespace DorsaNo.Controllers
         [CacheOutput(ServerTimeSpan = 20, ClientTimeSpan = 20)]
         public HttpResponseMessage IsConnectable()
         {
-            var result = Request.CreateResponse(HttpStatusCode.OK);
-            return result;
+            return Request.CreateResponse(HttpStatusCode.OK);
         }
 
         /// <summary>

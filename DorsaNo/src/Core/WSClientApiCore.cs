@@ -41,9 +41,8 @@ namespace DorsaNo.Core
                 return;
             }
 
-            // Reuses the isValidClientTime variable, but it now holds the API key match result.
-            isValidClientTime = IsValidAPIKey(decryptedKey);
-            if (!isValidClientTime)
+            bool isValidApiKey = IsValidAPIKey(decryptedKey);
+            if (!isValidApiKey)
             {
                 log.Error(@"Invalid ApiKey request. It doesn't match the ApiKey in the web.config.");
                 result.Fail(WSRetCode.InvalidApiKey, "No match ApiKey in the configuration file.");

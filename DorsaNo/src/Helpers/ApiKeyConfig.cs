@@ -9,8 +9,7 @@ namespace DorsaNo.Helpers {
 
         public static string ApiKey {
             get {
-                var apiKey = ConfigurationManager.AppSettings[API_KEY];
-                return apiKey;
+                return ConfigurationManager.AppSettings[API_KEY];
             }
         }
 

@@ -117,7 +117,7 @@ namespace DorsaNo.Helpers
             using(var repCategory = new CategoryRepository(db))
             {
                 string strPath;
-                strPath = repCategory.GetPathString(src.CategoryGuid, (int)(ushort.MaxValue));
+                strPath = repCategory.GetPathString(src.CategoryGuid, ushort.MaxValue);
                 strFieldTemp = "CATEGORIES;CHARSET=" + strEncoding + ":" + strPath.Substring(1).Replace("\\", ",") + "\r\n";
                 vCardStream += strFieldTemp;
             }

@@ -65,7 +65,7 @@ namespace DorsaNo.Sessions
         public WebApiSession()
         {
             var apiKey = string.Empty;
-            bool IsFirstTime = false;
+            bool hasHttpContext = false;
             if (HttpContext.Current != null)
             {
                 // The key comes from the request's Items under "ApiKeyClient"; if absent, the
@@ -73,13 +73,13 @@ namespace DorsaNo.Sessions
                 apiKey = HttpContext.Current.Items["ApiKeyClient"] as string;
                 // The flag only records that a request context exists, so the save hook is
                 // attached once per construction inside a request.
-                IsFirstTime = true; 
+                hasHttpContext = true; 
             }
             _sessionStore = new TTSessionStore(apiKey);
             ApiKey = _sessionStore.SessionId;
 
             
-            if(IsFirstTime)
+            if(hasHttpContext)
             {
                 HttpContext.Current.OnRequestCompleted(context =>
                 {
@@ -119,8 +119,7 @@ namespace DorsaNo.Sessions
             _sessionStore.CheckTimeout();
             TTSession session = this._sessionStore.Session;
 
-            T value = session.Load<T>(key);
-            return value;
+            return session.Load<T>(key);
         }
 
         public virtual void Set<T>(string key, T value)

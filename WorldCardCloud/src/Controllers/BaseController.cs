@@ -638,7 +638,7 @@ namespace WorldCardCloud.Controllers
 				JQF_AngIcon = "",
 				JQF_AngName = acct.DisplayName,
 				JQF_ADSource = (acct.HostType == AccountType.AD) ? acct.ADServer.Alias : "",
-				JQF_AngType = 100,
+				JQF_AngType = (int)DynaTreeNodeType.ACCOUNT_NODE,
 				JQF_IsAccountAbnormal = bCheckAcctStatus ? lstAcctAbnormal.Contains( acct ) : false,
 			} ;
 			
@@ -658,7 +658,7 @@ namespace WorldCardCloud.Controllers
 				JQF_AngIcon = "",
 				JQF_AngName = grp.GroupName,
 				JQF_ADSource = "",
-				JQF_AngType = 101,
+				JQF_AngType = (int)DynaTreeNodeType.GROUP_NODE,
 				JQF_IsAccountAbnormal = false
 			} ;
 			
@@ -1423,7 +1423,7 @@ namespace WorldCardCloud.Controllers
                     else
                     {
                         e = repoCt.IsContactDeleted(contact.Guid);
-                        if (-104 == (int)e || (RetCode.ERR_CONTACT_EXIST == e))
+                        if (RetCode.ErrorDataNotFound == e || (RetCode.ERR_CONTACT_EXIST == e))
                         {
                             throw new WCDataNotFoundException(WCDataNotFoundException.ErrorType.CARD);
                         }
@@ -1460,7 +1460,7 @@ namespace WorldCardCloud.Controllers
 								
 								Dictionary<Guid,WCCategoryPathInfo> myDict ;
 								
-								if ( srcPageVal == 0 )
+								if ( srcPageVal == (int)SourcePage.MyCard )
 								{
 									repoCate.GetCategoryPathInfo( requesterAcctGuid, setCate, WCCategoryPathType.Favorite, out myDict ) ;
 								}
@@ -1509,9 +1509,9 @@ namespace WorldCardCloud.Controllers
 			
 			using ( WCCDbContext db = new WCCDbContext() )
 			{
-				using ( ContactRepository repoCountactExist = new ContactRepository(db) )
+				using ( ContactRepository contactRepo = new ContactRepository(db) )
 				{
-					chkRetCode = repoCountactExist.IsContactDeleted( cntGuid ) ;
+					chkRetCode = contactRepo.IsContactDeleted( cntGuid ) ;
 				}
 			}
 

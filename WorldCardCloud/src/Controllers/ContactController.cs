@@ -4,7 +4,7 @@ using System.Web;
 using System.Web.Mvc;
 using WorldCardCloud.Custom;
 using WorldCardCloud.ViewModels;
-using ReflectionMap = System.Reflection.MethodBase;
+using System.Reflection;
 using WCDatabase.Repository;
 using WCDatabase.Models;
 using Newtonsoft.Json;
@@ -19,7 +19,7 @@ namespace WorldCardCloud.Controllers
     public class ContactController : BaseController
     {
         private static readonly ILog log = LogManager.GetLogger(
-                                    ReflectionMap.GetCurrentMethod().DeclaringType);
+                                    MethodBase.GetCurrentMethod().DeclaringType);
 
         [ValidateAntiForgeryToken]
         [HttpPost]
@@ -55,7 +55,7 @@ namespace WorldCardCloud.Controllers
                             if (GetContactExistStatus(delCardInfo.Guid.ToString()) != RetCode.False)
                                 return Json(new { result = false, reason = WCResources.Resource.IDS_Error_CardNotFound_Msg });
 
-                            Guid contGuid = new Guid(delCardInfo.Guid.ToString());
+                            Guid contGuid = delCardInfo.Guid;
                             WCCPermissionType perm = permRepo.GetAccountPermissionByContact(actGuid, contGuid);
                             if (perm.HasFlag(WCCPermissionType.DELETE_CARD))
                             {

@@ -84,13 +84,13 @@ namespace WorldCardCloud.Controllers
                     Dictionary<Guid, WCCategoryPathInfo> pathGuidDict;
                     HashSet<Guid> cgHashSet = new HashSet<Guid>();
                     cgHashSet.Add(conCategory.Guid);
-                    if(vm.SrcPageValue == (int)CardSide.BothSidde)
+                    if(vm.SrcPageValue == (int)SourcePage.MyCard)
                     {
-                        cateRepo.GetCategoryPathInfo(currentUser, cgHashSet, WCCategoryPathType.PathRelative, out pathGuidDict);
+                        cateRepo.GetCategoryPathInfo(currentUser, cgHashSet, WCCategoryPathType.Favorite, out pathGuidDict);
                     }
                     else
                     {
-                        cateRepo.GetCategoryPathInfo(currentUser, cgHashSet, WCCategoryPathType.Path_Relative, out pathGuidDict);
+                        cateRepo.GetCategoryPathInfo(currentUser, cgHashSet, WCCategoryPathType.Public, out pathGuidDict);
                     }
 
                     WCCategoryPathInfo pathInfo;
@@ -865,13 +865,13 @@ namespace WorldCardCloud.Controllers
                     cateFiltered.Add(categoryGuid);
 
                     Dictionary<Guid, WCCategoryPathInfo> pathGuidDict;
-                    if (srcPageVal == (int)CardSide.BothSidde)
+                    if (srcPageVal == (int)SourcePage.MyCard)
                     {
-                        cateRepo.GetCategoryPathInfo(currentUser, cateFiltered, WCCategoryPathType.PathRelative, out pathGuidDict);
+                        cateRepo.GetCategoryPathInfo(currentUser, cateFiltered, WCCategoryPathType.Favorite, out pathGuidDict);
                     }
                     else
                     {
-                        cateRepo.GetCategoryPathInfo(currentUser, cateFiltered, WCCategoryPathType.Path_Relative, out pathGuidDict);
+                        cateRepo.GetCategoryPathInfo(currentUser, cateFiltered, WCCategoryPathType.Public, out pathGuidDict);
                     }
 
                     WCCategoryPathInfo pathInfo;
@@ -901,7 +901,7 @@ namespace WorldCardCloud.Controllers
 
                     // For WebService v1.1 Sync Status, could not get the "D"eleted status contact for not showing it in the view
                     RetCode retVal = contactRepo.IsContactDeleted(contact.Guid);
-                    if (-104 == (int)retVal || RetCode.OK == retVal)
+                    if (RetCode.ErrorDataNotFound == retVal || RetCode.OK == retVal)
                     {
                         throw new WCDataNotFoundException(WCDataNotFoundException.ErrorType.Contact);
                     }
@@ -1491,13 +1491,5 @@ namespace WorldCardCloud.Controllers
 
 
         #endregion
-
-        private enum CardSide : int
-        {
-            BothSidde = 0,
-            OnlyFront = 1,
-            OnlyRear = 2,
-            None = 3,
-        }
     }
 }

@@ -48,7 +48,7 @@ namespace WorldCardCloud.Controllers
         {
             Guid currentLoginAccountGuid = GetCurrentLoginAccountGuid();
 
-            bool isAdmin = false;
+            bool isFavoriteEnabled = false;
             bool isNeedEmailOnAdmin = false;
 
             using (WCCDbContext dbcontext = new WCCDbContext())
@@ -57,7 +57,7 @@ namespace WorldCardCloud.Controllers
                 Account account = accountRepo.GetAccountByGuid(currentLoginAccountGuid);
                 // The view flag depends on the account's favourite setting, not on admin rights; a
                 // missing account turns favourites off.
-                isAdmin = (account != null) ? account.EnableFavorite : false;
+                isFavoriteEnabled = (account != null) ? account.EnableFavorite : false;
 
                 //Additional Code => Admin账户，Email为空时，需要登陆页面 对Email输入项 进行输入、激活！
                 if(account != null && accountRepo.IsAdmin(account.Guid) && string.IsNullOrEmpty(account.Email))
@@ -66,7 +66,7 @@ namespace WorldCardCloud.Controllers
                 }
             }
 
-            ViewBag.IsEnabledFavorite = isAdmin;
+            ViewBag.IsEnabledFavorite = isFavoriteEnabled;
 
             // Only administrators get the e-mail prompt state and the file-folder check; other
             // users take the login state handed over through TempData.
@@ -172,7 +172,7 @@ namespace WorldCardCloud.Controllers
             // with OK.
             if (ret != RetCode.S_OK)
             {
-                return Json(new { code = false, result = (RetCode)ret });
+                return Json(new { code = false, result = ret });
             }
 
             return Json(new { code = true });

@@ -322,7 +322,7 @@ namespace WorldCardCloud.Controllers
             Guid loginAccountGuid = GetCurrentLoginAccountGuid();
             IEnumerable<Guid> selectedCategories = JsonConvert.DeserializeObject<IEnumerable<Guid>>(dataStr);
 
-            var errorCount = new List<Guid>();
+            var failedGuids = new List<Guid>();
             var finalGuid = new List<Guid>();
             var guidData = new List<Guid>();
 
@@ -342,25 +342,25 @@ namespace WorldCardCloud.Controllers
                     var retAdd = favoriteCateRepo.Create(loginAccountGuid, categoryGuid, out createdGuid);
                     if (RetCode.SUC != retAdd)
                     {
-                        errorCount.Add(categoryGuid);
+                        failedGuids.Add(categoryGuid);
                     }
                     finalGuid.Add(createdGuid);
                     guidData.Add(categoryGuid);
                 }
-                if (errorCount.Count != targetCount)
+                if (failedGuids.Count != targetCount)
                 {
                     favoriteCateRepo.SaveChanges();
                 }
             }
 
             // Update finished, return success count
-            int failCount = 0;
-            int errorTotal = errorCount.Count;
-            failCount = targetCount - errorTotal;
+            int successCount = 0;
+            int errorTotal = failedGuids.Count;
+            successCount = targetCount - errorTotal;
             string msg = WCResources.Resource.IDS_PublicCard_AddFavoriteResultMsg;
             return Json(new
             {
-                message = string.Format(msg, targetCount, failCount, errorTotal),
+                message = string.Format(msg, targetCount, successCount, errorTotal),
                 data = guidData,
             });
         }
@@ -377,7 +377,7 @@ namespace WorldCardCloud.Controllers
             Guid loginAccountGuid = GetCurrentLoginAccountGuid();
             IEnumerable<Guid> selectedCategories = JsonConvert.DeserializeObject<IEnumerable<Guid>>(dataStr);
 
-            var errorCount = new List<Guid>();
+            var failedGuids = new List<Guid>();
             var guidData = new List<Guid>();
 
             if (null == selectedCategories)
@@ -396,24 +396,24 @@ namespace WorldCardCloud.Controllers
                     var retDel = favoriteCateRepo.DeleteByPublicCategoryGuid(loginAccountGuid, categoryGuid, true);
                     if (RetCode.SUC != retDel)
                     {
-                        errorCount.Add(categoryGuid);
+                        failedGuids.Add(categoryGuid);
                     }
 
                     guidData.Add(categoryGuid);
                 }
-                if (errorCount.Count != targetCount)
+                if (failedGuids.Count != targetCount)
                 {
                     favoriteCateRepo.SaveChanges();
                 }
 
                 // Update finished, return success count
-                int failCount = 0;
-                int errorTotal = errorCount.Count();
-                failCount = targetCount - errorTotal;
+                int successCount = 0;
+                int errorTotal = failedGuids.Count();
+                successCount = targetCount - errorTotal;
                 string msg = WCResources.Resource.IDS_PublicCard_RemoveFavoriteResultMsg;
                 return Json(new
                 {
-                    message = string.Format(msg, targetCount, failCount, errorTotal),
+                    message = string.Format(msg, targetCount, successCount, errorTotal),
                     guid = guidData,
                 });
             }
@@ -435,7 +435,7 @@ namespace WorldCardCloud.Controllers
             using (var dbContext = new WCCDbContext())
             using (PermissionRepository permissionRepo = new PermissionRepository(dbContext))
             {
-                var retVerify = permissionRepo.CheckIfAccountHasPermission(loginAccountGuid, parentCategoryGuid, (WCCPermissionType)16128);
+                var retVerify = permissionRepo.CheckIfAccountHasPermission(loginAccountGuid, parentCategoryGuid, WCCPermissionType.CategoryManage);
 
                 if (RetCode.SUC != retVerify)
                 {
@@ -470,7 +470,7 @@ namespace WorldCardCloud.Controllers
             {
                 using (PermissionRepository permissionRepo = new PermissionRepository(dbContext))
                 {
-                    var retVerify = permissionRepo.CheckIfAccountHasPermission(loginAccountGuid, categoryGuid, (WCCPermissionType)16128);
+                    var retVerify = permissionRepo.CheckIfAccountHasPermission(loginAccountGuid, categoryGuid, WCCPermissionType.CategoryManage);
 
                     if (RetCode.SUC != retVerify)
                     {
@@ -520,7 +520,7 @@ namespace WorldCardCloud.Controllers
             {
                 using (PermissionRepository permissionRepo = new PermissionRepository(dbContext))
                 {
-                    var retVerify = permissionRepo.CheckIfAccountHasPermission(loginAccountGuid, categoryGuid, (WCCPermissionType)16128);
+                    var retVerify = permissionRepo.CheckIfAccountHasPermission(loginAccountGuid, categoryGuid, WCCPermissionType.CategoryManage);
 
                     if (RetCode.SUC != retVerify)
                     {
@@ -737,7 +737,7 @@ namespace WorldCardCloud.Controllers
                 }
 
                 // Check permssion
-                var retVerify = permissionRepo.CheckIfAccountHasPermission(accountGuid, parentGuid, (WCCPermissionType)16128);
+                var retVerify = permissionRepo.CheckIfAccountHasPermission(accountGuid, parentGuid, WCCPermissionType.CategoryManage);
                 if (RetCode.SUC != retVerify)
                 {
                     throw new Exception(WCResources.Resource.IDS_Error_CategoryManagePermDeny_Msg);
@@ -805,7 +805,7 @@ namespace WorldCardCloud.Controllers
                 }
 
                 // Check permssion
-                var retVerify = permissionRepo.CheckIfAccountHasPermission(accountGuid, categoryGuid, (WCCPermissionType)16128);
+                var retVerify = permissionRepo.CheckIfAccountHasPermission(accountGuid, categoryGuid, WCCPermissionType.CategoryManage);
                 if (RetCode.SUC != retVerify)
                 {
                     throw new Exception(WCResources.Resource.IDS_Error_CategoryManagePermDeny_Msg);
@@ -825,7 +825,7 @@ namespace WorldCardCloud.Controllers
                 {
                     CategoryEditSession categorySession = new CategoryEditSession();
                     categorySession.CategoryData = inputModel;
-                    return unchecked((RetCode)(-100));
+                    return RetCode.ErrorOptimisticLocking;
                 }
 
                 cateData.CategoryName = inputModel.Name;
@@ -874,7 +874,7 @@ namespace WorldCardCloud.Controllers
                 {
                     CategoryEditSession categorySession = new CategoryEditSession();
                     categorySession.CategoryData = inputModel;
-                    return unchecked((RetCode)(-100));
+                    return RetCode.ErrorOptimisticLocking;
                 }
 
                 Guid categoryGuid = inputModel.Guid;
@@ -888,7 +888,7 @@ namespace WorldCardCloud.Controllers
                 }
 
                 // Check permssion
-                var retVerify = permissionRepo.CheckIfAccountHasPermission(accountGuid, categoryGuid, (WCCPermissionType)16128);
+                var retVerify = permissionRepo.CheckIfAccountHasPermission(accountGuid, categoryGuid, WCCPermissionType.CategoryManage);
                 if (RetCode.SUC != retVerify)
                 {
                     throw new Exception(WCResources.Resource.IDS_Error_CategoryManagePermDeny_Msg);
@@ -929,16 +929,16 @@ namespace WorldCardCloud.Controllers
         public JsonResult ChangeCategoryMethod(Guid targetCategoryGuid, string dataStr)
         {
             Guid loginAccountGuid = GetCurrentLoginAccountGuid();
-            IEnumerable<Guid> selectedCategories = JsonConvert.DeserializeObject<IEnumerable<Guid>>(dataStr);
+            IEnumerable<Guid> selectedCardGuids = JsonConvert.DeserializeObject<IEnumerable<Guid>>(dataStr);
 
-            var ResultParser = new List<Guid>();
+            var processedCardGuids = new List<Guid>();
 
-            if (null == selectedCategories)
+            if (null == selectedCardGuids)
             {
                 throw new ArgumentException(WCResources.Resource.IDS_Error_JSONParseFailed_Msg);
             }
 
-            int targetCount = selectedCategories.Count();
+            int targetCount = selectedCardGuids.Count();
 
             try
             {
@@ -954,32 +954,32 @@ namespace WorldCardCloud.Controllers
                     if (categoryRepo.IsCategoryExist(targetCategoryGuid))
                     {
                         // Process changing category procedure
-                        foreach (Guid cardGuid in selectedCategories)
+                        foreach (Guid cardGuid in selectedCardGuids)
                         {
                             // Check permission
                             // Move contact to the category
-                            if (permissionRepo.CheckIfAccountHasPermissionByContact(loginAccountGuid, cardGuid, (WCCPermissionType)4096)
-                                && RetCode.SUC == permissionRepo.CheckIfAccountHasPermission(loginAccountGuid, targetCategoryGuid, (WCCPermissionType)4096)
+                            if (permissionRepo.CheckIfAccountHasPermissionByContact(loginAccountGuid, cardGuid, WCCPermissionType.CardMove)
+                                && RetCode.SUC == permissionRepo.CheckIfAccountHasPermission(loginAccountGuid, targetCategoryGuid, WCCPermissionType.CardMove)
                                 && RetCode.SUC != contactRepo.IsContactDeleted(cardGuid))
                             {
                                 var retmove = categoryRepo.AddContact(targetCategoryGuid, cardGuid);
                                 if (retmove)
                                 {
                                     categoryRepo.SaveChanges();
-                                    ResultParser.Add(cardGuid);
+                                    processedCardGuids.Add(cardGuid);
                                 }
                             }
                         }
                     }
 
-                    int successTotal = ResultParser.Count();
+                    int successTotal = processedCardGuids.Count();
                     int notfoundTotal = targetCount - successTotal;
                     string msg = WCResources.Resource.IDS_PublicCard_ChangeCategoryResult_Msg;
                     return Json(new
                     {
                         success = true,
                         message = string.Format(msg, targetCount, successTotal, notfoundTotal),
-                        data = ResultParser,
+                        data = processedCardGuids,
                     });
                 }
             }
@@ -1011,16 +1011,16 @@ namespace WorldCardCloud.Controllers
         public JsonResult CopyContactMethod(Guid targetCategoryGuid, string dataStr)
         {
             Guid loginAccountGuid = GetCurrentLoginAccountGuid();
-            IEnumerable<Guid> selectedCategories = JsonConvert.DeserializeObject<IEnumerable<Guid>>(dataStr);
+            IEnumerable<Guid> selectedCardGuids = JsonConvert.DeserializeObject<IEnumerable<Guid>>(dataStr);
 
-            var ResultParser = new List<Guid>();
+            var processedCardGuids = new List<Guid>();
 
-            if (null == selectedCategories)
+            if (null == selectedCardGuids)
             {
                 throw new ArgumentException(WCResources.Resource.IDS_Error_JSONParseFailed_Msg);
             }
 
-            int targetCount = selectedCategories.Count();
+            int targetCount = selectedCardGuids.Count();
             
                 try
                 {
@@ -1045,7 +1045,7 @@ namespace WorldCardCloud.Controllers
                         if (categoryRepo.IsCategoryExist(targetCategoryGuid))
                         {
                             // Process adding contact after category existence checked
-                            foreach (Guid cardGuid in selectedCategories)
+                            foreach (Guid cardGuid in selectedCardGuids)
                             {
                                 if (RetCode.SUC == contactRepo.IsContactDeleted(cardGuid))
                                     continue;
@@ -1053,7 +1053,7 @@ namespace WorldCardCloud.Controllers
                                 Guid newCardGuid = Guid.Empty;
                                 var retAdd = contactRepo.CopyContactToCategory(cardGuid, targetCategoryGuid, loginAccountGuid, out newCardGuid);
                                 if (RetCode.SUC == retAdd)
-                                    ResultParser.Add(cardGuid);
+                                    processedCardGuids.Add(cardGuid);
                             }
                         }
                     }
@@ -1078,7 +1078,7 @@ namespace WorldCardCloud.Controllers
                 return Json(new
                 {
                     success = true,
-                    result = ResultParser,
+                    result = processedCardGuids,
                 });
 
         }
@@ -1093,17 +1093,17 @@ namespace WorldCardCloud.Controllers
         public JsonResult DeleteContactMethod(string dataStr)
         {
             Guid loginAccountGuid = GetCurrentLoginAccountGuid();
-            IEnumerable<Guid> selectedCategories = JsonConvert.DeserializeObject<IEnumerable<Guid>>(dataStr);
+            IEnumerable<Guid> selectedCardGuids = JsonConvert.DeserializeObject<IEnumerable<Guid>>(dataStr);
 
-            var ResultParser = new List<Guid>();
+            var processedCardGuids = new List<Guid>();
             var errorParser = new List<Guid>();
 
-            if (null == selectedCategories)
+            if (null == selectedCardGuids)
             {
                 throw new ArgumentException(WCResources.Resource.IDS_Error_JSONParseFailed_Msg);
             }
 
-            int targetCount = selectedCategories.Count();
+            int targetCount = selectedCardGuids.Count();
 
             try
             {
@@ -1113,7 +1113,7 @@ namespace WorldCardCloud.Controllers
                     PermissionRepository permissionRepo = new PermissionRepository(dbContext);
                     contactRepo.EventAddSystemLog += new ContactRepository.PostActionHandler(HandlePostAction);
                     permissionRepo.EventAddSystemLog += new PermissionRepository.PostActionHandler(HandlePostAction);
-                    foreach (Guid cardGuid in selectedCategories)
+                    foreach (Guid cardGuid in selectedCardGuids)
                     {
                         // It's not work on customized delete
                         if ((RetCode.SUC != contactRepo.IsContactDeleted(cardGuid))
@@ -1121,19 +1121,19 @@ namespace WorldCardCloud.Controllers
                         {
                             contactRepo.Delete(cardGuid, null);
                             contactRepo.SaveChanges();
-                            ResultParser.Add(cardGuid);
+                            processedCardGuids.Add(cardGuid);
                         }
                     }
 
                     // Update finished, return success count
-                    int successCount = ResultParser.Count();
+                    int successCount = processedCardGuids.Count();
                     int failCount = targetCount - successCount;
                     string msg = WCResources.Resource.IDS_PublicCard_DeleteCardResult_Msg;
                     return Json(new
                     {
                         success = true,
                         message = string.Format(msg, targetCount, successCount, failCount),
-                        data = ResultParser
+                        data = processedCardGuids
                     });
                 }
             }

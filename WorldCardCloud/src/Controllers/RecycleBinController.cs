@@ -28,7 +28,7 @@ namespace WorldCardCloud.Controllers
         public ActionResult Index()
         {
             RecycleBinViewModel model = new RecycleBinViewModel();
-            model.CleanBeforeMonths = 3.ToString();
+            model.CleanBeforeMonths = ((int)CleanOldCardsBeforeMonths.m3).ToString();
             return View(model);
         }
 
@@ -131,7 +131,7 @@ namespace WorldCardCloud.Controllers
                 var jsonData = RetrieveData(data, pageInfo);
 
                 log.Info("end GetByDeleted");
-                ((Repository<Contact>)contactRepo).Dispose();
+                contactRepo.Dispose();
                 return Json(jsonData);
             }
         }
@@ -211,7 +211,7 @@ namespace WorldCardCloud.Controllers
                         contactInfoViewModels.Add(contactInfoViewmodel);
                     }
                     contactRepo.SaveChanges();
-                    ((Repository <Contact>)contactRepo).Dispose();
+                    contactRepo.Dispose();
                     return Json(contactInfoViewModels);
                 }
             }
@@ -301,7 +301,7 @@ namespace WorldCardCloud.Controllers
                         contactInfoViewModels.Add(contactInfoViewmodel);
                     }
                     contactRepo.SaveChanges();
-                    ((Repository<Contact>)contactRepo).Dispose();
+                    contactRepo.Dispose();
                     return Json(contactInfoViewModels);
                 }
             }
@@ -334,7 +334,7 @@ namespace WorldCardCloud.Controllers
                     contactInfoViewModels.Add(contactInfoViewmodel);
                 }
                 contactRepo.SaveChanges();
-                ((Repository<Contact>)contactRepo).Dispose();
+                contactRepo.Dispose();
                 return Json(contactInfoViewModels);
             }
         }
@@ -374,7 +374,7 @@ namespace WorldCardCloud.Controllers
                     contactRepo.SaveChanges();
                 }
 
-                ((Repository<Contact>)contactRepo).Dispose();
+                contactRepo.Dispose();
                 return Json(retModel);
             }
         }

@@ -43,7 +43,7 @@ namespace WorldCardCloud.Controllers
         {
             using (WCCDbContext dbCtx = new WCCDbContext())
             {
-                ContactListRepository repo = new ContactListRepository((System.Data.Entity.DbContext)dbCtx);
+                ContactListRepository repo = new ContactListRepository(dbCtx);
 
                 Guid accountGuid = GetCurrentLoginAccountGuid();
 
@@ -94,7 +94,7 @@ namespace WorldCardCloud.Controllers
             using (WCCDbContext dbCtx = new WCCDbContext())
             {
                 log.Info("begin GetByKeywordsOfMyCard");
-                ContactListRepository repo = new ContactListRepository((System.Data.Entity.DbContext)dbCtx);
+                ContactListRepository repo = new ContactListRepository(dbCtx);
 
                 Guid accountGuid = GetCurrentLoginAccountGuid();
 
@@ -154,7 +154,7 @@ namespace WorldCardCloud.Controllers
 
             using (WCCDbContext dbCtx = new WCCDbContext())
             {
-                ContactListRepository repo = new ContactListRepository((System.Data.Entity.DbContext)dbCtx);
+                ContactListRepository repo = new ContactListRepository(dbCtx);
                 Guid accountGuid = GetCurrentLoginAccountGuid();
                 WCContactSummaryPageInfo pageInfo = new WCContactSummaryPageInfo
                 {
@@ -305,7 +305,7 @@ namespace WorldCardCloud.Controllers
 
             using (WCCDbContext dbCtx = new WCCDbContext())
             {
-                ContactListRepository repo = new ContactListRepository((System.Data.Entity.DbContext)dbCtx);
+                ContactListRepository repo = new ContactListRepository(dbCtx);
                 Guid accountGuid = GetCurrentLoginAccountGuid();
                 WCContactQueryCondition queryCond = new WCContactQueryCondition();
 

@@ -1150,7 +1150,7 @@ namespace WorldCardCloud.Controllers
             ContactCategory categoryToDelete = _repoCate.GetByGuid(cateGuid);
 
             //  check if sub-category exist
-            var children = _repoCate.GetChildren((ContactCategory)categoryToDelete);
+            var children = _repoCate.GetChildren(categoryToDelete);
             if (children.Count() > 0)
             {
                 rtnParas.errCode = RetCode.CATEGORY_CONTAIN_CHILD;

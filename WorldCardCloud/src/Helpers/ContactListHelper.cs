@@ -20,9 +20,9 @@ namespace WorldCardCloud.Helpers
                 return new object();
             }
 
-            int totalTotal = pInfo.Total;
+            int totalRecords = pInfo.Total;
             // Rounds up, e.g. 45 contacts at 20 per page gives 3 pages.
-            int totalPages = (int)Math.Ceiling((float)totalTotal / (float)pInfo.PerPage);
+            int totalPages = (int)Math.Ceiling((float)totalRecords / (float)pInfo.PerPage);
             // A null list means a page with no rows: isPageEmpty is set and rows is left out.
             if (data == null)
             {
@@ -32,7 +32,7 @@ namespace WorldCardCloud.Helpers
                     isPageEmpty = true,
                     total_pages = totalPages,
                     current_page = pInfo.Page,
-                    total = totalTotal
+                    total = totalRecords
                 };
             } else
             { 
@@ -40,7 +40,7 @@ namespace WorldCardCloud.Helpers
                 {
                     total_pages = totalPages,
                     current_page = pInfo.Page,
-                    total = totalTotal,
+                    total = totalRecords,
                     rows = data.Select(c => new
                     {
                         id = c.Guid,

@@ -112,9 +112,7 @@ namespace WorldCardCloud.Helpers
 
             // The Bitmap keeps reading the stream, so the caller must leave it open while the
             // image is used.
-            Image image = new Bitmap(stream);
-
-            return image;
+            return new Bitmap(stream);
         }
 
         // Image to stream
@@ -146,9 +144,7 @@ namespace WorldCardCloud.Helpers
 
             Bitmap bmpImage = new Bitmap(image);
             // Clone throws OutOfMemoryException when the rectangle falls outside the bitmap.
-            Bitmap cropImage = bmpImage.Clone(area, bmpImage.PixelFormat);
-
-            return cropImage;
+            return bmpImage.Clone(area, bmpImage.PixelFormat);
         }
     }
 }

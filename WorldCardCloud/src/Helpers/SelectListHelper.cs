@@ -437,8 +437,8 @@ namespace WorldCardCloud.Helpers
             // placeholder is expected to match no country and so triggers the fallback.
             if (countryCode == null) { countryCode = "none"; }
 
-            var needToFitCode = countryMapList.Any(obj => obj.CountryCode.ToLower().Equals(countryCode.ToLower()));
-            if (!needToFitCode)
+            var isCodeInList = countryMapList.Any(obj => obj.CountryCode.ToLower().Equals(countryCode.ToLower()));
+            if (!isCodeInList)
             {
                 switch (displayLanguage)
                 {

@@ -98,7 +98,7 @@ namespace WorldCardCloud.ViewModels
         public ContactDateField()
         {
             // 預設值
-            this.FieldType = 8;
+            this.FieldType = (int)WCCContactFieldType.Date;
 
             if (string.IsNullOrEmpty(this.Label))
             {
@@ -166,7 +166,7 @@ namespace WorldCardCloud.ViewModels
         public ContactCustomField()
         {
             // 預設值
-            this.FieldType = 100;
+            this.FieldType = (int)WCCContactFieldType.CustomField;
         }
 
 
