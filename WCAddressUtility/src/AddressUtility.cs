@@ -24,8 +24,6 @@ namespace WCAddressUtility
 		/// <param name="ctryCode">國別代號</param>
 		public int AddressFormatID(string wStreet, string wCity, string wProvince, string wPostalCode, ref StringBuilder ctryName, ref StringBuilder ctryCode, int iFormatID = -1, int bcrLang = -1, int sysLang = 0)
 		{
-			int iFormatRet = 0;
-
 			// Null parts become empty strings so every argument passed on is non-null.
 			if (wStreet == null)
 			{
@@ -78,9 +76,7 @@ namespace WCAddressUtility
 
 			// The result is returned as is, with no check, unlike the other methods here, which
 			// throw unless the call returns 1.
-			iFormatRet = mAddressKDll.AddressFormatID(wStreet, wCity, wProvince, wPostalCode, ref ctryName, iFormatID, ref ctryCode, bcrLang, sysLang);
-
-			return iFormatRet;
+			return mAddressKDll.AddressFormatID(wStreet, wCity, wProvince, wPostalCode, ref ctryName, iFormatID, ref ctryCode, bcrLang, sysLang);
 		}
 
 		/// <summary>

@@ -159,8 +159,7 @@ namespace WCWebService.Custom
             {
                 return new CustomPrincipalSerializeModel();
             }
-            var obj = JsonConvert.DeserializeObject<CustomPrincipalSerializeModel>(tk.UserData);
-            return obj;
+            return JsonConvert.DeserializeObject<CustomPrincipalSerializeModel>(tk.UserData);
         }
     }
 

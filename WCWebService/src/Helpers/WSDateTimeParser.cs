@@ -15,9 +15,9 @@ namespace WCWebService.Helpers
         /// Accepts only the two exact forms in _kDateFormat, read with the invariant culture, for
         /// example "2020-01-02 03:04:05" or "2020-01-02T03:04:05".
         /// </summary>
-        public static bool TryParse(string dateFormat, out DateTime dateTime)
+        public static bool TryParse(string dateText, out DateTime dateTime)
         {
-            return DateTime.TryParseExact(dateFormat, _kDateFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out dateTime);
+            return DateTime.TryParseExact(dateText, _kDateFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out dateTime);
         }
 
         /// <summary>
@@ -26,9 +26,9 @@ namespace WCWebService.Helpers
         /// </summary>
         public static bool IsValidDateTime(this DateTime dtUTC, double allowdMinutes)
         {
-            var rng = dtUTC - DateTime.UtcNow;
-            var span = Math.Abs(rng.TotalMinutes);
-            return span < allowdMinutes;
+            var diff = dtUTC - DateTime.UtcNow;
+            var diffMinutes = Math.Abs(diff.TotalMinutes);
+            return diffMinutes < allowdMinutes;
         }
     }
 }

@@ -19,9 +19,7 @@ namespace WCWebService.Helpers
 
         public static bool IsValidCategoryName(string categoryName)
         {
-            var s = categoryName;
-            var t = _regCategory.IsMatch(s);
-            return t;
+            return _regCategory.IsMatch(categoryName);
         }
 
         public static bool IsValidPassword(string password)

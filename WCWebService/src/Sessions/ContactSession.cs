@@ -85,8 +85,7 @@ namespace WCWebService.Sessions
         public bool IsValidToken(Guid token)
         {
             var key = GetKey(token, ObjectType.Token);
-            var isValid = Get<bool>(key);
-            return isValid;
+            return Get<bool>(key);
         }
 
         /// <summary>

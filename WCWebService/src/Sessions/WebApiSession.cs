@@ -30,8 +30,7 @@ namespace WCWebService.Sessions
             {
                 if (_sessionStore == null)
                     throw new ArgumentNullException("No session store.");
-                var seconds = _sessionStore.Timeout.TotalSeconds;
-                return seconds;
+                return _sessionStore.Timeout.TotalSeconds;
             }
         }
 
@@ -114,8 +113,7 @@ namespace WCWebService.Sessions
             // Checks the timeout before each read or write; ContainsKey skips this check.
             _sessionStore.CheckTimeout();
             var session = _sessionStore.Session;
-            var obj = session.Load<T>(key);
-            return obj;
+            return session.Load<T>(key);
         }
 
         public virtual void Set<T>(string key, T value)

@@ -51,8 +51,8 @@ namespace WCWebService.Core.Account
                 result.Failed(WSRetCode.Failed_EncryptTimestamp, "Invalid EncryptTimestamp format. Failed to convert to DateTime type.");
                 return false;
             }
-            isParsed = WSDateTimeParser.IsValidDateTime(encryptTimestamp, 60);
-            if (!isParsed)
+            bool isInTimeWindow = WSDateTimeParser.IsValidDateTime(encryptTimestamp, AllowedClientTimeMinutes);
+            if (!isInTimeWindow)
             {
                 result.Failed(WSRetCode.Failed_EncryptTimestamp, "Invalid EncryptTimestamp. It is expired.");
                 return false;
@@ -171,7 +171,6 @@ namespace WCWebService.Core.Account
 
         protected bool ParseLoginRetCodeMessage(WSServerResultV11 result, string name, Guid accountGuid, WSRetCode ret)
         {
-            string accountName = name;
             string description = "Failed to login.";
             bool isSucceeded = false;
             switch (ret)
@@ -236,7 +235,7 @@ namespace WCWebService.Core.Account
             // Log failed attemp
             if (isSucceeded == false)
             {
-                Log_LoginFailed(accountGuid, accountName, description);
+                Log_LoginFailed(accountGuid, name, description);
             }
 
             return isSucceeded;

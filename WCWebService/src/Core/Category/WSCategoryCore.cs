@@ -624,7 +624,7 @@ namespace WCWebService.Core.Category {
                 var favRepo = new FavoriteCategoryV11Repository(db);
                 var usuRepo = new UsualCategoryRepository(db);
                 WSCategoryInfoResult itemResult;
-                Guid fakeCategoryGuid;
+                Guid linkGuid;
 
                 foreach (var item in request.GuidList) {
 
@@ -640,13 +640,13 @@ namespace WCWebService.Core.Category {
                     // per request guid, in request order, even for invalid guids.
                     result.ResultSet.Add(itemResult);
                     
-                    if (item.VerifyGuid<WSCategoryInfoResult>(itemResult, out fakeCategoryGuid)) {
+                    if (item.VerifyGuid<WSCategoryInfoResult>(itemResult, out linkGuid)) {
 
                         if (itemResult.Type == WSCategoryTypeEnum.CATE_TYPE_FAVORITE) {
-                            _RemoveFavoriteCategoryLink(accountGuid, favRepo, itemResult, fakeCategoryGuid);
+                            _RemoveFavoriteCategoryLink(accountGuid, favRepo, itemResult, linkGuid);
                         }
                         else if (itemResult.Type == WSCategoryTypeEnum.CATE_TYPE_USUAL) {
-                            _RemoveUsualCategoryLink(accountGuid, usuRepo, itemResult, fakeCategoryGuid);
+                            _RemoveUsualCategoryLink(accountGuid, usuRepo, itemResult, linkGuid);
                         }
                         else {
                             itemResult.Failed(WSRetCode.FAIL_GET_CATEGORY_BY_GUID, "Unsupported category type.");
@@ -737,7 +737,7 @@ namespace WCWebService.Core.Category {
                 var favRepo = new FavoriteCategoryV11Repository(db);
                 RetCode ret = RetCode.NOP;
                 WSCategoryInfoResult itemResult;
-                Guid fakeCategoryGuid;
+                Guid categoryGuid;
 
                 foreach (var item in request.GuidList) {
 
@@ -750,10 +750,10 @@ namespace WCWebService.Core.Category {
 
                     result.ResultSet.Add(itemResult);
                     
-                    if (item.VerifyGuid<WSCategoryInfoResult>(itemResult, out fakeCategoryGuid)) {
+                    if (item.VerifyGuid<WSCategoryInfoResult>(itemResult, out categoryGuid)) {
 
                         if (type == WSCategoryTypeEnum.CATE_TYPE_USUAL) {
-                            ret = usuRepo.Add(accountGuid, fakeCategoryGuid, out tmp, false);
+                            ret = usuRepo.Add(accountGuid, categoryGuid, out tmp, false);
                             switch (ret) {
                                 case RetCode.NO_PERMISSION:
                                     itemResult.Failed(WSRetCode.CATEGORY_CREATE_FAIL_NO_RIGHT, "Permission denied. The account has no READ permission to this category.");
@@ -773,7 +773,7 @@ namespace WCWebService.Core.Category {
                         }
                         else if (type == WSCategoryTypeEnum.CATE_TYPE_FAVORITE) {
 
-                            ret = favRepo.Create(accountGuid, fakeCategoryGuid, out tmp, false);
+                            ret = favRepo.Create(accountGuid, categoryGuid, out tmp, false);
                             switch (ret) {
                                 case RetCode.NO_PERMISSION:
                                     itemResult.Failed(WSRetCode.CATEGORY_CREATE_FAIL_NO_RIGHT, "Permission denied. The account has no READ permission to this category.");

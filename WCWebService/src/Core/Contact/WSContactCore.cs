@@ -438,7 +438,7 @@ namespace WCWebService.Core.Contact
                 // The result type is raised to at least 1, so the copy's result always carries
                 // some flag. A request with type 0 still gets that minimal result for the new
                 // contact.
-                var resultType = (WSContactResultType)Math.Max(1, (int)info.ResultType);
+                var resultType = (WSContactResultType)Math.Max((int)WSContactResultType.FILL_OP_RESULT_INFO, (int)info.ResultType);
                 _FillWSContactResult(resultType, newContactGuid, result, db);
                 result.Done();
             }
@@ -1447,17 +1447,17 @@ namespace WCWebService.Core.Contact
                 {
                     // ToDictionary throws when two entries share a favorite guid.
                     var dictVal = allFavsWithGuids.ToDictionary(obj => obj.FavoriteGuid, obj => obj.CategoryGuid);
-                    Guid catGuid;
+                    Guid favGuid;
                     foreach (var guidObj in scope.InGuids)
                     {
                         // Here an unparsable guid is not thrown. Its parsed value is used in the
                         // lookup, where it can match only when a dictionary key equals it.
-                        guidObj.VerifyGuid(result, out catGuid);
+                        guidObj.VerifyGuid(result, out favGuid);
 
-                        if (dictVal.ContainsKey(catGuid))
+                        if (dictVal.ContainsKey(favGuid))
                         {
                             // Duplicate InGuids add the same category more than once.
-                            cateGuids.Add(dictVal[catGuid]);
+                            cateGuids.Add(dictVal[favGuid]);
                         }
                     }
                 }

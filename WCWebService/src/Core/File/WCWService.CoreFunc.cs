@@ -31,9 +31,7 @@ namespace WCWebService.Core.File
         public long GetPosition(long index)
         {
             // index starts form 0.
-            long pos = index * ChunkSize;
-
-            return pos;
+            return index * ChunkSize;
         }
     }
 
@@ -74,9 +72,7 @@ namespace WCWebService.Core.File
             }
 
             FileHelper fileHelper = new FileHelper();
-            var createFileRet = fileHelper.CreateFile(filePath, fileInfo.FileSize, out errMsgCreateFile);
-
-            return createFileRet;
+            return fileHelper.CreateFile(filePath, fileInfo.FileSize, out errMsgCreateFile);
         }
 
 

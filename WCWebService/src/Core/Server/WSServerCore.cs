@@ -57,8 +57,7 @@ namespace WCWebService.Core.Server
             using (var ctx = new WCDbModel.WCCDbContext())
             {
                 WCDatabase.DbInfoRepository dbInfoRepo = new WCDatabase.DbInfoRepository(ctx);
-                string strUsage = dbInfoRepo.QueryDatabaseUsage();
-                return strUsage;
+                return dbInfoRepo.QueryDatabaseUsage();
             }
         }
 

@@ -891,18 +891,18 @@ namespace WCWebService.Models.Contact
 				return ret.ToArray();
 			}
 
-			WSContactEventImage tmpAttach = null;
-			foreach (var attach in images)
+			WSContactEventImage tmpImage = null;
+			foreach (var image in images)
 			{
-				tmpAttach = new WSContactEventImage()
+				tmpImage = new WSContactEventImage()
 				{
-					Guid = new WSGuid(attach.Guid),
-					IsDeleted = attach.IsDeleted,
-					ModifiedTimeUTC = new WSDateTime(attach.ModifiedTimeUTC),
-					FilePath = attach.ImageFilePath,
-					ThumbnailRawData = attach.RawData,
+					Guid = new WSGuid(image.Guid),
+					IsDeleted = image.IsDeleted,
+					ModifiedTimeUTC = new WSDateTime(image.ModifiedTimeUTC),
+					FilePath = image.ImageFilePath,
+					ThumbnailRawData = image.RawData,
 				};
-				ret.Add(tmpAttach);
+				ret.Add(tmpImage);
 			}
 
 			return ret.ToArray();
@@ -928,7 +928,7 @@ namespace WCWebService.Models.Contact
 
 		private static WSContactEvent ToWSContactEvent(WCEventField evt, WSGuid contactGuid)
 		{
-			var ret = new WSContactEvent()
+			return new WSContactEvent()
 			{
 				Guid = new WSGuid(evt.Guid),
 				ContactGuid = contactGuid,
@@ -939,8 +939,6 @@ namespace WCWebService.Models.Contact
 				Attachments = ToWSContactEventAttachments(evt.Attachments),
 				Images = ToWSContactEventImages(evt.Images),
 			};
-
-			return ret;
 		}
 		#endregion
 
