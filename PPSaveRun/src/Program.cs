@@ -25,7 +25,7 @@ namespace PPSaveRun
                     string programName = "";
                     string parameter = "";
                     int Timeout_ms = 1000 * 60; // 超时时间1分钟
-                    int timeoutfalg = 0; // 程序中途超时退出
+                    int timeoutFlag = 0; // 程序中途超时退出
                     
                     if (args.Length >= 3)
                     {
@@ -63,12 +63,12 @@ namespace PPSaveRun
                         {
                             OutputDebugString("333333");
 
-                            int afteritmerun = Environment.TickCount;
+                            int aftertimerun = Environment.TickCount;
                             // ReadLine yields null both on timeout and at end of stream; elapsed
                             // time tells them apart.
-                            if (Math.Abs(afteritmerun - beforetimerun) >= Timeout_ms)
+                            if (Math.Abs(aftertimerun - beforetimerun) >= Timeout_ms)
                             {
-                                timeoutfalg = 1;
+                                timeoutFlag = 1;
                                 ret = -999;
                                 oneprocess.Kill(); // 强行退出程序
 
@@ -82,7 +82,7 @@ namespace PPSaveRun
                     }
 
                     // After a kill, -999 is kept and ExitCode is not read.
-                    if (0 == timeoutfalg)
+                    if (0 == timeoutFlag)
                     {
                         OutputDebugString("666666");
                         // The output can end before the program does.

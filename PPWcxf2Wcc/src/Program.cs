@@ -22,7 +22,7 @@ namespace PPWcxf2Wcc
 
             // -1 (DEF_Error_Unknow) remains the result when the job text deserializes to null or
             // the file cannot be opened, since neither path assigns another code.
-            int returnCode = -1;
+            int returnCode = ProcessReturnCode.DEF_Error_Unknow;
 
 
             if (args.Length > 0)

@@ -13,8 +13,7 @@ namespace TTDbConfiger
         {
             var windowDir = Environment.GetFolderPath(Environment.SpecialFolder.Windows);
             // Defaults to the root of the Windows drive, such as "C:\".
-            var onyDriveName = windowDir.Substring(0, 3);
-            InitialDirectory = onyDriveName;
+            InitialDirectory = windowDir.Substring(0, 3);
         }
 
         /// <summary>

@@ -195,8 +195,7 @@ namespace TTTaskStore
 				return null;
 			}
 
-			TTTaskExecuteResult result = task.TaskResult;
-			return result;
+			return task.TaskResult;
 		}
 
         //success表示录入是否成功

@@ -55,7 +55,7 @@ namespace TTaskADImporter
             }
             else if (type == 2)
             {
-                retCode = DoADAerverImportV2(client, argsString, taskToken);
+                retCode = DoADServerImportV2(client, argsString, taskToken);
             }
 
             return retCode;
@@ -78,7 +78,7 @@ namespace TTaskADImporter
             return VAR.Failed;
         }
 
-        static int DoADAerverImportV2(WSADClient client, string argsString, string taskToken)
+        static int DoADServerImportV2(WSADClient client, string argsString, string taskToken)
         {
             var task = WSADImportTaskV2.DecodeFrom(argsString);
             if (task == null)

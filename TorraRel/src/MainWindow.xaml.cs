@@ -98,7 +98,7 @@ namespace TorraRel
                                 break;
 
                             case ImportStatus.CheckAccountNumber_Warning:
-                                message = string.Format(AppUtils.UIStr("IDS_ImoprtMsg_AccountNumberWarning"),
+                                message = string.Format(AppUtils.UIStr("IDS_ImportMsg_AccountNumberWarning"),
                                                         info.Act_MaxCount,
                                                         info.Act_CurCount,
                                                         info.Import_AccountCount);
@@ -112,7 +112,7 @@ namespace TorraRel
 
                             case ImportStatus.Importing_Account:
                                 message = string.Format(AppUtils.UIStr("IDS_ImportMsg_ImportAccount"),
-                                                        info.Import_Done, info.Imoprt_Failed,
+                                                        info.Import_Done, info.Import_Failed,
                                                         info.Import_AccountName,
                                                         info.Import_AccountIndex,
                                                         info.Import_AccountCount);
@@ -126,7 +126,7 @@ namespace TorraRel
                             case ImportStatus.Importing_Success:
                                 message = string.Format(AppUtils.UIStr("IDS_ImportMsg_Success"),
                                                         info.Import_Done,
-                                                        info.Imoprt_Failed,
+                                                        info.Import_Failed,
                                                         info.Import_AccountName,
                                                         info.Import_AccountIndex,
                                                         info.Import_AccountCount);
@@ -137,7 +137,7 @@ namespace TorraRel
                             case ImportStatus.Importing_Failed:
                                 message = string.Format(AppUtils.UIStr("IDS_ImportMsg_Failed"),
                                                         info.Import_Done,
-                                                        info.Imoprt_Failed,
+                                                        info.Import_Failed,
                                                         info.Import_AccountName,
                                                         info.Import_AccountIndex,
                                                         info.Import_AccountCount);

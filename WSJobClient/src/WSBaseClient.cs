@@ -19,8 +19,7 @@ namespace WSJobClient
 
         protected void SetHostUrl(string hostUrl)
         {
-            string trimed_hostUrl = hostUrl.TrimEnd(" \\/".ToCharArray()) + @"/";
-            _hostUrl = trimed_hostUrl;
+            _hostUrl = hostUrl.TrimEnd(" \\/".ToCharArray()) + @"/";
         }
 
         protected HttpClient GetClient()
@@ -42,8 +41,7 @@ namespace WSJobClient
                 {
                     if (response.IsSuccessStatusCode)
                     {
-                        T resposne = response.Content.ReadAsAsync<T>().Result;
-                        return resposne;
+                        return response.Content.ReadAsAsync<T>().Result;
                     }
                     else
                     {
@@ -63,8 +61,7 @@ namespace WSJobClient
                 {
                     if (response.IsSuccessStatusCode)
                     {
-                        T resposne = response.Content.ReadAsAsync<T>().Result;
-                        return resposne;
+                        return response.Content.ReadAsAsync<T>().Result;
                     }
                     else
                     {

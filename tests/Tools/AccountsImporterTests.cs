@@ -129,7 +129,7 @@ namespace Tests.Tools
                 Assert.Equal(new[] { "alice", "carol" }, reports.Where(r => r.Status == ImportStatus.Importing_Success).Select(r => r.Import_AccountName));
                 Assert.Equal(new[] { "bob smith", "dave" }, reports.Where(r => r.Status == ImportStatus.Importing_Failed).Select(r => r.Import_AccountName));
                 var last = reports.Last();
-                Assert.Equal(new long[] { 2, 2 }, new[] { last.Import_Done, last.Imoprt_Failed });
+                Assert.Equal(new long[] { 2, 2 }, new[] { last.Import_Done, last.Import_Failed });
 
                 using (var db = new WCCDbContext())
                 {

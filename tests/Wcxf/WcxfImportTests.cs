@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using PPWcxf2Wcc;
 using Tests.Data;
 using Tests.Jobs;
 using Tests.Native;
@@ -101,7 +102,7 @@ namespace Tests.Wcxf
                 _f.Host.AddMainTask(job.MainDBConnectionString, job.Token, path, false);
                 new WSJobClient.WSJobClient().AddTaskInQueue(new WSJobInfoRequest { Token = new WSToken(job.Token), JobInfo = job });
 
-                Assert.Equal(1, Run(job));
+                Assert.Equal(ProcessReturnCode.DEF_Success, Run(job));
 
                 // The importer moved the root's nested-set bounds in its own process.
                 w.Db.Entry(root).Reload();
@@ -115,12 +116,12 @@ namespace Tests.Wcxf
         {
             using (var w = new WccDb())
             {
-                Assert.Equal(-2, Run(Job(w, Guid.NewGuid(), Path.Combine(w.Folder, "missing.wcxf"))));
+                Assert.Equal(ProcessReturnCode.DEF_Error_WCXFNotExist, Run(Job(w, Guid.NewGuid(), Path.Combine(w.Folder, "missing.wcxf"))));
 
                 string path = Path.Combine(w.Folder, "cards.wcxf");
                 WriteSample(path);
                 // The administrator is no account to import into.
-                Assert.Equal(-4, Run(Job(w, w.Admin, path)));
+                Assert.Equal(ProcessReturnCode.DEF_Error_InvalidAccountGuid, Run(Job(w, w.Admin, path)));
                 Assert.Empty(w.Db.Set<ContactCategoryMap>());
             }
         }

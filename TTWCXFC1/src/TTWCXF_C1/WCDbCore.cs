@@ -377,7 +377,7 @@ namespace TTWCXF_C1
                             if (!cli.AddTaskSummary(newSummary))
                             {
                                 log.Error("寫入處理結果失敗-AddTaskSummary fail ");
-                                retCode = RetCode.Failed_ProcessCancelled;
+                                retCode = RetCode.UpdateSummary_Fail;
                             }
                         }
                     }
@@ -385,7 +385,7 @@ namespace TTWCXF_C1
                 catch (Exception e)
                 {
                     log.Error("寫入處理結果失敗 exception", e);
-                    retCode = RetCode.Failed_ProcessCancelled;
+                    retCode = RetCode.UpdateSummary_Fail;
                 }
             }
 
@@ -689,7 +689,7 @@ namespace TTWCXF_C1
 
         /// <summary>
         /// Resume is needed when a file log exists for this path and header MD5. GetFileID returns
-        /// -1 when there is none.
+        /// FileAdapter.InvalidID when there is none.
         /// </summary>
         public bool IsNeedResume(string connStr, string wcxfPath)
         {
@@ -709,8 +709,7 @@ namespace TTWCXF_C1
                 var fileId = FileAdapter.GetFileID(connStr, wcxfPath, fileMD5);
 
                 // Check if it is need resume or not.
-                bool needResume = fileId != -1;
-                return needResume;
+                return fileId != FileAdapter.InvalidID;
             }
         }
 

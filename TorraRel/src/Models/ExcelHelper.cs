@@ -311,8 +311,8 @@ namespace TorraRel.Models
             row.Cell(Col_Groups).Value = "Group";
             row.Cell(Col_ForceUpdate).Value = "Warning user to update password";
             // Styles header cells 1 to 6, matching the columns written above.
-            row.Cells(1, Col_ForceUpdate).Style.Fill.SetBackgroundColor(XLColor.Orange);
-            row.Cells(1, Col_ForceUpdate).Style.Font.SetFontColor(XLColor.White);
+            row.Cells(Col_Name, Col_ForceUpdate).Style.Fill.SetBackgroundColor(XLColor.Orange);
+            row.Cells(Col_Name, Col_ForceUpdate).Style.Font.SetFontColor(XLColor.White);
         }
 
         /// <summary>
@@ -329,7 +329,7 @@ namespace TorraRel.Models
             IXLRange r1 = sheet.Range(1, Col_ComboList, 2, Col_ComboList);
             // Columns 1 to 5 get width 20, and column 6 (ForceUpdate) gets width 30.
             sheet.Columns("1:5").Width = 20.0;
-            sheet.Column(6).Width = 30.0;         
+            sheet.Column(Col_ForceUpdate).Width = 30.0;         
             sheet.Column(Col_ForceUpdate).DataType = XLDataType.Boolean;
             var forceUpdateRule = sheet.Column(Col_ForceUpdate).SetDataValidation();
             // Restricts the ForceUpdate column to the true/false values above, shown as an in-cell
@@ -442,7 +442,7 @@ namespace TorraRel.Models
             public long Import_AccountCount { get; set; }
             public string Import_AccountName { get; set; }
             public long Import_Done { get; set; }
-            public long Imoprt_Failed { get; set; }
+            public long Import_Failed { get; set; }
             #region Creator
             public static ImportInfo CreateStatus(ImportStatus status)
             {
@@ -459,7 +459,7 @@ namespace TorraRel.Models
                 ImportInfo info = new ImportInfo();
                 info.Import_AccountName = accountName;
                 info.Import_Done = done;
-                info.Imoprt_Failed = failed;
+                info.Import_Failed = failed;
                 info.Import_AccountIndex = accountIndex;
                 info.Import_AccountCount = accountCount;
                 switch (status)

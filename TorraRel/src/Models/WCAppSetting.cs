@@ -106,7 +106,7 @@ namespace TorraRel.Models
             {
                 return;
             }
-            var pstmp = SecretUtil.DecodeFrom<WCAppSetting>(secret);
+            var savedSetting = SecretUtil.DecodeFrom<WCAppSetting>(secret);
             // Every public instance property with both get and set is restored. A new read/write
             // property is persisted and loaded with no further code.
             var allConfigs = typeof(WCAppSetting).GetProperties(BindingFlags.Instance | BindingFlags.Public);
@@ -114,7 +114,7 @@ namespace TorraRel.Models
             {
                 if(p.CanRead && p.CanWrite)
                 {
-                    object val = p.GetValue(pstmp);
+                    object val = p.GetValue(savedSetting);
                     if(val is string && string.IsNullOrEmpty((string)val))
                     {
                         // A saved null or empty string falls back to the constructor default. A

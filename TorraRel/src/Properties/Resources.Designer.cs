@@ -132,9 +132,9 @@ namespace TorraRel.Properties {
                 return ResourceManager.GetString("IDS_Dlg_MainWindow_Title", resourceCulture);
             }
         }
-        public static string IDS_ImoprtMsg_AccountNumberWarning {
+        public static string IDS_ImportMsg_AccountNumberWarning {
             get {
-                return ResourceManager.GetString("IDS_ImoprtMsg_AccountNumberWarning", resourceCulture);
+                return ResourceManager.GetString("IDS_ImportMsg_AccountNumberWarning", resourceCulture);
             }
         }
         public static string IDS_ImportMsg_Cancelled {

@@ -64,7 +64,7 @@ namespace WSJobService.Util
                 using (var fromBson = new BsonReader(fromMs))
                 {
                     var serializer = new JsonSerializer();
-                    return (T)serializer.Deserialize<T>(fromBson);
+                    return serializer.Deserialize<T>(fromBson);
                 }
             }
         }

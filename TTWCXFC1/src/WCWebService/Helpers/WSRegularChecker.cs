@@ -20,8 +20,7 @@ namespace WCWebService.Helpers
         public static bool IsValidCategoryName(string categoryName)
         {
             // IsMatch throws ArgumentNullException if the name is null.
-            string name = categoryName;
-            return _regCategory.IsMatch(name);
+            return _regCategory.IsMatch(categoryName);
         }
 
         /*

@@ -42,7 +42,7 @@ namespace WSJobService.Service.Tasks
             // mid-run, it stays Processing and is not picked again.
             this.UpdateTaskStatus(token, TTTaskInQueueStatus.Processing);
 
-            int ret = this.Execute(token, task.EncodeTo(), 1);
+            int ret = this.Execute(token, task.EncodeTo(), (int)TTTaskV2ClassType.ADImport);
 
             // Only an exit code of 0 counts as success; any other code marks the task Failed.
             this.UpdateTaskStatus(token, (ret == 0 ? TTTaskInQueueStatus.Done : TTTaskInQueueStatus.Failed));
@@ -62,9 +62,9 @@ namespace WSJobService.Service.Tasks
 
             this.UpdateTaskStatus(token, TTTaskInQueueStatus.Processing);
 
-            // The V2 task is encoded through its WSADImportTask view, and the type argument 2
+            // The V2 task is encoded by its own EncodeTo override, and the type argument 2
             // tells the importer which format it gets.
-            int ret = this.Execute(token, ((WSADImportTask)task).EncodeTo(), 2);
+            int ret = this.Execute(token, task.EncodeTo(), (int)TTTaskV2ClassType.ADImport_WithAccountList);
 
             this.UpdateTaskStatus(token, (ret == 0 ? TTTaskInQueueStatus.Done : TTTaskInQueueStatus.Failed));
         }
@@ -77,7 +77,7 @@ namespace WSJobService.Service.Tasks
                 // their expiry.
                 var checkTime = DateTime.UtcNow.AddDays(-10).Date;
                 var ls = dbContext.TaskV2Set.Where(t => 
-                                                        (t._taskType == 1 || t._taskType == 2)
+                                                        (t._taskType == (int)TTTaskV2ClassType.ADImport || t._taskType == (int)TTTaskV2ClassType.ADImport_WithAccountList)
                                                         &&
                                                         t.Status != TTTaskInQueueStatus.InQueue
                                                         &&
@@ -125,7 +125,7 @@ namespace WSJobService.Service.Tasks
                 // Queued type-1 tasks are taken oldest first by creation time.
                 var taskV2 = dbContext.TaskV2Set.Where(t 
                                                         => 
-                                                        t._taskType == 1 
+                                                        t._taskType == (int)TTTaskV2ClassType.ADImport 
                                                         && 
                                                         t.Status == TTTaskInQueueStatus.InQueue
                                                       ).OrderBy(t => t.CreatedTimeUTC).FirstOrDefault();
@@ -147,7 +147,7 @@ namespace WSJobService.Service.Tasks
 
                 var taskV2_ = dbContext.TaskV2Set.Where(t
                                                         =>
-                                                        t._taskType == 2
+                                                        t._taskType == (int)TTTaskV2ClassType.ADImport_WithAccountList
                                                         &&
                                                         t.Status == TTTaskInQueueStatus.InQueue
                                                       ).OrderBy(t => t.CreatedTimeUTC).FirstOrDefault();
@@ -169,8 +169,7 @@ namespace WSJobService.Service.Tasks
             string args = string.Format("{0} {1} {2}",
                                             QuoteArgument(token), QuoteArgument(taskArgs), QuoteArgument(taskType));
 
-            int ret = Util.ShellExecute(path, args);
-            return ret;
+            return Util.ShellExecute(path, args);
 
         }
 

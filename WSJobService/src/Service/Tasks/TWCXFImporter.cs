@@ -23,15 +23,15 @@ namespace WSJobService.Service.Tasks
 
         private bool IsShellReady()
         {
-            string PPSaveRun_path = GetShellPath("shell", "PPSaveRun.exe");
-            bool bExist = File.Exists(PPSaveRun_path);
+            string shellPath = GetShellPath("shell", "PPSaveRun.exe");
+            bool bExist = File.Exists(shellPath);
             if (!bExist)
             {
                 return false;
             }
 
-            PPSaveRun_path = GetShellPath("shell", "PPWcxf2Wcc.exe");
-            bExist = File.Exists(PPSaveRun_path);
+            shellPath = GetShellPath("shell", "PPWcxf2Wcc.exe");
+            bExist = File.Exists(shellPath);
             if (!bExist)
             {
                 return false;
@@ -53,9 +53,7 @@ namespace WSJobService.Service.Tasks
             string argv1 = jobInfo.SerializeTo();
             string argv2 = "120000";   // 2 mins
             string shell_arg = string.Format("\"{0}\" {1} {2}", PPWcxf2Wcc_path, QuoteArgument(argv1), argv2);
-            int exit_code = Util.ShellExecute(PPSaveRun_PATH, shell_arg);
-
-            return exit_code;
+            return Util.ShellExecute(PPSaveRun_PATH, shell_arg);
         }
 
         private static string QuoteArgument(string arg)

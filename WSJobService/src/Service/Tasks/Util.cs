@@ -10,9 +10,7 @@ namespace WSJobService.Service.Tasks
         public static string GetShellPath(string subDirName, string cmdName)
         {
             string baseDir = AppDomain.CurrentDomain.BaseDirectory;
-            string PPSaveRun_path = Path.Combine(baseDir, subDirName, cmdName);
-
-            return PPSaveRun_path;
+            return Path.Combine(baseDir, subDirName, cmdName);
         }
 
         public static int ShellExecute(string cmd, string argv)
