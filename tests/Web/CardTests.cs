@@ -155,6 +155,8 @@ namespace Tests.Web
 
                 var brief = (IEnumerable)Json(admin.Open<ContactViewController>().GetContactEventBriefList(card, 5), "result");
                 Assert.Single(brief.Cast<object>());
+                // the event's files are served to a signed-in browser only
+                Assert.Throws<System.Web.HttpException>(() => new Browser().Open<BaseController>().DownloadEventFile(ev.Guid, Guid.NewGuid(), "attach"));
             }
         }
 

@@ -1728,6 +1728,8 @@ namespace WorldCardCloud.Controllers
 		[HttpGet]
 		public ActionResult DownloadEventFile( Guid eventGuid, Guid fileGuid, string fileType )
 		{
+			var requesterAcctGuid = GetCurrentLoginAccountGuid() ;
+
 			using ( var db = new WCCDbContext() )
 			{ 
 				using ( var repoCt = new ContactRepository( db ) )
