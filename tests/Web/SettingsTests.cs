@@ -189,7 +189,7 @@ namespace Tests.Web
 
         // The AD import hands its work to the job service and counts the directory's accounts
         // against the licence: with the refusing licence it never starts; with no task queued
-        // the progress reads finished.
+        // the progress reads finished, and with one queued it reads running.
         [Fact]
         public void AdImportIsCheckedBeforeItStarts()
         {
@@ -202,6 +202,25 @@ namespace Tests.Web
                 var progress = admin.Open<SettingsController>().ImportADAccountsProgress();
                 Assert.Equal(ADServerRepository.ImportRetCode.AD_IMPORT_FINISHED, Browser.Json(progress, "status"));
                 Assert.Equal(0, Browser.Json(progress, "total"));
+
+                using (var jobService = new System.Net.HttpListener())
+                {
+                    jobService.Prefixes.Add("http://localhost:38360/");
+                    jobService.Start();
+                    jobService.GetContextAsync().ContinueWith(request =>
+                    {
+                        using (var writer = new System.IO.StreamWriter(request.Result.Response.OutputStream))
+                        {
+                            request.Result.Response.ContentType = "application/json";
+                            writer.Write("{\"Success\":true,\"QueueStatus\":0}");
+                        }
+                    });
+                    using (var db = new WCCDbContext())
+                        new DbInfoRepository(db).ADImportTaskToken = "queued";
+
+                    progress = admin.Open<SettingsController>().ImportADAccountsProgress();
+                    Assert.NotEqual(ADServerRepository.ImportRetCode.AD_IMPORT_FINISHED, Browser.Json(progress, "status"));
+                }
             }
         }
 

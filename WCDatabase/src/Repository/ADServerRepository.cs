@@ -28,8 +28,9 @@ namespace WCDatabase.Repository
             Completed = 7,
             Canceled = 8,
 
-            // Names the web site (018) uses in the import progress it reports.
-            AD_IMPORT_FINISHED = Normal,
+            // Names the web site (018) uses in the import progress it reports; a queued or running
+            // task reports Normal.
+            AD_IMPORT_FINISHED = 10,
             AD_IMPORT_TASK_COMPLETED = Completed,
             DB_SAVE_FAILED = UndefinedError,
             AD_LAST_TASK_FINISHED_WAIT_USER_CHECK = 9 // the task waits for the administrator to pick accounts (WSADTaskStatus.PauseForSelect)

@@ -2030,8 +2030,9 @@ namespace WorldCardCloud.Controllers
                 return Json(viewModel);
             }
 
-            if (adResult.QueueStatus == WSADTaskStatus.Doing)
+            if (adResult.QueueStatus == WSADTaskStatus.Queue || adResult.QueueStatus == WSADTaskStatus.Doing)
             {
+                viewModel.status = ADServerRepository.ImportRetCode.Normal;
                 // Counts are filled in only while the task is running and the service supplies
                 // them.
                 if (adResult.Status != null)
