@@ -173,7 +173,7 @@ namespace Tests.ClientApi
                 var avatar = Image(card, WCCContactImageType.IDPhoto, Jpeg(600, 600));
                 var token = client.Obtain();
 
-                var request = new WSContactImageRequest { Token = token, ClientTimeUTC = new WSDateTime(DateTime.UtcNow), Size = WSContactImageSizeType.Thumb, GuidList = new[] { new WSGuid(front), new WSGuid(avatar), new WSGuid(Guid.NewGuid()) }.ToList() };
+                var request = new WSContactImageRequest { Token = token, ClientTimeUTC = new WSDateTime(DateTime.UtcNow), Size = WSContactImageSizeType.Thumb, GuidList = new[] { new WSGuid(front), new WSGuid(avatar), new WSGuid(Guid.NewGuid()), new WSGuid { Value = "no guid" } }.ToList() };
                 var thumbs = client.Post<WSContactImageListResult>("api/v1/data/image", request);
                 request.Size = WSContactImageSizeType.Origin;
                 var origins = client.Post<WSContactImageListResult>("api/v1/data/image", request);
@@ -183,6 +183,7 @@ namespace Tests.ClientApi
                 Assert.Equal(origins.ResultSet[1].ContactImage.RawBytes, thumbs.ResultSet[1].ContactImage.RawBytes);
                 Assert.Equal(WSContactImageType.AvatarImage, thumbs.ResultSet[1].ContactImage.ImageType);
                 Assert.Equal(WSRetCode.NoResult, thumbs.ResultSet[2].RetCode);
+                Assert.False(thumbs.ResultSet[3].Success);
             }
         }
 

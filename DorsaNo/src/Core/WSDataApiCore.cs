@@ -308,19 +308,17 @@ namespace DorsaNo.Core
                     var r = new WSContactImageResult();
                     result.ResultSet.Add(r);
 
-                    // This guid conversion and lookup sit outside the try block, so a malformed
-                    // guid or a lookup error fails the whole request instead of a single entry.
-                    var guidValue = guid.ToGuid();
-
-                    var img = repoCnt.GetContactImageByGuid(guidValue);
-                    if (img == null)
-                    {
-                        r.Fail(WSRetCode.NoResult, "Failed to get image by image guid.");
-                        continue;
-                    }
-
                     try
                     {
+                        var guidValue = guid.ToGuid();
+
+                        var img = repoCnt.GetContactImageByGuid(guidValue);
+                        if (img == null)
+                        {
+                            r.Fail(WSRetCode.NoResult, "Failed to get image by image guid.");
+                            continue;
+                        }
+
                         var wsImg = new WSContactImage();
                         WSContactConverter.FillWSContactImageInfo(img, wsImg);
 
