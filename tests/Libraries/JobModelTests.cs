@@ -20,6 +20,14 @@ namespace Tests.Libraries
         }
 
         [Fact]
+        public void TaskStoreKeepsAPlainValue()
+        {
+            var task = new TTTaskStore.Models.TTTask();
+            task.SetKeyValue("file", "cards.wcxf");
+            Assert.Equal("cards.wcxf", task.GetKeyValue<string>("file"));
+        }
+
+        [Fact]
         public void AdTaskCheckCodeSurvivesEncodingAndCatchesChanges()
         {
             var task = new WSADImportTaskV2 { Host = "127.0.0.1", Account = "admin", Port = 389, BaseDN = "dc=example,dc=org" };

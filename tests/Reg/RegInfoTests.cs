@@ -25,6 +25,11 @@ namespace Tests.Reg
                 Assert.True(info.IsExceedAccountLimit(0));
                 // the refusal is what was saved, and what is read next time
                 Assert.False(RegInfoChooser.GetRegInfo<RegInfoDefault>().IsRegistered);
+                // the registration database keeps its version
+                using (var db = new RegDbContext())
+                    new WCRegModule.Helpers.RegDbHelper(db).TryUpgradeVersion(2, null);
+                using (var db = new RegDbContext())
+                    Assert.Equal(2, new WCRegModule.Helpers.RegDbHelper(db).Version);
             }
         }
 

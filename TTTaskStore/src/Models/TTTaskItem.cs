@@ -44,7 +44,8 @@ namespace TTTaskStore.Models
 			using (var ms = new MemoryStream()) {
 				using (BsonWriter bw = new BsonWriter(ms)) {
 					JsonSerializer ser = new JsonSerializer();
-					ser.Serialize(bw, val);
+					// BSON holds no bare value at its root, so a plain value is kept in a one-item array.
+					ser.Serialize(bw, ser.ContractResolver.ResolveContract(typeof(T)) is JsonPrimitiveContract ? (object)new[] { val } : val);
 					Bytes = ms.ToArray();
 				}
 			}
@@ -59,7 +60,11 @@ namespace TTTaskStore.Models
 			using (var ms = new MemoryStream(Bytes)) {
 				using (BsonReader br = new BsonReader(ms)) {
 					JsonSerializer ser = new JsonSerializer();
-					br.ReadRootValueAsArray = ser.ContractResolver.ResolveContract(typeof(T)) is JsonArrayContract;
+					var contract = ser.ContractResolver.ResolveContract(typeof(T));
+					br.ReadRootValueAsArray = contract is JsonArrayContract || contract is JsonPrimitiveContract;
+					if (contract is JsonPrimitiveContract) {
+						return ser.Deserialize<T[]>(br)[0];
+					}
 					T obj = ser.Deserialize<T>(br);
 					return obj;
 				}

@@ -114,7 +114,8 @@ namespace WCRegModule.Model
                 using (BsonWriter writer = new BsonWriter(ms))
                 {
                     JsonSerializer serializer = new JsonSerializer();
-                    serializer.Serialize(writer, val);
+                    // BSON holds no bare value at its root, so the value is kept in a one-item array.
+                    serializer.Serialize(writer, new[] { val });
                     this.Bytes = ms.ToArray();
                 }
             }
@@ -127,8 +128,9 @@ namespace WCRegModule.Model
             {
                 using (BsonReader reader = new BsonReader(ms))
                 {
+                    reader.ReadRootValueAsArray = true;
                     JsonSerializer serializer = new JsonSerializer();
-                    return serializer.Deserialize<T>(reader);
+                    return serializer.Deserialize<T[]>(reader)[0];
                 }
             }
         }
