@@ -56,7 +56,8 @@ namespace DorsaNo.Sessions
             {
                 HttpContext.Current.OnRequestCompleted(context =>
                                                               {
-                                                                  this._sessionStore.SaveChanges(10);
+                                                                  if (!_isDisposed)
+                                                                      this._sessionStore.SaveChanges(10);
                                                               });
             }
             
@@ -83,7 +84,8 @@ namespace DorsaNo.Sessions
             {
                 HttpContext.Current.OnRequestCompleted(context =>
                 {
-                    this._sessionStore.SaveChanges(10);
+                    if (!_isDisposed)
+                        this._sessionStore.SaveChanges(10);
                 });
             }
            

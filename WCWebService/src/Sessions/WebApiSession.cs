@@ -57,7 +57,8 @@ namespace WCWebService.Sessions
                 // without an explicit SaveChanges.
                 HttpContext.Current.OnRequestCompleted((context) =>
                 {
-                    _sessionStore.SaveChanges(10);
+                    if (!_isDisposed)
+                        _sessionStore.SaveChanges(10);
                 });
             }
         }
@@ -81,7 +82,8 @@ namespace WCWebService.Sessions
             {
                 HttpContext.Current.OnRequestCompleted((context) =>
                 {
-                    _sessionStore.SaveChanges(10);
+                    if (!_isDisposed)
+                        _sessionStore.SaveChanges(10);
                 });
             }
 
